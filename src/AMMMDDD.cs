@@ -16,7 +16,6 @@ using Landfall.TABS;
 using TFBGames;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using BoundsBro;
 
 public static class KeyBro
 {

@@ -69,7 +69,7 @@ public static class MatsGoBrr
 
     /// <summary>A material on the first built-in shader that exists; otherwise a copy of the captured scene material,
     /// otherwise a copy of a primitive's default material.</summary>
-    public static Material Make(Color c,float metallic,float smooth,Texture tex,bool emissive)
+    public static Material Make(Color c,float metallic=0f,float smooth=0.1f,Texture tex=null,bool emissive=false)
     {
         Material m=null;
         foreach(var nm in new[]{"Standard","Legacy Shaders/Diffuse","Diffuse","Unlit/Color"})

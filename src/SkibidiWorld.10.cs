@@ -317,6 +317,7 @@ public static partial class SkibidiWorld
         far.NearClip = 0.6f;
         far.LimitScale = 200f;
         far.MapHalfX = 2500f; far.MapHalfZ = 2500f;
+        root.AddComponent<FreeCamBro>();
 
         PlsWorkBro.Log.LogInfo("OOOHHHH End Game is cooked");
     }

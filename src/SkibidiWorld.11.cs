@@ -79,6 +79,7 @@ public static partial class SkibidiWorld
         z.LimitScale = 200f;
         z.MapHalfX = half;
         z.MapHalfZ = half;
+        root.AddComponent<FreeCamBro>();
     }
 
     // ----------------------------------------------------------------------

@@ -962,6 +962,7 @@ public static partial class SkibidiWorld
         root.AddComponent<TickTockBro>();
         ZoomOutBro ze = root.AddComponent<ZoomOutBro>();
         ze.Far = 9000f; ze.NearClip = 0.6f; ze.LimitScale = 200f;
+        root.AddComponent<FreeCamBro>();
         // Each half-extent is the larger distance from the origin to either edge. For example,
         // startX = -420 and tw = 800 give max(420, 380) = 420. These differ in Mode 1, where the
         // grid is off-centre.

@@ -511,7 +511,7 @@ public static partial class SkibidiWorld
         if (kind == 1)
         {
             body.Box(new Vector3(-0.95f * s, 0.25f * s, -2.3f * s), new Vector3(0.95f * s, 0.68f * s, 2.3f * s), true, true, true);
-            body.Box(new Vector3(-0.78f * s, 0.68f * s, -0.9f * s), new Vector3(0.78f * s, 1.12f * s, 0.8f * s), true, false, true);
+            body.Box(new Vector3(-0.78f * s, 0.68f * s, -0.9f * s), new Vector3(0.78f * s, 1.12f * s, 0.8f * s), false, false, true);
             // Each pane straddles its cabin wall; the left one spans -0.795 to -0.77 around the
             // wall at -0.78, so the glass shows just outside the body.
             glass.Box(new Vector3(-0.795f * s, 0.74f * s, -0.75f * s), new Vector3(-0.77f * s, 1.06f * s, 0.7f * s), true, true, true);

@@ -47,9 +47,9 @@ public static partial class SkibidiWorld
 
         // One geometry batch per material, filled by the sections below and turned into one object
         // by the Spawn calls at the end, so a new batch needs a matching Spawn.
-        var mW = new MeshBro(), mRed = new MeshBro(), mBan = new MeshBro(), mNor = new MeshBro();
-        var mLan = new MeshBro(), mSA = new MeshBro(), mSB = new MeshBro(), mTr = new MeshBro();
-        var mBr = new MeshBro(), mBrR = new MeshBro(), mGb = new MeshBro(), mGp = new MeshBro();
+        MeshBro mW = new MeshBro(), mRed = new MeshBro(), mBan = new MeshBro(), mNor = new MeshBro();
+        MeshBro mLan = new MeshBro(), mSA = new MeshBro(), mSB = new MeshBro(), mTr = new MeshBro();
+        MeshBro mBr = new MeshBro(), mBrR = new MeshBro(), mGb = new MeshBro(), mGp = new MeshBro();
         var mGy = new MeshBro();
         // Four goods batches, indexed in step with goodsCols.
         var mG = new[] { new MeshBro(), new MeshBro(), new MeshBro(), new MeshBro() };
@@ -208,7 +208,7 @@ public static partial class SkibidiWorld
             WB(mBrR, col, x0 - pad, y2, zc - 1.25f, x0 - pad + 0.1f, y2 + 1.1f, zc + 1.25f);// L end
             WB(mBrR, col, x1 + pad - 0.1f, y2, zc - 1.25f, x1 + pad, y2 + 1.1f, zc + 1.25f);// R end
             WB(mBrR, col, x0 - pad, y2, zc - 1.25f, x0, y2 + 1.1f, zc - 1.15f);             // 上がり側横
-            WB(mBrR, col, x0, y2, zc + 1.15f, x0 + pad, y2 + 1.1f, zc + 1.25f);             // 下がり側横
+            WB(mBrR, col, x1, y2, zc + 1.15f, x1 + pad, y2 + 1.1f, zc + 1.25f);             // 下がり側横
             // Thin cyan strips under both long edges of the deck.
             mGb.Box(new Vector3(x0, y2 - 0.55f, zc - 1.3f), new Vector3(x1, y2 - 0.35f, zc - 1.2f));
             mGb.Box(new Vector3(x0, y2 - 0.55f, zc + 1.2f), new Vector3(x1, y2 - 0.35f, zc + 1.3f));

@@ -137,12 +137,12 @@ public static partial class SkibidiWorld
         var roofDec = new MeshBro(1f,1f);
         var cob2 = new MeshBro(0.25f,0.25f);
         var water = new MeshBro(1f,1f);
-        var cWall = new MeshBro(1f,1f), cLim = new MeshBro(1f,1f);
-        var cPin = new MeshBro(1f,1f), cBal = new MeshBro(1f,1f);
-        var cTr = new MeshBro(1f,1f), fPole = new MeshBro(1f,1f), fLamp = new MeshBro(1f,1f);
+        MeshBro cWall = new MeshBro(1f,1f), cLim = new MeshBro(1f,1f);
+        MeshBro cPin = new MeshBro(1f,1f), cBal = new MeshBro(1f,1f);
+        MeshBro cTr = new MeshBro(1f,1f), fPole = new MeshBro(1f,1f), fLamp = new MeshBro(1f,1f);
         var hillG = new MeshBro(1f,1f); var hillR = new MeshBro(1f,1f);
         var dTr = new MeshBro[4]{ new MeshBro(1f,1f), new MeshBro(1f,1f), new MeshBro(1f,1f), new MeshBro(1f,1f) };
-        var dLamp = new MeshBro(1f,1f), dPost = new MeshBro(1f,1f);
+        MeshBro dLamp = new MeshBro(1f,1f), dPost = new MeshBro(1f,1f);
         var chT = new ChunkyMeshBro[3]{ new ChunkyMeshBro(80f,1f/6f,0.2f), new ChunkyMeshBro(80f,1f/6f,0.2f), new ChunkyMeshBro(80f,1f/6f,0.2f) };
         var chR = new ChunkyMeshBro[2]{ new ChunkyMeshBro(80f,1f,1f), new ChunkyMeshBro(80f,1f,1f) };
         // hdStone and hdWood point at the stone and decor-post builders during the build and are
@@ -501,6 +501,7 @@ public static partial class SkibidiWorld
         var rb = root.AddComponent<RunnerBro>(); rb.Target = scene; rb.Skip = root;
         root.AddComponent<TickTockBro>();
         var zb = root.AddComponent<ZoomOutBro>(); zb.Far = 9000f; zb.NearClip = 0.6f; zb.LimitScale = 200f;
+        root.AddComponent<FreeCamBro>();
         // The map half-extents of 1300 match the farthest tree distance. The hills out to 2400 lie
         // beyond these limits.
         zb.MapHalfX = 1300f; zb.MapHalfZ = 1300f;

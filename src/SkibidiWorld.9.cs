@@ -430,6 +430,7 @@ public static partial class SkibidiWorld {
         // Camera limits: far plane 9000, near clip 0.6, and map half-extents of 900 by 700, larger
         // than the 350 by 250 playable area.
         zo.Far = 9000f; zo.NearClip = 0.6f; zo.LimitScale = 200f; zo.MapHalfX = 900f; zo.MapHalfZ = 700f;
+        root.AddComponent<FreeCamBro>();
         PlsWorkBro.Log.LogInfo("OOOHHHH Hot&Cold is cooked");
     }
 }

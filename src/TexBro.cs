@@ -81,7 +81,7 @@ public static class TexBro
         }, 2f, out def);
         return MkT(t, def, tint, 0.3f, 0f, 0.8f);
     }
-    public static UnityEngine.Material Metal(UnityEngine.Color tint, float metal)
+    public static UnityEngine.Material Metal(UnityEngine.Color tint, float metal = 0.3f)
     {
         UnityEngine.Texture2D def;
         var t = MatsGoBrr.TexN(32, 64, delegate (int x, int y)

@@ -5,7 +5,6 @@
  */
 using System.Collections.Generic;
 using UnityEngine;
-using BoundsBro;
 
 public class VroomBro : MonoBehaviour
 {

@@ -5,7 +5,7 @@
  * unwanted ones. Build seeds its random generator from the cell coordinates, so a room that is
  * dropped and rebuilt comes back the same. It fills geometry buffers, and Part turns each into a
  * child mesh. Init must run before Update does anything. SnowGeo is a separate triangle builder
- * that emits flat-shaded meshes.
+ * that emits flat-shaded meshes, and TileGeo is the rooms' builder of tiled, tinted quads.
  */
 using System;
 using System.Collections.Generic;
@@ -542,6 +542,150 @@ public sealed class SnowGeo
         // quickly.
         var m = new Mesh { indexFormat = UnityEngine.Rendering.IndexFormat.UInt32 };
         m.SetVertices(v); m.SetUVs(0, uv); m.SetTriangles(tri, 0);
+        m.RecalculateNormals(); m.RecalculateBounds();
+        return m;
+    }
+}
+
+// Quad builder for the pool rooms: every face keeps its own corners (flat shading). Flat faces get
+// planar uvs in their own plane, so the tile grid lies square on floors, walls and slopes alike;
+// cylinder sides get uvs along the arc. Every vertex carries Tint as its colour.
+public sealed class TileGeo
+{
+    /// <summary>
+    /// Vertex colour for everything this builder emits; white leaves the material's colour as is.
+    /// </summary>
+    public Color Tint = Color.white;
+
+    /// <summary>
+    /// Metres per texture repeat. The tile texture holds 4x4 tiles, so each tile is 0.5 m, and the
+    /// 48 m room is a whole number of repeats, so floors line up from room to room.
+    /// </summary>
+    const float UV_M = 2f;
+    /// <summary>
+    /// Sides of a cylinder; at the 9 m shaft radius a side is about 2.4 m wide.
+    /// </summary>
+    const int SIDES = 24;
+
+    readonly List<Vector3> v = new List<Vector3>();
+    readonly List<Vector2> uv = new List<Vector2>();
+    readonly List<int> tri = new List<int>();
+
+    /// <summary>
+    /// A horizontal rectangle at height y facing up, e.g. a floor.
+    /// </summary>
+    public void Up(float x0, float z0, float x1, float z1, float y) => Flat(x0, z0, x1, z1, y, Vector3.up);
+
+    /// <summary>
+    /// A horizontal rectangle at height y facing down, e.g. a ceiling seen from below.
+    /// </summary>
+    public void Down(float x0, float z0, float x1, float z1, float y) => Flat(x0, z0, x1, z1, y, Vector3.down);
+
+    void Flat(float x0, float z0, float x1, float z1, float y, Vector3 facing)
+    {
+        Vector3 a = new Vector3(x0, y, z0), b = new Vector3(x0, y, z1), c = new Vector3(x1, y, z1), d = new Vector3(x1, y, z0);
+        // a-b-c-d turns up for x0 < x1 and z0 < z1; reversing it flips the face, so any corner
+        // order the caller gives still faces the asked way.
+        if (Vector3.Dot(Vector3.Cross(b - a, c - a), facing) >= 0f) Quad(a, b, c, d);
+        else Quad(a, d, c, b);
+    }
+
+    /// <summary>
+    /// Two triangles a-b-c and a-c-d. The front face points along Cross(b - a, c - a), the side
+    /// Unity draws, so callers choose the facing by corner order.
+    /// </summary>
+    public void Quad(Vector3 a, Vector3 b, Vector3 c, Vector3 d)
+    {
+        Vector3 n = Vector3.Cross(b - a, c - a);
+        Vector3 s, t;
+        if (Mathf.Abs(n.normalized.y) > 0.7f)
+        {
+            // Mostly level faces take world x and z, so neighbouring floor pieces line up.
+            s = Vector3.right; t = Vector3.forward;
+        }
+        else
+        {
+            // Steeper faces take their own horizontal direction and world height, so tiles stand
+            // square on walls of any heading.
+            s = Vector3.Cross(Vector3.up, n).normalized; t = Vector3.up;
+        }
+        Add(a, b, c, d, P(a, s, t), P(b, s, t), P(c, s, t), P(d, s, t));
+    }
+
+    static Vector2 P(Vector3 p, Vector3 s, Vector3 t) => new Vector2(Vector3.Dot(p, s), Vector3.Dot(p, t)) / UV_M;
+
+    /// <summary>
+    /// An axis-aligned box from lo to hi with all six faces turned outward.
+    /// </summary>
+    public void Box(Vector3 lo, Vector3 hi)
+    {
+        // Bits 0, 1 and 2 of k pick lo or hi on x, y and z.
+        var c = new Vector3[8];
+        for (int k = 0; k < 8; k++)
+            c[k] = new Vector3((k & 1) == 0 ? lo.x : hi.x, (k & 2) == 0 ? lo.y : hi.y, (k & 4) == 0 ? lo.z : hi.z);
+        // Each row runs so that Cross(b - a, c - a) points out of the box: x-, x+, y-, y+, z-, z+.
+        int[,] face = { { 0, 4, 6, 2 }, { 1, 3, 7, 5 }, { 0, 1, 5, 4 }, { 2, 6, 7, 3 }, { 0, 2, 3, 1 }, { 4, 5, 7, 6 } };
+        for (int f = 0; f < 6; f++) Quad(c[face[f, 0]], c[face[f, 1]], c[face[f, 2]], c[face[f, 3]]);
+    }
+
+    /// <summary>
+    /// The side wall of an upright cylinder around (cx, cz) from y0 to y1. A column (inward
+    /// false) faces out and gets a lid at y1, the one end that can show from above; a shaft
+    /// (inward true) faces its axis and stays open at both ends.
+    /// </summary>
+    public void Cylinder(float cx, float cz, float r, float y0, float y1, bool inward)
+    {
+        Vector3 top = new Vector3(cx, y1, cz);
+        for (int k = 0; k < SIDES; k++)
+        {
+            float a0 = k * Mathf.PI * 2f / SIDES, a1 = (k + 1) * Mathf.PI * 2f / SIDES;
+            Vector3 e0 = new Vector3(Mathf.Cos(a0) * r, 0f, Mathf.Sin(a0) * r), e1 = new Vector3(Mathf.Cos(a1) * r, 0f, Mathf.Sin(a1) * r);
+            Vector3 p0 = new Vector3(cx, y0, cz) + e0, p1 = new Vector3(cx, y0, cz) + e1;
+            Vector3 q0 = top + e0, q1 = top + e1;
+            // Uvs run along the arc, so the tile rows wrap round the cylinder without a jump
+            // between sides.
+            Vector2 u0 = new Vector2(a0 * r, y0) / UV_M, u1 = new Vector2(a1 * r, y0) / UV_M;
+            Vector2 w0 = new Vector2(a0 * r, y1) / UV_M, w1 = new Vector2(a1 * r, y1) / UV_M;
+            // With the angle rising counter-clockwise seen from above, p0-q0-q1 faces outward.
+            if (inward) Add(p0, p1, q1, q0, u0, u1, w1, w0);
+            else Add(p0, q0, q1, p1, u0, w0, w1, u1);
+        }
+        if (inward) return;
+        // The lid: a fan of triangles round the axis, facing up, with the floor's planar uvs.
+        int o = v.Count;
+        v.Add(top); uv.Add(new Vector2(cx, cz) / UV_M);
+        for (int k = 0; k < SIDES; k++)
+        {
+            float a = k * Mathf.PI * 2f / SIDES;
+            Vector3 q = top + new Vector3(Mathf.Cos(a) * r, 0f, Mathf.Sin(a) * r);
+            v.Add(q); uv.Add(new Vector2(q.x, q.z) / UV_M);
+        }
+        // Centre, next rim point, this rim point turns up for the counter-clockwise angle.
+        for (int k = 0; k < SIDES; k++) { tri.Add(o); tri.Add(o + 1 + (k + 1) % SIDES); tri.Add(o + 1 + k); }
+    }
+
+    void Add(Vector3 a, Vector3 b, Vector3 c, Vector3 d, Vector2 ua, Vector2 ub, Vector2 uc, Vector2 ud)
+    {
+        int o = v.Count;
+        v.Add(a); v.Add(b); v.Add(c); v.Add(d);
+        uv.Add(ua); uv.Add(ub); uv.Add(uc); uv.Add(ud);
+        tri.Add(o); tri.Add(o + 1); tri.Add(o + 2);
+        tri.Add(o); tri.Add(o + 2); tri.Add(o + 3);
+    }
+
+    /// <summary>
+    /// A new mesh from everything added so far, or null when nothing was. The buffers stay, so a
+    /// second call gives a second, equal mesh (the deck uses one to draw and one to collide).
+    /// </summary>
+    public Mesh ToMesh()
+    {
+        if (v.Count == 0) return null;
+        var col = new Color[v.Count];
+        for (int i = 0; i < col.Length; i++) col[i] = Tint;
+        // 32-bit indices, as in SnowGeo, so a busy wall buffer can pass 65,535 vertices.
+        var m = new Mesh { indexFormat = UnityEngine.Rendering.IndexFormat.UInt32 };
+        m.SetVertices(v); m.SetUVs(0, uv); m.SetTriangles(tri, 0);
+        m.colors = col;
         m.RecalculateNormals(); m.RecalculateBounds();
         return m;
     }

@@ -12,8 +12,6 @@ using System.Reflection;
 using UnityEngine;
 using Landfall.TABS;
 
-namespace PlsWorkBro
-{
     // bro just uses the games own fight stuff 
     public static class DuctTapeBro
     {
@@ -130,4 +128,3 @@ namespace PlsWorkBro
             catch { return true; }
         }
     }
-}

@@ -4,8 +4,6 @@
  */
 using UnityEngine;
 
-namespace PlsWorkBro
-{
     // keeps track of a ragdoll guy and where his body parts are on average
     public sealed class GuyBro
     {
@@ -29,4 +27,3 @@ namespace PlsWorkBro
             pos = c > 0 ? sum / c : root.position;
         }
     }
-}

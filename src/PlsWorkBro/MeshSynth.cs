@@ -9,8 +9,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace PlsWorkBro
-{
     // smoothing a round lathe just made the sides all wrong
     public sealed class ProfileBro
     {
@@ -226,7 +224,7 @@ namespace PlsWorkBro
         /// Axis-aligned box from corner mn to corner mx; each flag adds or leaves out that group of
         /// faces.
         /// </summary>
-        public void Box(Vector3 mn, Vector3 mx, bool top, bool bottom, bool sides)
+        public void Box(Vector3 mn, Vector3 mx, bool top = true, bool bottom = true, bool sides = true)
         {
             if (sides)
             {
@@ -329,4 +327,3 @@ namespace PlsWorkBro
             return m;
         }
     }
-}

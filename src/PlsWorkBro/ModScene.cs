@@ -18,8 +18,6 @@ using BepInEx.Configuration;
 using HarmonyLib;
 using Landfall.TABS;
 
-namespace PlsWorkBro
-{
     public static class HideBro
     {
         /// <summary>
@@ -296,4 +294,3 @@ namespace PlsWorkBro
             }
         }
     }
-}
