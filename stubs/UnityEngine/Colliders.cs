@@ -324,11 +324,15 @@ namespace UnityEngine
             version = mesh.version;
             v = mesh.vertices;
             // Vertices cut short after the triangles were set leave some pointing nowhere; skip those.
+            // Flat triangles (two corners in one spot, as at a lathe's tip) go too, as PhysX drops
+            // them: a ray through one meets it at a rounding-error determinant and a made-up distance.
             int[] all = mesh.triangles;
             List<int> kept = new List<int>(all.Length);
             for (int i = 0; i + 2 < all.Length; i += 3)
             {
                 if (all[i] >= v.Length || all[i + 1] >= v.Length || all[i + 2] >= v.Length) continue;
+                Vector3 e1 = v[all[i + 1]] - v[all[i]], e2 = v[all[i + 2]] - v[all[i]];
+                if (Vector3.Cross(e1, e2).sqrMagnitude <= 1e-12f * e1.sqrMagnitude * e2.sqrMagnitude) continue;
                 kept.Add(all[i]); kept.Add(all[i + 1]); kept.Add(all[i + 2]);
             }
             tri = kept.ToArray();
