@@ -281,7 +281,7 @@ public static partial class SkibidiWorld
         // moat: a bridge on each axis, low walls along both banks elsewhere
         float moatR = 280f; int moatSeg = 72;
         for (int s=0; s<moatSeg; s++) {
-            float a0 = Mathf.PI*2f*s/moatSeg, a1 = Mathf.PI*2f*(s+1)/moatSeg;
+            float a0 = Mathf.PI*2f*(s-0.5f)/moatSeg, a1 = Mathf.PI*2f*(s+0.5f)/moatSeg;
             Vector2 p0 = new Vector2(moatR*Mathf.Cos(a0), moatR*Mathf.Sin(a0));
             Vector2 p1 = new Vector2(moatR*Mathf.Cos(a1), moatR*Mathf.Sin(a1));
             Vector2 mid = (p0+p1)*0.5f, tang = p1-p0; float len = tang.magnitude; tang.Normalize();

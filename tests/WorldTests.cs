@@ -48,6 +48,11 @@ public class WorldTests
         // The moat's water rings radius 280; houses, trees and hills are drawn.
         Bounds water = Named("WWater").Single().GetComponent<MeshFilter>().sharedMesh.bounds;
         Assert.InRange(water.extents.x, 280f, 290f);
+        // A bridge crosses it on each axis, with no bank wall across the road.
+        float gy = PlayBro.GroundAt(0f, 250f);
+        foreach (Vector2 p in new[] { new Vector2(280f, 0f), new Vector2(0f, 280f), new Vector2(-280f, 0f), new Vector2(0f, -280f) })
+            Assert.InRange(PlayBro.GroundAt(p.x, p.y) - gy, 0.2f, 0.3f);
+        Assert.InRange(PlayBro.GroundAt(275.6f, 0f) - gy, -0.1f, 0.3f);
         Assert.True(Named("WPlaster").Count > 50);
         Assert.True(Named("WRoofH").Count > 50);
         Assert.True(Named("WTreeTrunks").Count > 50);
