@@ -87,7 +87,7 @@ public static partial class SkibidiWorld
 
     public static void Stop()
     {
-        if (root != null) UnityEngine.Object.Destroy(root);
+        if (root != null) UnityEngine.Object.DestroyImmediate(root);
         root = null;
         // Destroying root does not free meshes created in code, so each generated mesh is
         // destroyed explicitly here.
