@@ -11,8 +11,7 @@ public class NoGravBro : MonoBehaviour
     const float FLOATY = 0.25f;
 
     /// <summary>
-    /// Shared by all instances: a restart builds the new map before the old root is destroyed,
-    /// so two may live at once. Only the first saves the gravity and only the last restores it.
+    /// Shared by all instances: only the first saves the gravity and only the last restores it.
     /// </summary>
     static int live;
     static Vector3 normal;
