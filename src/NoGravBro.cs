@@ -10,23 +10,17 @@ public class NoGravBro : MonoBehaviour
 {
     const float FLOATY = 0.25f;
 
-    /// <summary>
-    /// Shared by all instances: only the first saves the gravity and only the last restores it.
-    /// </summary>
-    static int live;
-    static Vector3 normal;
+    /// <summary>The gravity found on Awake, put back on destroy.</summary>
+    Vector3 normal;
 
     void Awake()
     {
-        if (live++ == 0)
-        {
-            normal = Physics.gravity;
-            Physics.gravity = normal * FLOATY;
-        }
+        normal = Physics.gravity;
+        Physics.gravity = normal * FLOATY;
     }
 
     void OnDestroy()
     {
-        if (--live == 0) Physics.gravity = normal;
+        Physics.gravity = normal;
     }
 }
