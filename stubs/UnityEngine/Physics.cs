@@ -2,8 +2,9 @@
  * collider shapes), RaycastHit, Rigidbody (velocity, forces, MovePosition), Collision and the
  * fixed step. The step moves kinematic bodies to their targets, integrates the others, keeps them
  * from sinking below the collider under them (with friction while they stand on it, and carried
- * up by rising kinematic floors), then sends OnCollisionEnter/Stay for overlapping boxes. A
- * uniform XZ grid of collider bounds, updated only for colliders that moved, is the broad phase. */
+ * along by the kinematic floors they stand on), then sends OnCollisionEnter/Stay for overlapping
+ * boxes. A uniform XZ grid of collider bounds, updated only for colliders that moved, is the broad
+ * phase. */
 using System;
 using System.Collections.Generic;
 
@@ -51,6 +52,8 @@ namespace UnityEngine
         Vector3 v, pendingDv, target;
         bool hasTarget, placed;
         internal Vector3 lastPos;
+        // The kinematic body this one stood on after its last step; it rides along with it.
+        internal Rigidbody floor;
         readonly List<Collider> own = new List<Collider>();
         int ownSeen = -1;
 
@@ -129,6 +132,8 @@ namespace UnityEngine
             if (useGravity) v += Physics.gravity * dt;
             Vector3 before = transform.position;
             Vector3 after = hasTarget ? target : before + v * dt;
+            // A lift, train or car carries what stands on it by its own move this step.
+            if (!hasTarget && floor != null && !floor.destroyed && floor.isKinematic) after += floor.velocity * dt;
             hasTarget = false;
             transform.position = after;
             Physics.Support(this, after.y - before.y, dt, ref v);
@@ -310,6 +315,8 @@ namespace UnityEngine
                 Vector3 o = new Vector3(x, startY, z);
                 if (CastDown(o, reach, rb, out float t, out Collider c) && o.y - t > best) { best = o.y - t; ground = c; }
             }
+            Rigidbody under = ground != null ? ground.attachedRigidbody : null;
+            rb.floor = under != null && under.isKinematic ? under : null;
             if (ground == null) return;
             if (best > bottom)
             {
