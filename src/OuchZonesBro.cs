@@ -5,10 +5,9 @@
  * they stay. A hot circle's w is its burn strength, 10·w damage per second; circles with w of 0 or
  * below (the volcanoes' −1) burn nothing and only keep the builders' scenery clear. Units
  * wading in the cold zones (springs and the water path) are not hurt but slowed each physics step
- * by a drag on their horizontal velocity, like icy water. Units are found the way IceSlideBro
- * finds them, and the per-unit map clears outside battle.
+ * by a drag on their horizontal velocity, like icy water. Units are found through
+ * YallComeHere.Scan, and the per-unit map clears outside battle.
  */
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -49,17 +48,10 @@ public class OuchZonesBro : MonoBehaviour
     /// </summary>
     const float CHILL = 3f;
 
-    sealed class S
-    {
-        public GuyBro u;
-        public Component hp;
-        public bool alive = true;
-    }
     /// <summary>
-    /// Keyed by unit root; destroyed roots are dropped on the next scan.
+    /// Keyed by unit root and kept by YallComeHere.Scan; units that are gone leave it on the next scan.
     /// </summary>
-    readonly Dictionary<Transform, S> map = new Dictionary<Transform, S>();
-    readonly List<Transform> dead = new List<Transform>();
+    readonly Dictionary<Transform, YallComeHere.GuyHp> map = new Dictionary<Transform, YallComeHere.GuyHp>();
     float t;
 
     void Update()
@@ -69,11 +61,11 @@ public class OuchZonesBro : MonoBehaviour
         t += Time.deltaTime;
         if (t < TICK) return;
         t -= TICK;
-        Scan();
+        YallComeHere.Scan(map);
 
-        foreach (KeyValuePair<Transform, S> kv in map)
+        foreach (KeyValuePair<Transform, YallComeHere.GuyHp> kv in map)
         {
-            S s = kv.Value;
+            YallComeHere.GuyHp s = kv.Value;
             if (!s.alive || s.hp == null) continue;
             s.u.Refresh();
             float w = Burn(s.u.pos);
@@ -85,9 +77,9 @@ public class OuchZonesBro : MonoBehaviour
     void FixedUpdate()
     {
         if (map.Count == 0) return;
-        foreach (KeyValuePair<Transform, S> kv in map)
+        foreach (KeyValuePair<Transform, YallComeHere.GuyHp> kv in map)
         {
-            S s = kv.Value;
+            YallComeHere.GuyHp s = kv.Value;
             if (kv.Key == null || s.u.rbs == null) continue;
             s.u.Refresh();
             if (!InCold(s.u.pos)) continue;
@@ -99,37 +91,6 @@ public class OuchZonesBro : MonoBehaviour
                 rb.AddForce(new Vector3(-v.x, 0f, -v.z) * CHILL, ForceMode.Acceleration);
             }
         }
-    }
-
-    /// <summary>
-    /// Finds every unit by its health component, keeps one entry per root and reads whether it
-    /// still lives.
-    /// </summary>
-    void Scan()
-    {
-        DuctTapeBro.Init();
-        if (DuctTapeBro.HealthType == null) return;
-        foreach (UnityEngine.Object o in FindObjectsOfType(DuctTapeBro.HealthType))
-        {
-            Component hp = o as Component;
-            if (hp == null) continue;
-            Transform root = DuctTapeBro.UnitRoot(hp);
-            if (root == null) continue;
-            S s;
-            if (!map.TryGetValue(root, out s))
-            {
-                s = new S();
-                s.u = new GuyBro(root);
-                map[root] = s;
-            }
-            s.hp = hp;
-            object hv = YallComeHere.Get(hp, YallComeHere.HpNames);
-            // A missing or odd health value leaves alive as it was.
-            if (hv != null) { try { s.alive = Convert.ToSingle(hv) > 0f; } catch { } }
-        }
-        dead.Clear();
-        foreach (Transform k in map.Keys) if (k == null) dead.Add(k);
-        foreach (Transform k in dead) map.Remove(k);
     }
 
     /// <summary>

@@ -7,7 +7,8 @@
  * Distances are measured in 3D; the pull is horizontal only, so gravity and the ground keep
  * units on their feet. A unit whose health can't be read counts as living. Outside battle the
  * map is cleared, so the units of the next battle are found afresh.
- * Get and HpNames are shared: IceSlideBro reads unit health through them too.
+ * Get and HpNames are shared: IceSlideBro reads unit health through them too, and OuchZonesBro
+ * finds its units through Scan.
  */
 using System;
 using System.Collections.Generic;
@@ -36,15 +37,17 @@ public class YallComeHere : MonoBehaviour
     /// </summary>
     const float TOP_SPEED = 6f;
 
-    sealed class S
+    /// <summary>One unit found by Scan: its body parts, its health component and whether it lives.</summary>
+    public sealed class GuyHp
     {
         public GuyBro u;
+        public Component hp;
         public bool alive = true;
-        /// <summary>Nearest other living unit when it lies beyond Engage, else null.</summary>
-        public S target;
     }
 
-    readonly Dictionary<Transform, S> map = new Dictionary<Transform, S>();
+    readonly Dictionary<Transform, GuyHp> map = new Dictionary<Transform, GuyHp>();
+    /// <summary>Each unit to pull, keyed by root, with the nearest other living unit when it lies beyond Engage.</summary>
+    readonly Dictionary<Transform, GuyHp> target = new Dictionary<Transform, GuyHp>();
     float t;
 
     void Update()
@@ -53,12 +56,19 @@ public class YallComeHere : MonoBehaviour
         // The scene-wide scan and the O(n²) nearest search run only every 0.5 s.
         if (t < 0.5f) return;
         t = 0f;
-        if (!SkibidiWorld.Battle) { map.Clear(); return; }
-        Scan();
+        if (!SkibidiWorld.Battle) { map.Clear(); target.Clear(); return; }
+        Scan(map);
         PickTargets();
     }
 
-    void Scan()
+    /// <summary>
+    /// Brings map up to date with the game's units, found from their health components the way
+    /// IceSlideBro and UnitsBro find them: one entry per unit root, made on first sight, with its
+    /// health component and liveness read through Get. A unit with several health components is
+    /// alive if any of them says so, and one whose health can't be read counts as living. Units
+    /// whose health components are gone (destroyed roots included) leave the map.
+    /// </summary>
+    public static void Scan(Dictionary<Transform, GuyHp> map)
     {
         DuctTapeBro.Init();
         if (DuctTapeBro.HealthType == null) return;
@@ -69,21 +79,15 @@ public class YallComeHere : MonoBehaviour
             if (hp == null) continue;
             Transform root = DuctTapeBro.UnitRoot(hp);
             if (root == null) continue;
-            S s;
-            if (!map.TryGetValue(root, out s))
-            {
-                s = new S();
-                s.u = new GuyBro(root);
-                map[root] = s;
-            }
-            // A unit with several health components is alive if any of them says so.
+            GuyHp g;
+            if (!map.TryGetValue(root, out g)) map[root] = g = new GuyHp { u = new GuyBro(root) };
             bool first = seen.Add(root);
             bool alive = true;
             object hv = Get(hp, HpNames);
             if (hv != null) { try { alive = Convert.ToSingle(hv) > 0f; } catch { } }
-            s.alive = first ? alive : s.alive || alive;
+            if (first || alive) g.hp = hp;
+            g.alive = first ? alive : g.alive || alive;
         }
-        // Units whose health components are gone (destroyed roots included) leave the map.
         List<Transform> gone = null;
         foreach (var kv in map)
             if (kv.Key == null || !seen.Contains(kv.Key)) { if (gone == null) gone = new List<Transform>(); gone.Add(kv.Key); }
@@ -92,39 +96,39 @@ public class YallComeHere : MonoBehaviour
 
     void PickTargets()
     {
-        var live = new List<S>();
-        foreach (S s in map.Values)
+        target.Clear();
+        var live = new List<KeyValuePair<Transform, GuyHp>>();
+        foreach (var kv in map)
         {
-            s.target = null;
-            if (!s.alive) continue;
-            s.u.Refresh();
-            live.Add(s);
+            if (!kv.Value.alive) continue;
+            kv.Value.u.Refresh();
+            live.Add(kv);
         }
         for (int i = 0; i < live.Count; i++)
         {
-            S best = null;
+            GuyHp best = null;
             float bd = float.MaxValue;
             for (int j = 0; j < live.Count; j++)
             {
                 if (j == i) continue;
-                float d = (live[j].u.pos - live[i].u.pos).sqrMagnitude;
-                if (d < bd) { bd = d; best = live[j]; }
+                float d = (live[j].Value.u.pos - live[i].Value.u.pos).sqrMagnitude;
+                if (d < bd) { bd = d; best = live[j].Value; }
             }
             // Only a unit whose nearest neighbour is out of reach is pulled, and toward that one.
-            if (best != null && bd > Engage * Engage) live[i].target = best;
+            if (best != null && bd > Engage * Engage) target[live[i].Key] = best;
         }
     }
 
     void FixedUpdate()
     {
         if (!SkibidiWorld.Battle) return;
-        foreach (var kv in map)
+        foreach (var kv in target)
         {
-            S s = kv.Value;
-            if (s.target == null || kv.Key == null || s.target.u.root == null) continue;
+            GuyHp s, to = kv.Value;
+            if (kv.Key == null || to.u.root == null || !map.TryGetValue(kv.Key, out s)) continue;
             s.u.Refresh();
-            s.target.u.Refresh();
-            Vector3 d = s.target.u.pos - s.u.pos;
+            to.u.Refresh();
+            Vector3 d = to.u.pos - s.u.pos;
             // Stops as soon as the target comes within reach, without waiting for the next scan.
             if (d.sqrMagnitude <= Engage * Engage) continue;
             d.y = 0f;

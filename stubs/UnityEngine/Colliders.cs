@@ -445,7 +445,7 @@ namespace UnityEngine
             return hit;
         }
 
-        static bool Overlaps(Vector3 o, Vector3 d, Vector3 min, Vector3 max, float maxT)
+        internal static bool Overlaps(Vector3 o, Vector3 d, Vector3 min, Vector3 max, float maxT)
         {
             float t0 = 0f, t1 = maxT;
             for (int i = 0; i < 3; i++)

@@ -244,28 +244,8 @@ namespace UnityEngine
         {
             Sync();
             List<Collider> list = grid.AlongRay(o, d, maxT);
-            list.RemoveAll(c => !BoxHit(c.gridBounds, o, d, maxT));
+            list.RemoveAll(c => !MeshBvh.Overlaps(o, d, c.gridBounds.min, c.gridBounds.max, maxT));
             return list;
-        }
-
-        static bool BoxHit(Bounds b, Vector3 o, Vector3 d, float maxT)
-        {
-            float t0 = 0f, t1 = maxT;
-            Vector3 min = b.min, max = b.max;
-            for (int i = 0; i < 3; i++)
-            {
-                if (Mathf.Abs(d[i]) < 1e-12f)
-                {
-                    if (o[i] < min[i] || o[i] > max[i]) return false;
-                    continue;
-                }
-                float ta = (min[i] - o[i]) / d[i], tb = (max[i] - o[i]) / d[i];
-                if (ta > tb) { float x = ta; ta = tb; tb = x; }
-                if (ta > t0) t0 = ta;
-                if (tb < t1) t1 = tb;
-                if (t0 > t1) return false;
-            }
-            return true;
         }
 
         // ---- the fixed step ----
