@@ -65,10 +65,14 @@ public static class PlayBro
         Host.Frame();
     }
 
-    /// <summary>Height of the highest collider under (x, z), or 0 when there is none.</summary>
+    /// <summary>
+    /// Height of the highest collider under (x, z), units left out as the placement cursor leaves
+    /// them out, or 0 when there is none.
+    /// </summary>
     public static float GroundAt(float x, float z)
     {
-        RaycastHit[] hits = Physics.RaycastAll(new Vector3(x, 3000f, z), Vector3.down, 6000f, -1, QueryTriggerInteraction.Ignore);
+        RaycastHit[] hits = Physics.RaycastAll(new Vector3(x, 3000f, z), Vector3.down, 6000f, -1, QueryTriggerInteraction.Ignore)
+            .Where(h => h.collider.GetComponentInParent<Unit>() == null).ToArray();
         return hits.Length == 0 ? 0f : hits.Max(h => h.point.y);
     }
 
@@ -206,7 +210,7 @@ public static class PlayBro
 
         Console.WriteLine("== loading " + mapName);
         Scene scene = Load(mapName);
-        List<Unit> placed = PlaceArmies(units, 0f, 0f, 20f);
+        List<Unit> placed = PlaceArmies(units, 0f, 0f, 70f);
         var start = placed.Select(u => UnitPos(u)).ToList();
         Console.WriteLine("== placed " + placed.Count + " units; battle starts; " + frames + " frames");
         Battle(true);

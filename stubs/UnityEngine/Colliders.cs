@@ -81,9 +81,11 @@ namespace UnityEngine
 
         internal static bool SphereHit(Vector3 o, Vector3 d, Vector3 c, float r, out float t)
         {
+            // Solved from the ray's closest approach, not from |o - c|² - r², which loses the
+            // radius to float rounding when the ray starts kilometres away.
             Vector3 oc = o - c;
-            float b = Vector3.Dot(oc, d), k = Vector3.Dot(oc, oc) - r * r;
-            float disc = b * b - k;
+            float b = Vector3.Dot(oc, d);
+            float disc = r * r - (oc - d * b).sqrMagnitude;
             t = 0f;
             if (disc < 0f) return false;
             t = -b - Mathf.Sqrt(disc);
@@ -218,6 +220,10 @@ namespace UnityEngine
             World(out Vector3 a, out Vector3 b, out float wr);
             t = 0f;
             normal = Vector3.zero;
+            // The ray starts again just short of the capsule's bounding sphere, so the quadratics
+            // below work on small numbers even when the ray comes from far away.
+            float t0 = Mathf.Max(0f, Vector3.Dot((a + b) * 0.5f - o, d) - (b - a).magnitude * 0.5f - wr - 1f);
+            o += d * t0;
             Vector3 ba = b - a, oa = o - a;
             float baba = Vector3.Dot(ba, ba);
             // From inside: no hit.
@@ -241,9 +247,9 @@ namespace UnityEngine
                     if (tc >= 0f && y > 0f && y < baba && tc < best) best = tc;
                 }
             }
-            if (best > maxT) return false;
-            t = best;
-            Vector3 p = o + d * t;
+            if (best + t0 > maxT) return false;
+            t = best + t0;
+            Vector3 p = o + d * best;
             float k = baba > 0f ? Mathf.Clamp01(Vector3.Dot(p - a, ba) / baba) : 0f;
             normal = (p - (a + ba * k)).normalized;
             return true;
