@@ -24,7 +24,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => keys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => keys.Contains(key) && !lastKeys.Contains(key);
-        public static bool GetMouseButton(int button) => buttons.Contains(button);
         public static Vector3 mousePosition => mouse;
         public static Vector2 mouseScrollDelta => scroll;
 

@@ -81,8 +81,6 @@ namespace UnityEngine
             }
         }
 
-        public int[] GetTriangles(int submesh) => (int[])subs[submesh].Clone();
-
         public void SetVertices(List<Vector3> inVertices) { verts = inVertices.ToArray(); Changed(); }
         public void SetNormals(List<Vector3> inNormals) { norms = inNormals.ToArray(); }
 
@@ -352,13 +350,11 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => props[name] = value;
         public Color GetColor(string name) => Read(name) is Color c ? c : default(Color);
         public void SetFloat(string name, float value) => props[name] = value;
-        public float GetFloat(string name) => Read(name) is float f ? f : 0f;
         public void SetInt(string name, int value) => props[name] = (float)value;
         public void SetTexture(string name, Texture value) => props[name] = value;
         public Texture GetTexture(string name) => Read(name) as Texture;
 
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 
         object Read(string name)
         {

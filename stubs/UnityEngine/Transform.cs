@@ -20,7 +20,6 @@ namespace UnityEngine
         Quaternion wrot;
 
         public Transform parent => par;
-        public int childCount => kids.Count;
         public Transform GetChild(int index) => kids[index];
 
         public Vector3 localPosition { get => lpos; set { lpos = value; MarkDirty(); } }
