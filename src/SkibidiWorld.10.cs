@@ -141,10 +141,10 @@ public static partial class SkibidiWorld
         var perim = new GameObject("EGPerim"); perim.transform.SetParent(root.transform, false);
         // The walls stand at ±276, just outside the 270 edge of the ground plane. Each is 560
         // long, so the four overlap at the corners.
-        AddBox(perim, new Vector3(-276f, 30f, 0f), new Vector3(2f, 70f, 560f));
-        AddBox(perim, new Vector3(276f, 30f, 0f), new Vector3(2f, 70f, 560f));
-        AddBox(perim, new Vector3(0f, 30f, -276f), new Vector3(560f, 70f, 2f));
-        AddBox(perim, new Vector3(0f, 30f, 276f), new Vector3(560f, 70f, 2f));
+        AddBox(perim, new Vector3(-276f, gy + 30f, 0f), new Vector3(2f, 70f, 560f));
+        AddBox(perim, new Vector3(276f, gy + 30f, 0f), new Vector3(2f, 70f, 560f));
+        AddBox(perim, new Vector3(0f, gy + 30f, -276f), new Vector3(560f, 70f, 2f));
+        AddBox(perim, new Vector3(0f, gy + 30f, 276f), new Vector3(560f, 70f, 2f));
 
         // ---------- craters ----------
         for (int i = 0; i < 34; i++)

@@ -73,9 +73,9 @@ public static partial class SkibidiWorld
         float rot = Mathf.Atan2(right.x, right.y) * Mathf.Rad2Deg;
         Quaternion q = Quaternion.Euler(0f, rot, 0f);
         deck.OBox(c + new Vector3(0f, 0.25f, 0f), rot, new Vector3(wid, 0.36f, len), true, true, true);
-        // There is one post interval per 3 units. For example, len 9 gives 3 intervals and posts
-        // at -4.5, -1.5, 1.5 and 4.5 on each side.
-        int rungs = (int)(len / 3f);
+        // There is one post interval per 3 units, and at least one. For example, len 9 gives 3
+        // intervals and posts at -4.5, -1.5, 1.5 and 4.5 on each side.
+        int rungs = Mathf.Max(1, (int)(len / 3f));
         for (int i = 0; i <= rungs; i++)
         {
             float a0 = -len * 0.5f + i * (len / rungs);

@@ -75,7 +75,7 @@ public static class TexBro
             float shade = 1f - UnityEngine.Mathf.Abs(u - 4f) / 4f * 0.18f;   // rounded face, bright center
             // The hash key mixes column and row, so every tile gets its own base value between
             // roughly 0.8 and 1.0 before joints and shading apply.
-            float g = (0.8f + MatsGoBrr.Hash(x / 8 + row * 5, row) * 0.2f) * joint * shade;
+            float g = (0.8f + MatsGoBrr.Hash((x + (row % 2) * 4) / 8 + row * 5, row) * 0.2f) * joint * shade;
             if (u == 0) g *= 0.7f;                             // vertical joint, shadowed side
             return new UnityEngine.Color(g, g, g, 1f);
         }, 2f, out def);

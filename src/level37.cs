@@ -186,8 +186,9 @@ public class Level37Bro : MonoBehaviour
     /// </summary>
     void Part(Chunk c, string name, TileGeo g, Material mat, bool shadows)
     {
+        if (mat == null) return;
         var mesh = g.ToMesh();
-        if (mesh == null || mat == null) return;
+        if (mesh == null) return;
         c.meshes.Add(mesh);
         var kid = new GameObject(name);
         kid.transform.SetParent(c.go.transform, false);
@@ -386,7 +387,7 @@ public class Level37Bro : MonoBehaviour
         wall.Cylinder(24f, 24f, 9f, CEIL, CEIL + 6f, true);  // the stairwell shaft above the ceiling
         // The capsule is attached to the room root, not to a child object.
         var cc = c.go.AddComponent<CapsuleCollider>();
-        cc.center = new Vector3(24f, 7f, 24f);
+        cc.center = new Vector3(24f, (CEIL + 6f) * 0.5f, 24f);
         cc.radius = 3f;
         cc.height = CEIL + 6f;
 

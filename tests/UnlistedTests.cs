@@ -92,6 +92,12 @@ public class UnlistedTests
         TestBro.Frames(120);
         Assert.All(units, u => { Assert.InRange(PlayBro.UnitPos(u).y, -0.1f, 0.3f); Assert.Equal(100f, TestBro.Health(u)); });
         Assert.Empty(Host.Errors);
+        // On a scene whose ground stands 100 m up, the edge walls stand on that ground too.
+        s = Plains();
+        s.GetRootGameObjects().Single(r => r.name == "Ground").transform.position += Vector3.up * 100f;
+        SkibidiWorld.CookEndGame(s);
+        TestBro.Frames(1);
+        Assert.Equal(165f, PlayBro.GroundAt(-276f, 0f), 3);
     }
 
     [Fact]

@@ -108,6 +108,10 @@ public class WorldTests
             Assert.Equal(new Vector3(cx * 70f + 35f, 0f, cz * 70f + 35f), cull.C);
         }
         Assert.Equal(5, Named("CandyDrop").Select(d => d.name.Split('_')[0]).Distinct().Count());
+        // A bridge shorter than one 3 m post interval still gets a post at each end.
+        MeshBro deck = new MeshBro(), red = new MeshBro(), white = new MeshBro();
+        TestBro.Call(typeof(SkibidiWorld), "CandyBridge", deck, red, white, Vector3.zero, new Vector2(1f, 0f), 2f, 6f);
+        Assert.All(red.ToMesh("r").vertices.Concat(white.ToMesh("w").vertices), v => Assert.InRange(v.z, -1.2f, 1.2f));
     }
 
     [Fact]
