@@ -173,8 +173,7 @@ public static partial class SkibidiWorld
         // Position is set in world space and no rotation is applied, so the collider stays
         // axis-aligned.
         go.transform.position = center;
-        BoxCollider bc = go.AddComponent<BoxCollider>();
-        bc.size = size;
+        go.AddComponent<BoxCollider>().size = size;
     }
 
     static int PickGroup(System.Random rng)
@@ -205,7 +204,7 @@ public static partial class SkibidiWorld
     {
         Quaternion q = Quaternion.Euler(0f, yaw, 0f);
         bool odd = Mathf.Abs(Mathf.Abs(yaw) - 90f) < 1f;
-        const float vt = 1f;
+        const float vt = WALL_T;
         float hx = W * 0.5f, hz = D * 0.5f;
         const float doorGap = 4f;
         float dcx = DOOR_CX;
@@ -220,12 +219,12 @@ public static partial class SkibidiWorld
         ShellBox(mb, c, q, yaw, odd, y0, dcx + doorGap, hx - vt, 0f, Hb, -hz, -hz + vt);
         ShellBox(mb, c, q, yaw, odd, y0, dcx - doorGap, dcx + doorGap, DOOR_H, Hb, -hz, -hz + vt);
         float rw = 10.4f;
-        // The awning is DOOR_H deep and centered 1.6 in front of the front face, so it spans from
+        // The awning is 3.2 deep and centered 1.6 in front of the front face, so it spans from
         // −hz−3.2 to −hz, flush with the wall. Its center sits at y0 + 3.75.
         Vector3 rc = c + q * new Vector3(dcx, 0f, -hz - 1.6f);
         rc.y = y0 + DOOR_H + 0.55f;
-        dk.OBox(rc, yaw, new Vector3(rw, 0.28f, DOOR_H), true, true, true);
-        AddCollider(rc, odd ? new Vector3(DOOR_H, 0.28f, rw) : new Vector3(rw, 0.28f, DOOR_H));
+        dk.OBox(rc, yaw, new Vector3(rw, 0.28f, 3.2f), true, true, true);
+        AddCollider(rc, odd ? new Vector3(3.2f, 0.28f, rw) : new Vector3(rw, 0.28f, 3.2f));
         for (int s = -1; s <= 1; s += 2)
         {
             // The posts stand ±4.9 from the door center, 0.3 inside the awning's outer edge. They
