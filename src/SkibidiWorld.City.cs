@@ -1,10 +1,10 @@
 /*
  * Builds the whole town in one pass when a scene loads. It reads the game's ground height and
  * layer, lays out an N by N grid of lots separated by roads of random width, and then walks every
- * lot to add a sidewalk, a park or lawn, a stall lot, or one to three buildings with their
+ * lot to add a sidewalk, a park or lawn, a station lot, or one to three buildings with their
  * decorations. Nothing is spawned per piece. Each kind of surface is appended to a shared MeshBro
  * batch, and only near the end does each batch become one object with one material. Buildings and
- * stall rectangles fill the shared koRects and koCircles before KoHit filters the tree spots, so
+ * stair openings fill the shared koRects and koCircles before KoHit filters the tree spots, so
  * that order must hold. Mode 1 switches sizes, textures, extras and sky to the night variant.
  */
 using UnityEngine;
@@ -167,7 +167,7 @@ public static partial class SkibidiWorld
 
         // per-tint walls, so one mesh + one material per tint covers the entire city
         MeshBro[] shellBro = new MeshBro[4];
-        for (int t = 0; t < 4; t++) shellBro[t] = new MeshBro(1.0f / 6f, 1f / 3.6f);
+        for (int t = 0; t < 4; t++) shellBro[t] = new MeshBro(1.0f / 6f, 1f / FLOOR_H);
         MeshBro roofBro = new MeshBro(1f, 1f);    // blue roofing
         MeshBro roofBro2 = new MeshBro(1f, 1f);   // grey roofing instead
         MeshBro roofStuffBro = new MeshBro(1f, 1f); // tanks, masts, rails, sign frames
@@ -196,30 +196,30 @@ public static partial class SkibidiWorld
         // Three cloth materials are created. Each Tokyo building picks one index and wraps its
         // whole awning in that colour.
         for (int q = 0; q < 3; q++) { Awning[q] = new MeshBro(1f, 1f); Awmat[q] = TexBro.Cloth(new Color[] { new Color(0.8f, 0.14f, 0.14f), new Color(0.14f, 0.32f, 0.6f), new Color(0.12f, 0.48f, 0.32f) }[q]); }
-        // the stall lots in Tokyo: one row of blocks, a few columns of it
-        int CAFE_CELL = 2;
+        // the station lots in Tokyo: one row of blocks, a few columns of it
+        int railRow = 2;
         // The columns are spread across the grid. For N = 9 they are 1, 3, 6 and 7. For small N,
-        // entries can repeat, which yields fewer stall lots than entries.
-        int[] KO_EXTRA = new int[] { 1, N / 3, (2 * N) / 3, N - 2 };
-        List<Vector3> koPads = new List<Vector3>();
-        List<Vector4> koAeroRects = new List<Vector4>();
-        List<Vector4> koBridgeRects = new List<Vector4>();
+        // entries can repeat, which yields fewer station lots than entries.
+        int[] stationCols = new int[] { 1, N / 3, (2 * N) / 3, N - 2 };
+        List<Vector3> stations = new List<Vector3>();
+        List<Vector4> stairHoles = new List<Vector4>();
+        List<Vector4> shopCands = new List<Vector4>();
         if (Mode == 1)
         {
-            for (int s = 0; s < KO_EXTRA.Length; s++)
+            for (int s = 0; s < stationCols.Length; s++)
             {
                 // The rectangle is 5.8 wide around the column centre plus STX_O. In z it runs from
                 // 16 to 34 units past the row's middle, on the +z side for even s and the -z side
                 // for odd s.
-                float ecx = (px0[KO_EXTRA[s]] + px1[KO_EXTRA[s]]) * 0.5f;
-                float zc = (pz0[CAFE_CELL] + pz1[CAFE_CELL]) * 0.5f;
+                float ecx = (px0[stationCols[s]] + px1[stationCols[s]]) * 0.5f;
+                float zc = (pz0[railRow] + pz1[railRow]) * 0.5f;
                 int side = (s % 2 == 0) ? 1 : -1;
                 float near = zc + side * 16f, far = zc + side * 34f;
                 float z0 = Mathf.Min(near, far), z1 = Mathf.Max(near, far);
                 float x0 = ecx + STX_O - 2.9f, x1 = ecx + STX_O + 2.9f;
-                // Each entry is stored as (x0, z0, x1, z1). The ground and the stall-lot sidewalks
-                // are cut around it, and later it is added to koRects with a 2.5 margin.
-                koAeroRects.Add(new Vector4(x0, z0, x1, z1));
+                // Each entry is stored as (x0, z0, x1, z1). The ground and the station-lot
+                // sidewalks are cut around it, and later it is added to koRects with a 2.5 margin.
+                stairHoles.Add(new Vector4(x0, z0, x1, z1));
             }
         }
         // -------------- GROUND + ROADS ----------------
@@ -230,9 +230,9 @@ public static partial class SkibidiWorld
         // The collider boxes are 2 tall and centred at local y = 0, so their tops sit at gameY -
         // 0.86 + 1 = gameY + 0.14, level with the sidewalk top.
         cityGround.transform.position = new Vector3(0f, gameY - 0.86f, 0f);
-        // CutRect hands back the pieces of the big rectangle that avoid the stall rectangles. Each
+        // CutRect hands back the pieces of the big rectangle that avoid the stair openings. Each
         // piece gets a render plane just below gameY and a matching box collider.
-        CutRect(startX - OUTER, startZ - OUTER, startX + tw + OUTER, startZ + td + OUTER, koAeroRects, 0, (gx0, gz0, gx1, gz1) =>
+        CutRect(startX - OUTER, startZ - OUTER, startX + tw + OUTER, startZ + td + OUTER, stairHoles, 0, (gx0, gz0, gx1, gz1) =>
         {
             ground.Plane(gameY - 0.01f, gx0, gz0, gx1, gz1, true);
             AddBox(cityGround, new Vector3((gx0 + gx1) * 0.5f, 0f, (gz0 + gz1) * 0.5f), new Vector3(gx1 - gx0, 2f, gz1 - gz0));
@@ -283,12 +283,12 @@ public static partial class SkibidiWorld
 
         // -------------- BUILDINGS ----------------------------------
         int idx = 0;
-        // In Mode 0, roofed makes sure that only the first building on lot (2, 2) becomes the
+        // In Mode 0, towerBuilt makes sure that only the first building on lot (2, 2) becomes the
         // 640-tall tower.
-        bool roofed = false;
-        // Both lists collect candidate spots. Trees come only from parks, while parasols come from
-        // lawns, stall lots and lot edges. All are merged into one tree list later.
-        List<Vector3> parasols = new List<Vector3>();
+        bool towerBuilt = false;
+        // Both lists collect candidate spots. Trees come only from parks, while extra tree spots
+        // come from lawns, station lots and lot edges. All are merged into one tree list later.
+        List<Vector3> extraTrees = new List<Vector3>();
         List<Vector3> trees = new List<Vector3>();
 
         // The bi-outer, bj-inner order fixes both the rng sequence and the idx numbering that
@@ -298,29 +298,29 @@ public static partial class SkibidiWorld
         {
             float x0 = px0[bi], x1 = px1[bi], z0 = pz0[bj], z1 = pz1[bj];
 
-            // the sidewalk over the whole lot, cut around the stall decks on the stall lots
-            if (Mode == 1 && bj == CAFE_CELL && System.Array.IndexOf(KO_EXTRA, bi) >= 0)
-                CutRect(x0, z0, x1, z1, koAeroRects, 0, (wx0, wz0, wx1, wz1) => walk.Box(new Vector3(wx0, gameY, wz0), new Vector3(wx1, gameY + 0.14f, wz1), true, false, true));
+            // the sidewalk over the whole lot, cut around the stair openings on the station lots
+            if (Mode == 1 && bj == railRow && System.Array.IndexOf(stationCols, bi) >= 0)
+                CutRect(x0, z0, x1, z1, stairHoles, 0, (wx0, wz0, wx1, wz1) => walk.Box(new Vector3(wx0, gameY, wz0), new Vector3(wx1, gameY + 0.14f, wz1), true, false, true));
             else walk.Box(new Vector3(x0, gameY, z0), new Vector3(x1, gameY + 0.14f, z1), true, false, true);
 
             // the middle blocks are a park; Tokyo gets a few random lawns instead
             bool isPark = bi >= 3 && bi <= 6 && bj >= 3 && bj <= 6;
-            bool isLawn = false, isKoto = false, isKotoCafe = false;
-            // In Mode 1, the lawn draw happens for every lot, stall lots included, so the random
-            // stream does not depend on which lots are stalls.
-            if (Mode == 1) { isPark = false; isKoto = bj == CAFE_CELL; isKotoCafe = isKoto && System.Array.IndexOf(KO_EXTRA, bi) >= 0; isLawn = (rng.NextDouble() < 0.06); }
+            bool isLawn = false, onRailRow = false, isStationLot = false;
+            // In Mode 1, the lawn draw happens for every lot, station lots included, so the random
+            // stream does not depend on which lots are stations.
+            if (Mode == 1) { isPark = false; onRailRow = bj == railRow; isStationLot = onRailRow && System.Array.IndexOf(stationCols, bi) >= 0; isLawn = (rng.NextDouble() < 0.06); }
 
-            // Stall lots get no building. The continue also skips the posts and the edge spot
+            // Station lots get no building. The continue also skips the posts and the edge spot
             // further down.
-            if (isKotoCafe)
+            if (isStationLot)
             {
                 // no building, just the pad in the middle and a spot in each corner
-                koPads.Add(new Vector3((x0 + x1) * 0.5f, gameY + 0.14f, (z0 + z1) * 0.5f));
+                stations.Add(new Vector3((x0 + x1) * 0.5f, gameY + 0.14f, (z0 + z1) * 0.5f));
                 // The four corner spots sit 5 units in from each lot edge.
-                parasols.Add(new Vector3(x0 + 5f, gameY + 0.14f, z0 + 5f));
-                parasols.Add(new Vector3(x1 - 5f, gameY + 0.14f, z0 + 5f));
-                parasols.Add(new Vector3(x0 + 5f, gameY + 0.14f, z1 - 5f));
-                parasols.Add(new Vector3(x1 - 5f, gameY + 0.14f, z1 - 5f));
+                extraTrees.Add(new Vector3(x0 + 5f, gameY + 0.14f, z0 + 5f));
+                extraTrees.Add(new Vector3(x1 - 5f, gameY + 0.14f, z0 + 5f));
+                extraTrees.Add(new Vector3(x0 + 5f, gameY + 0.14f, z1 - 5f));
+                extraTrees.Add(new Vector3(x1 - 5f, gameY + 0.14f, z1 - 5f));
                 continue;
             }
 
@@ -328,15 +328,15 @@ public static partial class SkibidiWorld
             {
                 // The lawn is inset 3 units from the lot and stands slightly above the sidewalk.
                 lawn.Box(new Vector3(x0 + 3f, gameY + 0.05f, z0 + 3f), new Vector3(x1 - 3f, gameY + 0.2f, z1 - 3f), true, false, false);
-                // Parks get 7 trees. Lawns on the stall row get no spots, and other lawns get 5
-                // parasol spots. Since isPark is false in Mode 1, only Mode 1 lawns produce
-                // parasols here.
-                int pts = isPark ? 7 : isKoto ? 0 : 5;
+                // Parks get 7 trees. Lawns on the rail row get no spots, and other lawns get 5
+                // extra tree spots. Since isPark is false in Mode 1, only Mode 1 lawns produce
+                // extra tree spots here.
+                int pts = isPark ? 7 : onRailRow ? 0 : 5;
                 for (int k = 0; k < pts; k++)
                 {
                     // Spots stay at least 8 units inside the lot edges.
                     Vector3 pt = new Vector3(rf(x0 + 8f, x1 - 8f), gameY + 0.2f, rf(z0 + 8f, z1 - 8f));
-                    if (isPark) trees.Add(pt); else parasols.Add(pt);
+                    if (isPark) trees.Add(pt); else extraTrees.Add(pt);
                 }
                 continue;
             }
@@ -374,21 +374,21 @@ public static partial class SkibidiWorld
                         // Each entry is stored as (x, z, facing angle, 0): a point on the boundary
                         // between two slices, 2.7 in from each lot edge. CookJpExtras reads these
                         // entries.
-                        koBridgeRects.Add(new Vector4(ax0, z0 + 2.7f, 0f, 0f));
-                        koBridgeRects.Add(new Vector4(ax0, z1 - 2.7f, 180f, 0f));
+                        shopCands.Add(new Vector4(ax0, z0 + 2.7f, 0f, 0f));
+                        shopCands.Add(new Vector4(ax0, z1 - 2.7f, 180f, 0f));
                     }
                     else
                     {
-                        koBridgeRects.Add(new Vector4(x0 + 2.7f, az0, 90f, 0f));
-                        koBridgeRects.Add(new Vector4(x1 - 2.7f, az0, -90f, 0f));
+                        shopCands.Add(new Vector4(x0 + 2.7f, az0, 90f, 0f));
+                        shopCands.Add(new Vector4(x1 - 2.7f, az0, -90f, 0f));
                     }
                 }
                 // The mart rule does not check Mode, so Mode 0 lots with the same idx pattern are
                 // also single-storey marts.
                 bool mart = (spans == 1) && (idx % 17 == 11) && (idx % 22 != 5);
-                // R is the setback from the slice edges: 4 to 5 for a mart, DOOR_H to 4.5 in Mode
+                // R is the setback from the slice edges: 4 to 5 for a mart, 3.2 to 4.5 in Mode
                 // 1, and 4 to 10 otherwise.
-                float R = mart ? rf(4f, 5f) : (Mode == 1 ? rf(DOOR_H, 4.5f) : rf(4f, 10f));
+                float R = mart ? rf(4f, 5f) : (Mode == 1 ? rf(3.2f, 4.5f) : rf(4f, 10f));
                 float pw = Mode == 1 ? 1.5f : 4f;
                 // Non-mart buildings get a further random 0 to pw on each side. For example, a
                 // 45-wide slice with R = 4 and extras of 1 and 0.5 leaves a footprint 35.5 wide.
@@ -404,7 +404,7 @@ public static partial class SkibidiWorld
                 if (idx % 22 == 5) h2 = Mode == 1 ? rf(130f, 170f) : rf(280f, 340f);
                 float lh = mart ? 7.2f : FLOOR_H;
                 if (mart) h2 = lh;
-                if (Mode == 0 && !roofed && bi == 2 && bj == 2) { h2 = 640f; roofed = true; }
+                if (Mode == 0 && !towerBuilt && bi == 2 && bj == 2) { h2 = 640f; towerBuilt = true; }
                 int grp = PickGroup(rng);
                 MeshBro roofM = rng.NextDouble() < 0.6 ? roofBro : roofBro2;
                 // yg is the sidewalk top, so every building stands on the slab rather than on the
@@ -413,20 +413,20 @@ public static partial class SkibidiWorld
                 bool big = h2 > 100f;
                 // Every building has at least 3 floors. A tall one (h2 > 100) puts only 92% of its
                 // height into floors and leaves the rest for the set-back upper block.
-                int floorsCapped = mart ? 1 : Mathf.Max(3, Mathf.FloorToInt((big ? h2 * 0.92f : h2) / FLOOR_H));
+                int floors = mart ? 1 : Mathf.Max(3, Mathf.FloorToInt((big ? h2 * 0.92f : h2) / FLOOR_H));
                 // The walls always end on a whole floor, so the trim bands and balconies line up
                 // with floor lines.
-                float ht = mart ? lh : floorsCapped * FLOOR_H;
+                float ht = mart ? lh : floors * FLOOR_H;
                 float topY = yg + ht;
-                float cx = (sx + ex) * 0.5f, cz2 = (sz + ez) * 0.5f;
+                float cx = (sx + ex) * 0.5f, cz = (sz + ez) * 0.5f;
                 int ang = rng.Next(4);
                 // Turning by ±90 degrees swaps width and depth, so W is always the width across
                 // the local front (local -z, where the door goes). For example, a 30 x 20
                 // footprint with ang = 1 gives W = 20 and D = 30.
                 float yaw = ang == 0 ? 0f : ang == 1 ? -90f : ang == 2 ? 180f : 90f;
-                bool w2 = (ang == 1 || ang == 3);
-                float W = w2 ? ez - sz : ex - sx;
-                float D = w2 ? ex - sx : ez - sz;
+                bool sideways = (ang == 1 || ang == 3);
+                float W = sideways ? ez - sz : ex - sx;
+                float D = sideways ? ex - sx : ez - sz;
                 List<float[]> used = new List<float[]>(); // signs and balconies per face, so they never overlap
                 // Each used entry is (face, a0, a1, y0, y1). Two entries clash when they share a
                 // face and overlap, with 0.5 of padding, both along the facade and in height.
@@ -440,8 +440,8 @@ public static partial class SkibidiWorld
                     return false;
                 }
                 // CookShell draws the walls into this building's tint batch, with the rotated
-                // footprint centred at (cx, cz2).
-                CookShell(shellBro[grp], roofStuffBro, new Vector3(cx, 0f, cz2), yaw, W, D, yg, ht);
+                // footprint centred at (cx, cz).
+                CookShell(shellBro[grp], roofStuffBro, new Vector3(cx, 0f, cz), yaw, W, D, yg, ht);
                 if (Mode == 1 && !mart)
                 {
                     // the neon signs sticking out from the building walls
@@ -455,7 +455,7 @@ public static partial class SkibidiWorld
                         bool vert = rng.NextDouble() < 0.6;
                         // Vertical signs are narrow and 6 to 16 tall. Horizontal ones are 7 to 16
                         // wide and 2.5 to 5 tall.
-                        float cw = vert ? rf(1.6f, DOOR_H) : rf(7f, 16f), ch = vert ? rf(6f, 16f) : rf(2.5f, 5f);
+                        float cw = vert ? rf(1.6f, 3.2f) : rf(7f, 16f), ch = vert ? rf(6f, 16f) : rf(2.5f, 5f);
                         // The height is capped 1.5 below the roof. If that leaves less than 2, the
                         // next check skips the sign.
                         ch = Mathf.Min(ch, ht - PL - 1.5f);
@@ -485,18 +485,18 @@ public static partial class SkibidiWorld
                         // About 18% of the signs get text.
                         if (rng.NextDouble() < 0.18)
                         {
-                            string cw2 = JpWords.Neon[rng.Next(JpWords.Neon.Length)];
-                            Color cc2 = nm == 3 ? Color.white : new Color(0.05f, 0.05f, 0.1f);
+                            string word = JpWords.Neon[rng.Next(JpWords.Neon.Length)];
+                            Color textCol = nm == 3 ? Color.white : new Color(0.05f, 0.05f, 0.1f);
                             Vector3 cp = pole + outd * 0.68f;
                             if (vert) // as many characters as fit, stacked top to bottom
                             {
                                 // Characters are stacked in cells about cw × 0.9 tall. For
                                 // example, ch = 10 and cw = 2 fit floor(9.6 / 1.8) = 5 characters,
                                 // and the size is min(1.4, 9.6 / 6.25) = 1.4.
-                                int cn = Mathf.Min(cw2.Length, Mathf.Max(1, Mathf.FloorToInt((ch - 0.4f) / (cw * 0.9f))));
-                                JpText.Put(root.transform, JpText.Vert(cw2.Substring(0, cn)), cp, outd, Mathf.Min(cw * 0.7f, (ch - 0.4f) / (cn * 1.25f)), cc2);
+                                int cn = Mathf.Min(word.Length, Mathf.Max(1, Mathf.FloorToInt((ch - 0.4f) / (cw * 0.9f))));
+                                JpText.Put(root.transform, JpText.Vert(word.Substring(0, cn)), cp, outd, Mathf.Min(cw * 0.7f, (ch - 0.4f) / (cn * 1.25f)), textCol);
                             }
-                            else JpText.Put(root.transform, cw2, cp, outd, Mathf.Min(ch * 0.7f, (cw - 0.8f) / cw2.Length), cc2);
+                            else JpText.Put(root.transform, word, cp, outd, Mathf.Min(ch * 0.7f, (cw - 0.8f) / word.Length), textCol);
                         }
                     }
                 }
@@ -506,7 +506,7 @@ public static partial class SkibidiWorld
                     Quaternion kq = Quaternion.Euler(0f, yaw, 0f);
                     // The board is centred at DOOR_CX along the front and 0.2 out from the front
                     // face, turned with the building's yaw.
-                    Vector3 kp = new Vector3(cx, 0f, cz2) + kq * new Vector3(DOOR_CX, 0f, -D * 0.5f - 0.2f);
+                    Vector3 kp = new Vector3(cx, 0f, cz) + kq * new Vector3(DOOR_CX, 0f, -D * 0.5f - 0.2f);
                     kp.y = yg + DOOR_H + 1.9f;
                     SigRed.OBox(kp, yaw, new Vector3(18f, 2f, 0.3f), true, true, true);
                     // The red board is 0.3 deep, so its face is 0.15 out. The white strip, 0.17
@@ -515,11 +515,11 @@ public static partial class SkibidiWorld
                     if (Mode == 1) JpText.Put(root.transform, "コンビニ\u300024時間", kp + kq * new Vector3(0f, 0f, -0.25f), kq * new Vector3(0f, 0f, -1f), 0.95f, new Color(0.75f, 0.05f, 0.05f));
                 }
                 // a trim band every 8 floors, then the roof slab
-                for (int band = 8; band < floorsCapped; band += 8) Ring(roofM, sx, sz, ex, ez, yg + band * FLOOR_H - 0.2f, yg + band * FLOOR_H + 0.25f, 0.35f);
+                for (int band = 8; band < floors; band += 8) Ring(roofM, sx, sz, ex, ez, yg + band * FLOOR_H - 0.2f, yg + band * FLOOR_H + 0.25f, 0.35f);
                 // The roof slab overhangs 0.4 on each side and is 0.9 thick. The collider on the
                 // next line matches it.
                 roofM.Box(new Vector3(sx - 0.4f, topY, sz - 0.4f), new Vector3(ex + 0.4f, topY + 0.9f, ez + 0.4f), true, false, true);
-                AddCollider(new Vector3(cx, topY + 0.45f, cz2), new Vector3(ex - sx + 0.8f, 0.9f, ez - sz + 0.8f));
+                AddCollider(new Vector3(cx, topY + 0.45f, cz), new Vector3(ex - sx + 0.8f, 0.9f, ez - sz + 0.8f));
                 float roofY = topY + 0.9f;
                 float rx0 = sx, rx1 = ex, rz0 = sz, rz1 = ez;
                 if (big)
@@ -576,12 +576,12 @@ public static partial class SkibidiWorld
                     Awning[aw].Box(new Vector3(sx - 1.3f, awY, sz), new Vector3(sx, awY + 0.22f, ez), true, true, true);
                     Awning[aw].Box(new Vector3(ex, awY, sz), new Vector3(ex + 1.3f, awY + 0.22f, ez), true, true, true);
                     // balconies with a rail and a unit on them
-                    int balc = Mathf.Min(floorsCapped / 2, 10);
+                    int balc = Mathf.Min(floors / 2, 10);
                     for (int bk = 0; bk < balc; bk++)
                     {
-                        // The floor is from 2 to floorsCapped - 2. For example, 10 floors give 2 +
+                        // The floor is from 2 to floors - 2. For example, 10 floors give 2 +
                         // Next(7), that is, 2 to 8. With 3 floors, Next(1) always gives floor 2.
-                        int fl = 2 + rng.Next(Mathf.Max(1, floorsCapped - 3));
+                        int fl = 2 + rng.Next(Mathf.Max(1, floors - 3));
                         int face = rng.Next(4);
                         float bw = rf(3.5f, 6f);
                         float faceW = face < 2 ? ex - sx : ez - sz;
@@ -641,43 +641,43 @@ public static partial class SkibidiWorld
                         if (padok)
                         {
                         roofUsed.Add(new Vector4(gxs - 1.6f, gzs - 1.6f, gxs + 1.6f, gzs + 1.6f));
-                        // Four 0.2-thick legs stand at ±1 from the centre, CAR_SCALE tall. The
+                        // Four 0.2-thick legs stand at ±1 from the centre, 1.4 tall. The
                         // cylinder body sits on top of them.
                         for (int dx = -1; dx <= 1; dx += 2) for (int dz = -1; dz <= 1; dz += 2)
-                                roofStuffBro.Box(new Vector3(gxs + dx * 1f - 0.1f, roofY, gzs + dz * 1f - 0.1f), new Vector3(gxs + dx * 1f + 0.1f, roofY + CAR_SCALE, gzs + dz * 1f + 0.1f), true, false, true);
-                        SigWhite.AddMesh(CylMesh, Matrix4x4.TRS(new Vector3(gxs, roofY + CAR_SCALE, gzs), Quaternion.identity, new Vector3(1.3f, 2.2f, 1.3f)));
-                        roofStuffBro.AddMesh(CylMesh, Matrix4x4.TRS(new Vector3(gxs, roofY + FLOOR_H, gzs), Quaternion.identity, new Vector3(CAR_SCALE, 0.3f, CAR_SCALE)));
+                                roofStuffBro.Box(new Vector3(gxs + dx * 1f - 0.1f, roofY, gzs + dz * 1f - 0.1f), new Vector3(gxs + dx * 1f + 0.1f, roofY + 1.4f, gzs + dz * 1f + 0.1f), true, false, true);
+                        SigWhite.AddMesh(CylMesh, Matrix4x4.TRS(new Vector3(gxs, roofY + 1.4f, gzs), Quaternion.identity, new Vector3(1.3f, 2.2f, 1.3f)));
+                        roofStuffBro.AddMesh(CylMesh, Matrix4x4.TRS(new Vector3(gxs, roofY + 3.6f, gzs), Quaternion.identity, new Vector3(1.4f, 0.3f, 1.4f)));
                         }
                     }
                     // a neon billboard on legs along one roof edge
-                    float tqq = rf(8f, 14f), thh = rf(3f, 5f);
-                    bool skySpace = (rx1 - rx0) > tqq + 2f;
+                    float boardW = rf(8f, 14f), boardH = rf(3f, 5f);
+                    bool skySpace = (rx1 - rx0) > boardW + 2f;
                     if (rng.NextDouble() < 0.7 && skySpace)
                     {
                         float sxc = (rx0 + rx1) * 0.5f;
-                        bool upDown = rng.NextDouble() < 0.5;
+                        bool atMinZ = rng.NextDouble() < 0.5;
                         // The chosen edge is tried first, then the opposite one. If both are
                         // taken, there is no billboard.
-                        float tyy = upDown ? rz0 + 1.5f : rz1 - 1.5f;
-                        if (RoofHit(roofUsed, sxc - tqq * 0.5f, tyy - 0.6f, sxc + tqq * 0.5f, tyy + 0.6f)) { upDown = !upDown; tyy = upDown ? rz0 + 1.5f : rz1 - 1.5f; }
-                        if (!RoofHit(roofUsed, sxc - tqq * 0.5f, tyy - 0.6f, sxc + tqq * 0.5f, tyy + 0.6f))
+                        float boardZ = atMinZ ? rz0 + 1.5f : rz1 - 1.5f;
+                        if (RoofHit(roofUsed, sxc - boardW * 0.5f, boardZ - 0.6f, sxc + boardW * 0.5f, boardZ + 0.6f)) { atMinZ = !atMinZ; boardZ = atMinZ ? rz0 + 1.5f : rz1 - 1.5f; }
+                        if (!RoofHit(roofUsed, sxc - boardW * 0.5f, boardZ - 0.6f, sxc + boardW * 0.5f, boardZ + 0.6f))
                         {
-                            roofUsed.Add(new Vector4(sxc - tqq * 0.5f, tyy - 0.6f, sxc + tqq * 0.5f, tyy + 0.6f));
-                            // The board runs from 1.5 to 1.5 + thh above the roof, carried by two
-                            // legs at its ends.
-                            roofStuffBro.Box(new Vector3(sxc - tqq * 0.5f, roofY + 1.5f, tyy - 0.15f), new Vector3(sxc + tqq * 0.5f, roofY + 1.5f + thh, tyy + 0.15f), true, true, true);
-                            roofStuffBro.Box(new Vector3(sxc - tqq * 0.5f, roofY, tyy - 0.12f), new Vector3(sxc - tqq * 0.5f + 0.25f, roofY + 1.5f, tyy + 0.12f), true, false, true); // leg
-                            roofStuffBro.Box(new Vector3(sxc + tqq * 0.5f - 0.25f, roofY, tyy - 0.12f), new Vector3(sxc + tqq * 0.5f, roofY + 1.5f, tyy + 0.12f), true, false, true); // leg
+                            roofUsed.Add(new Vector4(sxc - boardW * 0.5f, boardZ - 0.6f, sxc + boardW * 0.5f, boardZ + 0.6f));
+                            // The board runs from 1.5 to 1.5 + boardH above the roof, carried by
+                            // two legs at its ends.
+                            roofStuffBro.Box(new Vector3(sxc - boardW * 0.5f, roofY + 1.5f, boardZ - 0.15f), new Vector3(sxc + boardW * 0.5f, roofY + 1.5f + boardH, boardZ + 0.15f), true, true, true);
+                            roofStuffBro.Box(new Vector3(sxc - boardW * 0.5f, roofY, boardZ - 0.12f), new Vector3(sxc - boardW * 0.5f + 0.25f, roofY + 1.5f, boardZ + 0.12f), true, false, true); // leg
+                            roofStuffBro.Box(new Vector3(sxc + boardW * 0.5f - 0.25f, roofY, boardZ - 0.12f), new Vector3(sxc + boardW * 0.5f, roofY + 1.5f, boardZ + 0.12f), true, false, true); // leg
                             // The glowing face goes on the outward side. At the -z edge it spans
-                            // tyy - 0.27 to tyy - 0.15, and at the +z edge tyy + 0.15 to tyy +
-                            // 0.27.
-                            float fpy = upDown ? tyy - 0.27f : tyy + 0.15f;
+                            // boardZ - 0.27 to boardZ - 0.15, and at the +z edge boardZ + 0.15 to
+                            // boardZ + 0.27.
+                            float faceZ = atMinZ ? boardZ - 0.27f : boardZ + 0.15f;
                             int ni = rng.Next(6);
-                            nMesh[ni].Box(new Vector3(sxc - tqq * 0.5f + 0.3f, roofY + 1.8f, fpy), new Vector3(sxc + tqq * 0.5f - 0.3f, roofY + 1.2f + thh, fpy + 0.12f), true, true, true);
+                            nMesh[ni].Box(new Vector3(sxc - boardW * 0.5f + 0.3f, roofY + 1.8f, faceZ), new Vector3(sxc + boardW * 0.5f - 0.3f, roofY + 1.2f + boardH, faceZ + 0.12f), true, true, true);
                             string kanji = JpWords.Neon[rng.Next(JpWords.Neon.Length)];
-                            Vector3 out1 = upDown ? new Vector3(0, 0, -1) : new Vector3(0, 0, 1);
+                            Vector3 out1 = atMinZ ? new Vector3(0, 0, -1) : new Vector3(0, 0, 1);
                             if (rng.NextDouble() < 0.4)
-                                JpText.Put(root.transform, kanji, new Vector3(sxc, roofY + 1.5f + thh * 0.5f, fpy + 0.06f) + out1 * 0.12f, out1, Mathf.Min(thh * 0.6f, (tqq - 1f) / kanji.Length), ni == 3 ? Color.white : new Color(0.05f, 0.05f, 0.1f));
+                                JpText.Put(root.transform, kanji, new Vector3(sxc, roofY + 1.5f + boardH * 0.5f, faceZ + 0.06f) + out1 * 0.12f, out1, Mathf.Min(boardH * 0.6f, (boardW - 1f) / kanji.Length), ni == 3 ? Color.white : new Color(0.05f, 0.05f, 0.1f));
                         }
                     }
                 }
@@ -686,12 +686,12 @@ public static partial class SkibidiWorld
                 idx++;
                 BldBro info = new BldBro();
                 info.cx = cx;
-                info.cz = cz2;
+                info.cz = cz;
                 info.y0 = yg;
                 info.yaw = yaw;
                 info.W = W;
                 info.D = D;
-                info.floors = floorsCapped;
+                info.floors = floors;
                 info.mart = mart;
                 info.fh = lh;
                 // The template is random from 0 to 9, and a mart always gets 10. The seed and
@@ -705,17 +705,17 @@ public static partial class SkibidiWorld
                 dfBro.transform.SetParent(root.transform, false);
                 // The filler is centred at DOOR_CX, 0.5 behind the front face and 1.6 above the
                 // base. It is scaled on the unit cube to 8 wide, DOOR_H tall and 0.6 deep.
-                dfBro.transform.position = new Vector3(cx, 0f, cz2) + qw * new Vector3(DOOR_CX, 0f, -D * 0.5f + 0.5f) + Vector3.up * (yg + 1.6f);
+                dfBro.transform.position = new Vector3(cx, 0f, cz) + qw * new Vector3(DOOR_CX, 0f, -D * 0.5f + 0.5f) + Vector3.up * (yg + 1.6f);
                 dfBro.transform.rotation = qw;
-                dfBro.transform.localScale = new Vector3(8f, (DOOR_H), 0.6f);
-                var dfMf = dfBro.AddComponent<MeshFilter>(); dfMf.sharedMesh = CubeMesh;
+                dfBro.transform.localScale = new Vector3(DOOR_W, DOOR_H, 0.6f);
+                dfBro.AddComponent<MeshFilter>().sharedMesh = CubeMesh;
                 var dfMr = dfBro.AddComponent<MeshRenderer>(); dfMr.sharedMaterial = mDoor; dfMr.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
                 info.filler = dfBro;
                 // The footprint, grown by 1.6 on every side, and a 5.8-radius circle 2.5 in front
                 // of the door go into the shared keep-out lists before KoHit filters the tree
                 // spots below.
                 koRects.Add(new Vector4(sx - 1.6f, sz - 1.6f, ex + 1.6f, ez + 1.6f));
-                Vector3 kd = new Vector3(cx, 0, cz2) + qw * new Vector3(DOOR_CX, 0f, -D * 0.5f - 2.5f);
+                Vector3 kd = new Vector3(cx, 0, cz) + qw * new Vector3(DOOR_CX, 0f, -D * 0.5f - 2.5f);
                 koCircles.Add(new Vector3(kd.x, kd.z, 5.8f));
                 blds.Add(info);
             }
@@ -749,24 +749,23 @@ public static partial class SkibidiWorld
                     }
                     else
                     {
-                        // On x edges the post is 1.1 wide, so the panel sits beyond ±0.55. The
-                        // variable is named zz but holds an x value.
-                        float zz = psd ? (bp.x - 0.58f) : (bp.x + 0.55f);
-                        sgn = new Vector3(zz, bp.y + 0.8f, bp.z - 0.3f); sgl = new Vector3(zz + 0.03f, bp.y + 1.7f, bp.z + 0.3f);
+                        // On x edges the post is 1.1 wide, so the panel sits beyond ±0.55.
+                        float xx = psd ? (bp.x - 0.58f) : (bp.x + 0.55f);
+                        sgn = new Vector3(xx, bp.y + 0.8f, bp.z - 0.3f); sgl = new Vector3(xx + 0.03f, bp.y + 1.7f, bp.z + 0.3f);
                     }
                     nMesh[rng.Next(6)].Box(sgn, sgl, true, true, true);
                     AddCollider(bp + new Vector3(0f, 0.95f, 0f), new Vector3(1.1f, 1.9f, 0.8f));
                 }
             }
-            // About 60% of lots add one parasol spot 1.7 in from a random edge. Parks, lawns and
-            // stall lots never reach this point.
+            // About 60% of lots add one extra tree spot 1.7 in from a random edge. Parks, lawns and
+            // station lots never reach this point.
             if (rng.NextDouble() < 0.6)
             {
                 bool isX = rng.NextDouble() < 0.5;
                 bool psd = rng.NextDouble() < 0.5;
                 Vector3 tp = isX ? new Vector3(rf(x0 + 3f, x1 - 3f), gameY + 0.14f, psd ? z0 + 1.7f : z1 - 1.7f)
                                  : new Vector3((psd ? x0 + 1.7f : x1 - 1.7f), gameY + 0.14f, rf(z0 + 3f, z1 - 3f));
-                parasols.Add(tp);
+                extraTrees.Add(tp);
             }
         }
 
@@ -783,38 +782,38 @@ public static partial class SkibidiWorld
                 Vector3 d = dir == 0 ? new Vector3(1f, 0f, 1f).normalized : new Vector3(1f, 0f, -1f).normalized;
                 float yaw = Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg;
                 float L = -minSpan * 1.2f;
-                // Stripes are spaced 1.3 apart along each diagonal, each FLOOR_H long and 0.6 wide
+                // Stripes are spaced 1.3 apart along each diagonal, each 3.6 long and 0.6 wide
                 // and turned to the diagonal's yaw. With minSpan = 19, that is 36 stripes per
                 // direction.
-                while (L <= minSpan * 1.2f) { MarkStr.OBox(new Vector3(RX0, gameY + 0.065f, RZ0) + d * L, yaw, new Vector3(FLOOR_H, 0.03f, 0.6f), true, false, false); L += 1.3f; }
+                while (L <= minSpan * 1.2f) { MarkStr.OBox(new Vector3(RX0, gameY + 0.065f, RZ0) + d * L, yaw, new Vector3(3.6f, 0.03f, 0.6f), true, false, false); L += 1.3f; }
             }
             // The pixel light count is raised to at least 16 and never lowered.
             QualitySettings.pixelLightCount = Mathf.Max(QualitySettings.pixelLightCount, 16);
-            // CookRail runs only when every KO_EXTRA entry produced a pad, so repeated columns for
-            // small N skip it.
-            if (koPads.Count == KO_EXTRA.Length) { CookRail(gameY, koPads, px0, px1); }
-            CookJpExtras(gameY, rng, koBridgeRects, px0, px1, pz0, pz1, xs, zs, koPads, CAFE_CELL);
+            // CookRail runs only when every stationCols entry produced a pad, so repeated columns
+            // for small N skip it.
+            if (stations.Count == stationCols.Length) { CookRail(gameY, stations, px0, px1); }
+            CookJpExtras(gameY, rng, shopCands, px0, px1, pz0, pz1, xs, zs, stations, railRow);
         }
         // CookStreet writes into the roof-stuff, trunk and stripe batches, so it must run before
         // those batches are spawned below.
         CookStreet(gameY, startX, startZ, tw, td, xs, zs, gx, gz, px0, px1, pz0, pz1, roofStuffBro, treeTrunkBro, MarkStr);
-        // Trees come first, then parasol spots, then edge spots. When two spots are close, the
+        // Trees come first, then extra tree spots, then edge spots. When two spots are close, the
         // earlier one wins.
-        List<Vector3> spots = new List<Vector3>(); spots.AddRange(trees); spots.AddRange(parasols);
+        List<Vector3> spots = new List<Vector3>(); spots.AddRange(trees); spots.AddRange(extraTrees);
         // A separate seed means the edge spots do not shift when the building draws change.
         System.Random pr2 = new System.Random(4242);
         for (int i = 0; i < N; i++) for (int j = 0; j < N; j++) for (int d = 0; d < 4; d++)
             {
                 // Edges 0 and 1 use the lot's x length, and edges 2 and 3 its z length.
                 float len = d < 2 ? px1[i] - px0[i] : pz1[j] - pz0[j];
-                // Spots start W_TH plus 0 to 8 in, step 26 to 36, and stop before W_TH from the
+                // Spots start 12 plus 0 to 8 in, step 26 to 36, and stop before 12 from the
                 // far end. About 85% are kept.
-                for (float mr = W_TH + (float)pr2.NextDouble() * 8f; mr < len - W_TH; mr += 26f + (float)pr2.NextDouble() * 10f)
+                for (float mr = 12f + (float)pr2.NextDouble() * 8f; mr < len - 12f; mr += 26f + (float)pr2.NextDouble() * 10f)
                     if (pr2.NextDouble() < 0.85) spots.Add(EdgePt(px0[i], px1[i], pz0[j], pz1[j], d, mr, 1.8f, gameY + 0.14f));
             }
-        // The stall rectangles join koRects with a 2.5 margin, so no tree grows on or beside a
-        // stall.
-        for (int k = 0; k < koAeroRects.Count; k++) koRects.Add(new Vector4(koAeroRects[k].x - 2.5f, koAeroRects[k].y - 2.5f, koAeroRects[k].z + 2.5f, koAeroRects[k].w + 2.5f));
+        // The stair openings join koRects with a 2.5 margin, so no tree grows on or beside a
+        // stair opening.
+        for (int k = 0; k < stairHoles.Count; k++) koRects.Add(new Vector4(stairHoles[k].x - 2.5f, stairHoles[k].y - 2.5f, stairHoles[k].z + 2.5f, stairHoles[k].w + 2.5f));
         List<Vector3> spots2 = new List<Vector3>();
         for (int i = 0; i < spots.Count; i++)
         {
@@ -849,19 +848,19 @@ public static partial class SkibidiWorld
             Vector3 p = spots[i];
             // The strip comes from x across the full width. For example, tw = 800 and p.x - startX
             // = 250 give 2.5, which is strip 2. Out-of-range values clamp to 0 or 7.
-            int bi2 = Mathf.Clamp(Mathf.FloorToInt((p.x - startX) / tw * 8f), 0, 7);
+            int strip = Mathf.Clamp(Mathf.FloorToInt((p.x - startX) / tw * 8f), 0, 7);
             // Tree scale ranges from 0.85 to 1.35, and every size below is multiplied by it.
             float s = 0.85f + (float)trng.NextDouble() * 0.5f;
             Quaternion yaw = Quaternion.Euler(0f, (float)trng.NextDouble() * 360f, 0f);
             if (trng.NextDouble() < 0.5)
             {
                 // the straight conifer: a thin trunk with four stacked cones
-                treeTrunkM[bi2].AddMesh(TrunkM, Matrix4x4.TRS(p, yaw, new Vector3(0.2f * s, 2.4f * s, 0.2f * s)));
+                treeTrunkM[strip].AddMesh(TrunkM, Matrix4x4.TRS(p, yaw, new Vector3(0.2f * s, 2.4f * s, 0.2f * s)));
                 // The four cones narrow going up. Each is placed at its height times s.
                 float[] coneY = new float[] { 1.9f, 3.1f, 4.2f, 5.2f };
                 float[] coneW = new float[] { 2f, 1.6f, 1.2f, 0.85f };
                 float[] coneH = new float[] { 1.9f, 1.7f, 1.5f, 1.6f };
-                for (int e = 0; e < 4; e++) treeLeafM3[bi2].AddMesh(foliageF, Matrix4x4.TRS(p + Vector3.up * (coneY[e] * s), yaw, new Vector3(coneW[e] * s, coneH[e] * s, coneW[e] * s)));
+                for (int e = 0; e < 4; e++) treeLeafM3[strip].AddMesh(foliageF, Matrix4x4.TRS(p + Vector3.up * (coneY[e] * s), yaw, new Vector3(coneW[e] * s, coneH[e] * s, coneW[e] * s)));
             }
             else
             {
@@ -873,17 +872,17 @@ public static partial class SkibidiWorld
                 // upper trunk starts where the lower one ends.
                 Vector3 t1 = p + qw * new Vector3(0f, 2.4f * s, 0f);
                 Vector3 t2 = t1 + qs * new Vector3(0f, 1.8f * s, 0f);
-                treeTrunkM[bi2].AddMesh(TrunkM, Matrix4x4.TRS(p, qw, new Vector3(0.3f * s, 2.4f * s, 0.3f * s)));
-                treeTrunkM[bi2].AddMesh(TrunkM, Matrix4x4.TRS(t1, qs, new Vector3(0.24f * s, 1.8f * s, 0.24f * s)));
-                treeTrunkM[bi2].AddMesh(TrunkM, Matrix4x4.TRS(p + qw * new Vector3(0f, 1.6f * s, 0f), yaw * Quaternion.Euler(0f, 0f, -55f), new Vector3(0.1f * s, 1.3f * s, 0.1f * s)));
-                treeTrunkM[bi2].AddMesh(TrunkM, Matrix4x4.TRS(p + qw * new Vector3(0f, 2.0f * s, 0f), yaw * Quaternion.Euler(0f, 90f, W_HT), new Vector3(0.09f * s, 1.1f * s, 0.09f * s)));
+                treeTrunkM[strip].AddMesh(TrunkM, Matrix4x4.TRS(p, qw, new Vector3(0.3f * s, 2.4f * s, 0.3f * s)));
+                treeTrunkM[strip].AddMesh(TrunkM, Matrix4x4.TRS(t1, qs, new Vector3(0.24f * s, 1.8f * s, 0.24f * s)));
+                treeTrunkM[strip].AddMesh(TrunkM, Matrix4x4.TRS(p + qw * new Vector3(0f, 1.6f * s, 0f), yaw * Quaternion.Euler(0f, 0f, -55f), new Vector3(0.1f * s, 1.3f * s, 0.1f * s)));
+                treeTrunkM[strip].AddMesh(TrunkM, Matrix4x4.TRS(p + qw * new Vector3(0f, 2.0f * s, 0f), yaw * Quaternion.Euler(0f, 90f, 50f), new Vector3(0.09f * s, 1.1f * s, 0.09f * s)));
                 // About 30% of round trees use the lighter leaf batch.
-                MeshBro fm = trng.NextDouble() < 0.3 ? treeLeafM2[bi2] : treeLeafM1[bi2];
+                MeshBro fm = trng.NextDouble() < 0.3 ? treeLeafM2[strip] : treeLeafM1[strip];
                 // The crown is centred 1.5 × s above the end of the upper trunk, with three
                 // smaller mounds around and above it.
                 Vector3 topc = t2 + Vector3.up * (1.5f * s);
                 fm.AddMesh(foliageL, Matrix4x4.TRS(topc, yaw, new Vector3(2.5f * s, 1.9f * s, 2.5f * s)));
-                fm.AddMesh(foliageL, Matrix4x4.TRS(topc + yaw * new Vector3(1.5f * s, -0.3f * s, 0.4f * s), yaw, new Vector3(1.7f * s, CAR_SCALE * s, 1.7f * s)));
+                fm.AddMesh(foliageL, Matrix4x4.TRS(topc + yaw * new Vector3(1.5f * s, -0.3f * s, 0.4f * s), yaw, new Vector3(1.7f * s, 1.4f * s, 1.7f * s)));
                 fm.AddMesh(foliageL, Matrix4x4.TRS(topc + yaw * new Vector3(-1.4f * s, -0.2f * s, -0.5f * s), yaw, new Vector3(1.6f * s, 1.3f * s, 1.6f * s)));
                 fm.AddMesh(foliageL, Matrix4x4.TRS(topc + yaw * new Vector3(0.2f * s, 1.0f * s, 0.2f * s), yaw, new Vector3(1.6f * s, 1.3f * s, 1.6f * s)));
             }
@@ -893,11 +892,11 @@ public static partial class SkibidiWorld
                 int bushes = 1 + trng.Next(2);
                 for (int b = 0; b < bushes; b++)
                 {
-                    // Bushes are offset within ±DOOR_H/2 in the tree's turned frame and stay on
+                    // Bushes are offset within ±1.6 in the tree's turned frame and stay on
                     // the ground.
-                    Vector3 b2 = yaw * new Vector3((float)(trng.NextDouble() - 0.5) * DOOR_H, 0f, (float)(trng.NextDouble() - 0.5) * DOOR_H);
+                    Vector3 b2 = yaw * new Vector3((float)(trng.NextDouble() - 0.5) * 3.2f, 0f, (float)(trng.NextDouble() - 0.5) * 3.2f);
                     float bs = 0.7f + (float)trng.NextDouble() * 0.5f;
-                    MeshBro fm2 = trng.NextDouble() < 0.5 ? treeLeafM2[bi2] : treeLeafM1[bi2];
+                    MeshBro fm2 = trng.NextDouble() < 0.5 ? treeLeafM2[strip] : treeLeafM1[strip];
                     fm2.AddMesh(foliageL, Matrix4x4.TRS(p + b2 + Vector3.up * (0.35f * bs), yaw, new Vector3(1.1f * bs, 0.8f * bs, 1.1f * bs)));
                 }
             }
