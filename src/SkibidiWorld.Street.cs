@@ -360,9 +360,9 @@ public static partial class SkibidiWorld
                 {
                     float len = sd < 2 ? x1 - x0 : z1 - z0;
                     // The first lamp lands 16 to 22 from the side's start, then one every 36,
-                    // stopping before len - W_TH. Any point where KoHit returns true is skipped,
+                    // stopping before len - 12. Any point where KoHit returns true is skipped,
                     // without moving the ones after it.
-                    for (float t = 16f + (float)rng.NextDouble() * 6f; t < len - W_TH; t += 36f)
+                    for (float t = 16f + (float)rng.NextDouble() * 6f; t < len - 12f; t += 36f)
                     {
                         Vector3 p = EdgePt(x0, x1, z0, z1, sd, t, 0.7f, walkY);
                         if (!KoHit(p.x, p.z)) StreetLamp(dark, lampGlow, pole, cols, p, EdgeDir(sd));
@@ -392,9 +392,9 @@ public static partial class SkibidiWorld
                     int sd = rng.Next(4);
                     float len = sd < 2 ? x1 - x0 : z1 - z0;
                     // The hydrant is placed with 70% odds. The side is random, and t runs from 6
-                    // up to 6 + len - W_TH, 0.9 in from the edge. Sides 2 and 3 turn its cross bar
+                    // up to 6 + len - 12, 0.9 in from the edge. Sides 2 and 3 turn its cross bar
                     // along x.
-                    Vector3 p = EdgePt(x0, x1, z0, z1, sd, 6f + (float)rng.NextDouble() * (len - W_TH), 0.9f, walkY);
+                    Vector3 p = EdgePt(x0, x1, z0, z1, sd, 6f + (float)rng.NextDouble() * (len - 12f), 0.9f, walkY);
                     if (!KoHit(p.x, p.z)) Hydrant(hydrants, pole, cols, p, sd >= 2);
                 }
 
@@ -432,11 +432,11 @@ public static partial class SkibidiWorld
                     int sd = rng.Next(4);
                     float len = sd < 2 ? x1 - x0 : z1 - z0;
                     // The centre draw happens before the length test, so rng use is the same
-                    // whether or not the hedge is placed. The hedge spans t from W_TH up to len -
-                    // 24 - hedgeLen + W_TH.
+                    // whether or not the hedge is placed. The hedge spans t from 12 up to len -
+                    // 24 - hedgeLen + 12.
                     float hedgeLen = 5f + (float)rng.NextDouble() * 5f;
                     Vector3 p = EdgePt(x0, x1, z0, z1, sd,
-                        W_TH + (float)rng.NextDouble() * (len - hedgeLen - 24f) + hedgeLen * 0.5f, 1.9f, walkY);
+                        12f + (float)rng.NextDouble() * (len - hedgeLen - 24f) + hedgeLen * 0.5f, 1.9f, walkY);
                     // A block side needs more than hedgeLen + 24 of length. A 5 to 10 long, 0.9
                     // high box is then set 1.9 in from the edge, lying along the side.
                     if (len > hedgeLen + 24f && !KoHit(p.x, p.z))
@@ -459,16 +459,16 @@ public static partial class SkibidiWorld
                     float len = sd < 2 ? x1 - x0 : z1 - z0;
                     Vector3 p = EdgePt(x0, x1, z0, z1, sd, 10f + (float)rng.NextDouble() * (len - 20f), 2.1f, walkY);
                     if (KoHit(p.x, p.z)) continue;
-                    // The planter footprint is CAR_SCALE on each side, with a 1.2 square green top
+                    // The planter footprint is 1.4 on each side, with a 1.2 square green top
                     // at 0.48 to 0.6. Six 0.22 cubes of random colour are then jittered ±0.5
                     // around the centre.
-                    BoxC(planters, p + Vector3.up * 0.25f, new Vector3(CAR_SCALE, 0.5f, CAR_SCALE), true, false);
+                    BoxC(planters, p + Vector3.up * 0.25f, new Vector3(1.4f, 0.5f, 1.4f), true, false);
                     BoxC(hedges, p + Vector3.up * 0.54f, new Vector3(1.2f, 0.12f, 1.2f), true, false);
                     for (int f = 0; f < 6; f++)
                         BoxC(flowers[rng.Next(3)],
-                            p + new Vector3((float)(rng.NextDouble() - 0.5) * 1f, 0.68f, (float)(rng.NextDouble() - 0.5) * 1f),
+                            p + new Vector3((float)(rng.NextDouble() - 0.5), 0.68f, (float)(rng.NextDouble() - 0.5)),
                             new Vector3(0.22f, 0.22f, 0.22f), true, false);
-                    AddBox(cols, p + Vector3.up * 0.3f, new Vector3(CAR_SCALE, 0.6f, CAR_SCALE));
+                    AddBox(cols, p + Vector3.up * 0.3f, new Vector3(1.4f, 0.6f, 1.4f));
                 }
             }
         }
@@ -601,11 +601,11 @@ public static partial class SkibidiWorld
     /// </summary>
     static void SplitBox(MeshBro mb, float y0, float y1, float zA, float zB, bool gaps)
     {
-        // With gaps, the x range from -11 to DEPTH is split into four boxes. They leave openings
+        // With gaps, the x range from -11 to 11 is split into four boxes. They leave openings
         // at -8.2 to -5.8, -1.2 to 1.2 and 5.8 to 8.2.
         float[,] spans = gaps
-            ? new float[,] { { -11f, -8.2f }, { -5.8f, -1.2f }, { 1.2f, 5.8f }, { 8.2f, DEPTH } }
-            : new float[,] { { -11f, DEPTH } };
+            ? new float[,] { { -11f, -8.2f }, { -5.8f, -1.2f }, { 1.2f, 5.8f }, { 8.2f, 11f } }
+            : new float[,] { { -11f, 11f } };
         for (int i = 0; i < spans.GetLength(0); i++)
             mb.Box(new Vector3(spans[i, 0], y0, Mathf.Min(zA, zB)), new Vector3(spans[i, 1], y1, Mathf.Max(zA, zB)), true, true, true);
     }
