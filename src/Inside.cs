@@ -11,7 +11,7 @@ public sealed class BldBro
 {
     public float cx, cz, y0, yaw, W, D;
     public float x0, x1, z0, z1;
-    public float top, fh = 3.6f;
+    public float top, fh = SkibidiWorld.FLOOR_H;
     public float lastKeep;
     public int floors, tpl, seed;
     public bool mart, decor;

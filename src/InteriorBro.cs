@@ -24,10 +24,6 @@ public class InteriorBro : MonoBehaviour
     /// </summary>
     public const float SD   = 5.6f;              // depth of the shaft band behind the front wall
     public const float PITCH = 5.4f;             // lift centre-to-centre
-    /// <summary>
-    /// CookElevator also uses NE as its count of indicator digits and writes NE*7 segment objects
-    /// into a 14-slot array, so this value is tied to the two-digit cabin display.
-    /// </summary>
     public const int NE = 2;                     // lifts in the shaft
 
     /// <summary>
@@ -70,7 +66,7 @@ public class InteriorBro : MonoBehaviour
         // A mart gets no lifts, so all the shaft, landing and lobby code below is skipped and work
         // floors span the full depth.
         ne = b.mart ? 0 : NE;
-        T = 1f;
+        T = SkibidiWorld.WALL_T;
         H = n * fh;
         // Example with D = 30: zf = -15 + 1 = -14 and zb = -14 + 5.6 = -8.4.
         zf = -D * 0.5f + T;                      // front glass face
@@ -119,8 +115,8 @@ public class InteriorBro : MonoBehaviour
 
         // The entrance door sits at x = -5.35 in the front wall; CookFurn uses the same x (qx) to
         // keep the way in clear on the ground floor.
-        DoorBro.Create(transform, new Vector3(-5.35f, 0f, -D * 0.5f + T * 0.5f),
-            8f, 3.2f, SkibidiWorld.CubeMesh, SkibidiWorld.mDoor);
+        DoorBro.Create(transform, new Vector3(SkibidiWorld.DOOR_CX, 0f, -D * 0.5f + T * 0.5f),
+            SkibidiWorld.DOOR_W, SkibidiWorld.DOOR_H, SkibidiWorld.CubeMesh, SkibidiWorld.mDoor);
         for (int e = 0; e < ne; e++)
             CookElevator(shaftCx - PITCH * e);
 
@@ -288,7 +284,6 @@ public class InteriorBro : MonoBehaviour
     private void CookElevator(float scx)
     {
         float fh = this.fh;
-        float sz = scx;
 
         // -- Landing doors, one pair per floor, in the shaft's back wall --
         GameObject run = new GameObject("Landing");
@@ -298,8 +293,8 @@ public class InteriorBro : MonoBehaviour
         {
             // Each landing panel is centred 1.5 above its floor and is 3 tall, so a closed pair
             // fills the opening from the floor up to the frame head.
-            ll[i] = SkibidiWorld.Panel(run.transform, SkibidiWorld.CubeMesh, mats[9], new Vector3(sz - 0.8f, i * fh + 1.5f, zb), new Vector3(1.6f, 3f, 0.3f));
-            lr[i] = SkibidiWorld.Panel(run.transform, SkibidiWorld.CubeMesh, mats[9], new Vector3(sz + 0.8f, i * fh + 1.5f, zb), new Vector3(1.6f, 3f, 0.3f));
+            ll[i] = SkibidiWorld.Panel(run.transform, SkibidiWorld.CubeMesh, mats[9], new Vector3(scx - 0.8f, i * fh + 1.5f, zb), new Vector3(1.6f, 3f, 0.3f));
+            lr[i] = SkibidiWorld.Panel(run.transform, SkibidiWorld.CubeMesh, mats[9], new Vector3(scx + 0.8f, i * fh + 1.5f, zb), new Vector3(1.6f, 3f, 0.3f));
         }
 
         // -- Cabin --
@@ -313,11 +308,11 @@ public class InteriorBro : MonoBehaviour
         // gd = 4.8, which spans hh - 0.1 to hd.
         float hdr = (hh - 0.1f + hd) * 0.5f, gd = (hd - hh + 0.1f);   // side walls: centre z, depth
 
-        GameObject cabForBoth = new GameObject("Cabin");
-        cabForBoth.transform.SetParent(transform, false);
+        GameObject cab = new GameObject("Cabin");
+        cab.transform.SetParent(transform, false);
         // All cabin geometry below is local to this origin, where y = 0 is the ground floor.
-        cabForBoth.transform.localPosition = new Vector3(scx, 0, z0);
-        Rigidbody crg = cabForBoth.AddComponent<Rigidbody>();
+        cab.transform.localPosition = new Vector3(scx, 0, z0);
+        Rigidbody crg = cab.AddComponent<Rigidbody>();
         // Kinematic, so physics never moves the cabin by itself; interpolation smooths its
         // rendered position between physics steps.
         crg.isKinematic = true;
@@ -333,23 +328,23 @@ public class InteriorBro : MonoBehaviour
         C1.Box(new Vector3(-2.1f, -0.3f, hh), new Vector3(2.1f, 0.02f, zback), true, true, true);
         // The floor runs from hh to zback (2.7 in the example), past the cabin back at hd (2.35),
         // reaching toward the landing at zb - 0.2.
-        SkibidiWorld.AddBox(cabForBoth, new Vector3(0f, -0.14f, (hh + zback) * 0.5f), new Vector3(4.2f, 0.32f, zback - hh));
+        SkibidiWorld.AddBox(cab, new Vector3(0f, -0.14f, (hh + zback) * 0.5f), new Vector3(4.2f, 0.32f, zback - hh));
 
         C0.Box(new Vector3(-2.2f, 0f, hh - 0.1f), new Vector3(2.2f, 3.2f, hh), false, false, true);      // front wall
-        SkibidiWorld.AddBox(cabForBoth, new Vector3(0f, 1.6f, hh - 0.05f), new Vector3(4.4f, 3.2f, 0.1f));
+        SkibidiWorld.AddBox(cab, new Vector3(0f, 1.6f, hh - 0.05f), new Vector3(4.4f, 3.2f, 0.1f));
         C0.Box(new Vector3(-2.2f, 0f, hh - 0.1f), new Vector3(-2.1f, 3.2f, hd), false, false, true);     // side walls
-        SkibidiWorld.AddBox(cabForBoth, new Vector3(-2.15f, 1.6f, hdr), new Vector3(0.1f, 3.2f, gd));
+        SkibidiWorld.AddBox(cab, new Vector3(-2.15f, 1.6f, hdr), new Vector3(0.1f, 3.2f, gd));
         C0.Box(new Vector3(2.1f, 0f, hh - 0.1f), new Vector3(2.2f, 3.2f, hd), false, false, true);
-        SkibidiWorld.AddBox(cabForBoth, new Vector3(2.15f, 1.6f, hdr), new Vector3(0.1f, 3.2f, gd));
+        SkibidiWorld.AddBox(cab, new Vector3(2.15f, 1.6f, hdr), new Vector3(0.1f, 3.2f, gd));
         C0.Box(new Vector3(-2.2f, 3.2f, hh - 0.1f), new Vector3(2.2f, 3.25f, hd), true, true, true);     // roof
-        SkibidiWorld.AddBox(cabForBoth, new Vector3(0f, 3.225f, hdr), new Vector3(4.4f, 0.05f, gd));
+        SkibidiWorld.AddBox(cab, new Vector3(0f, 3.225f, hdr), new Vector3(4.4f, 0.05f, gd));
         // The jambs leave x from -1.6 to 1.6 open, the same 3.2 as the landing opening.
         C0.Box(new Vector3(-2.2f, 0f, hd - 0.1f), new Vector3(-1.6f, 3.2f, hd), false, false, true);     // door jambs
-        SkibidiWorld.AddBox(cabForBoth, new Vector3(-1.9f, 1.6f, hd - 0.05f), new Vector3(0.6f, 3.2f, 0.1f));
+        SkibidiWorld.AddBox(cab, new Vector3(-1.9f, 1.6f, hd - 0.05f), new Vector3(0.6f, 3.2f, 0.1f));
         C0.Box(new Vector3(1.6f, 0f, hd - 0.1f), new Vector3(2.2f, 3.2f, hd), false, false, true);
-        SkibidiWorld.AddBox(cabForBoth, new Vector3(1.9f, 1.6f, hd - 0.05f), new Vector3(0.6f, 3.2f, 0.1f));
+        SkibidiWorld.AddBox(cab, new Vector3(1.9f, 1.6f, hd - 0.05f), new Vector3(0.6f, 3.2f, 0.1f));
         C0.Box(new Vector3(-1.6f, 3f, hd - 0.1f), new Vector3(1.6f, 3.2f, hd), false, false, true);      // door head
-        SkibidiWorld.AddBox(cabForBoth, new Vector3(0f, 3.1f, hd - 0.05f), new Vector3(3.2f, 0.2f, 0.1f));
+        SkibidiWorld.AddBox(cab, new Vector3(0f, 3.1f, hd - 0.05f), new Vector3(3.2f, 0.2f, 0.1f));
 
         float bmx = (hh + hd) * 0.5f;
         CG.Box(new Vector3(-0.6f, 3.14f, bmx - 0.6f), new Vector3(0.6f, 3.2f, bmx + 0.6f), false, true, true);   // ceiling light
@@ -371,8 +366,8 @@ public class InteriorBro : MonoBehaviour
         if (cabMesh != null)
         {
             meshes.Add(cabMesh);
-            cabForBoth.AddComponent<MeshFilter>().sharedMesh = cabMesh;
-            MeshRenderer cmr = cabForBoth.AddComponent<MeshRenderer>();
+            cab.AddComponent<MeshFilter>().sharedMesh = cabMesh;
+            MeshRenderer cmr = cab.AddComponent<MeshRenderer>();
             // Material order must match cabMb: C0 to mats[9], C1 to mats[5], CG to mWarm, CF to
             // mats[2].
             cmr.sharedMaterials = new[] { mats[9], mats[5], SkibidiWorld.mWarm, mats[2] };
@@ -381,27 +376,27 @@ public class InteriorBro : MonoBehaviour
 
         // The cabin door panels use the same ±0.8 x offsets and size as the landing panels, so the
         // two pairs line up at any floor.
-        Transform cab_l = SkibidiWorld.Panel(cabForBoth.transform, SkibidiWorld.CubeMesh, mats[9], new Vector3(-0.8f, 1.5f, hd - 0.15f), new Vector3(1.6f, 3f, 0.06f));
-        Transform cab_r = SkibidiWorld.Panel(cabForBoth.transform, SkibidiWorld.CubeMesh, mats[9], new Vector3(0.8f, 1.5f, hd - 0.15f), new Vector3(1.6f, 3f, 0.06f));
+        Transform cab_l = SkibidiWorld.Panel(cab.transform, SkibidiWorld.CubeMesh, mats[9], new Vector3(-0.8f, 1.5f, hd - 0.15f), new Vector3(1.6f, 3f, 0.06f));
+        Transform cab_r = SkibidiWorld.Panel(cab.transform, SkibidiWorld.CubeMesh, mats[9], new Vector3(0.8f, 1.5f, hd - 0.15f), new Vector3(1.6f, 3f, 0.06f));
 
         // Two seven-segment digits on the cabin's indicator panel, switched
         // by LiftBro.
         GameObject[] segs = new GameObject[14];
         // These are the same offset tables as in Digits, so segment index s here is laid out like
         // bit s there.
-        float[] zo = { 0f, 0.16f, 0.16f, 0f, -0.16f, -0.16f, 0f };
+        float[] xo = { 0f, 0.16f, 0.16f, 0f, -0.16f, -0.16f, 0f };
         float[] yo = { 0.27f, 0.135f, -0.135f, -0.27f, -0.135f, 0.135f, 0f };
-        for (int eg = 0; eg < NE; eg++)             // tens, then units
+        for (int eg = 0; eg < 2; eg++)             // tens, then units
         {
             float u = eg == 0 ? -0.3f : 0.3f;
             for (int s = 0; s < 7; s++)
             {
                 bool horiz = s == 0 || s == 3 || s == 6;
                 GameObject go = new GameObject("Seg");
-                go.transform.SetParent(cabForBoth.transform, false);
-                // x = -(u + zo) matches Digits with back = false at scale 1: the tens digit
+                go.transform.SetParent(cab.transform, false);
+                // x = -(u + xo) matches Digits with back = false at scale 1: the tens digit
                 // centres at x = +0.3 and the units at -0.3.
-                go.transform.localPosition = new Vector3(-(u + zo[s]), 2.5f + yo[s], hh + 0.075f);
+                go.transform.localPosition = new Vector3(-(u + xo[s]), 2.5f + yo[s], hh + 0.075f);
                 go.transform.localScale = horiz ? new Vector3(0.24f, 0.07f, 0.02f) : new Vector3(0.07f, 0.24f, 0.02f);
                 go.AddComponent<MeshFilter>().sharedMesh = SkibidiWorld.CubeMesh;
                 MeshRenderer smr = go.AddComponent<MeshRenderer>();
@@ -412,7 +407,7 @@ public class InteriorBro : MonoBehaviour
             }
         }
 
-        LiftBro lift = cabForBoth.AddComponent<LiftBro>();
+        LiftBro lift = cab.AddComponent<LiftBro>();
         lift.Floors = n;
         lift.FH = fh;
         lift.ShaftCx = scx;
@@ -439,7 +434,7 @@ public class InteriorBro : MonoBehaviour
         // the units digit is centred at u = 0; 12 puts 1 at u = -0.3 and 2 at u = +0.3.
         num = Mathf.Min(num, 99);
         int tn = num / 10, un = num % 10;
-        float[] zo = { 0f, 0.16f, 0.16f, 0f, -0.16f, -0.16f, 0f };
+        float[] xo = { 0f, 0.16f, 0.16f, 0f, -0.16f, -0.16f, 0f };
         float[] yo = { 0.27f, 0.135f, -0.135f, -0.27f, -0.135f, 0.135f, 0f };
         for (int d = 0; d < 2; d++)
         {
@@ -456,11 +451,11 @@ public class InteriorBro : MonoBehaviour
                 // and a vertical bar the reverse.
                 float thin = (horiz ? 0.12f : 0.035f) * s;
                 float jut  = (horiz ? 0.035f : 0.12f) * s;
-                // zz is an x position. Example with s = 0.6 and back = false: the tens centre is
-                // cx + 0.18; back = true puts it at cx - 0.18.
-                float zz = cx + (back ? 1f : -1f) * (u + zo[sg]) * s;
+                // Example with s = 0.6 and back = false: the tens centre is cx + 0.18; back = true
+                // puts it at cx - 0.18.
+                float xx = cx + (back ? 1f : -1f) * (u + xo[sg]) * s;
                 float yy = cy + yo[sg] * s;
-                mb.Box(new Vector3(zz - thin, yy - jut, z), new Vector3(zz + thin, yy + jut, z + 0.04f), false, false, true);
+                mb.Box(new Vector3(xx - thin, yy - jut, z), new Vector3(xx + thin, yy + jut, z + 0.04f), false, false, true);
             }
         }
     }
@@ -496,9 +491,9 @@ public class InteriorBro : MonoBehaviour
         float cell = Mathf.Max(7f, Mathf.Sqrt(sp / 26f));
         int gx = Mathf.Max(1, Mathf.FloorToInt((x1 - x0) / cell));
         int gz = Mathf.Max(1, Mathf.FloorToInt((z1 - z0) / cell));
-        float cx = (x1 - x0) / gx, cz = (z1 - z0) / gz;
+        float cellX = (x1 - x0) / gx, cellZ = (z1 - z0) / gz;
 
-        float qx = -5.35f;
+        float qx = SkibidiWorld.DOOR_CX;
         float shaftEast = ne > 0 ? shaftCx - PITCH * (ne - 1) : W * 0.5f;
         // Lobby exclusion: from 3.8 west of the westmost lift to the east wall, and from 1 in
         // front of zf to 7 behind zb. With two lifts at shaftCx = 16.4, ex0 = 7.2.
@@ -507,7 +502,7 @@ public class InteriorBro : MonoBehaviour
         for (int ix = 0; ix < gx; ix++)
         for (int iz = 0; iz < gz; iz++)
         {
-            float cx0 = x0 + ix * cx, cx1 = cx0 + cx, cz0 = z0 + iz * cz, cz1 = cz0 + cz;
+            float cx0 = x0 + ix * cellX, cx1 = cx0 + cellX, cz0 = z0 + iz * cellZ, cz1 = cz0 + cellZ;
             float mx = (cx0 + cx1) * 0.5f, mzz = (cz0 + cz1) * 0.5f;
 
             // Two downlights per cell, left out where they would hang over
@@ -516,7 +511,7 @@ public class InteriorBro : MonoBehaviour
             {
                 // Lamps sit at ±22% of the cell width from the cell centre; a lamp is skipped when
                 // its 1.6 x 0.5 footprint overlaps the shaft band.
-                float plx = mx + s * cx * 0.22f;
+                float plx = mx + s * cellX * 0.22f;
                 if (ne == 0 || !Hit(plx - 0.8f, plx + 0.8f, mzz - 0.25f, mzz + 0.25f,
                     shaftEast - 3f, W * 0.5f, zf - 0.5f, zb + 0.6f))
                     fb.Lamp(plx, mzz, 1.6f, 0.5f);
