@@ -89,9 +89,9 @@ public class LiftBro : MonoBehaviour
             // waiting on this lift's landing rather than a neighbour's
             if (dx < 3.5f && p.z > Zb + .6f && p.z < Zb + 5.5f)
             {
-                // Floor from height after adding OPEN_T: with FH 4, p.y 3.7 gives floor(4.1 / 4) =
+                // Floor from height after adding 0.4: with FH 4, p.y 3.7 gives floor(4.1 / 4) =
                 // 1.
-                int f = Mathf.FloorToInt((p.y + OPEN_T) / FH);
+                int f = Mathf.FloorToInt((p.y + 0.4f) / FH);
                 if (f >= 0 && f < Floors) wait[f] = true;
             }
         }
