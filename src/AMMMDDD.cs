@@ -255,7 +255,7 @@ public class ZoomOutBro : MonoBehaviour
                 object val;
                 try { val = f.GetValue(c); } catch { continue; }
                 string nm = f.Name.ToLowerInvariant();
-                if (!dumped) PlsWorkBro.Log.LogInfo("[CamDump] " + t.Name + "." + f.Name + " = " + (val != null ? val.ToString() : null));
+                if (!dumped) PlsWorkBro.Log.LogInfo("[CamDump] " + t.Name + "." + f.Name + " = " + val);
 
                 bool hit = isFloat ? HasAny(nm, okWords) : HasAny(nm, vecWords);
                 // negHit never passes the noWords check below, because that check only applies to
@@ -297,7 +297,7 @@ public class ZoomOutBro : MonoBehaviour
         try
         {
             f.SetValue(c, sc);
-            PlsWorkBro.Log.LogInfo("[Cam] " + f.DeclaringType.Name + "." + f.Name + ": " + (val != null ? val.ToString() : null) + " -> " + (sc != null ? sc.ToString() : null));
+            PlsWorkBro.Log.LogInfo("[Cam] " + f.DeclaringType.Name + "." + f.Name + ": " + val + " -> " + sc);
         }
         catch { }
     }
@@ -466,7 +466,7 @@ public class ZoomOutBro : MonoBehaviour
                     if (!ft.IsPrimitive && !ft.IsEnum && ft != typeof(Vector2) && ft != typeof(Vector3) && ft != typeof(Bounds) && ft != typeof(Rect)) continue;
                     object v = null;
                     try { v = fs[j].GetValue(c); } catch { }
-                    PlsWorkBro.Log.LogInfo("[CamDump]   " + fs[j].Name + " (" + ft.Name + ") = " + (v != null ? v.ToString() : null));
+                    PlsWorkBro.Log.LogInfo("[CamDump]   " + fs[j].Name + " (" + ft.Name + ") = " + v);
                     n++;
                 }
             }
