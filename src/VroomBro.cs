@@ -1,5 +1,5 @@
 /*
- * Drives an object back and forth along a fixed straight line during battle, wrapping to the start
+ * Drives an object along a fixed straight line during battle, wrapping to the start
  * after length. Any rigidbody it touches that has a health component is damaged and flung along
  * the travel direction, with a per-target cooldown.
  */
@@ -31,7 +31,7 @@ public class VroomBro : MonoBehaviour
         rend = GetComponent<Renderer>();
         // Position comes only from start + dir × progress, so prog lets several objects on one
         // line start at different offsets.
-        hp = 0f;
+        hp = SkibidiWorld.CAR_HP;
     }
 
     void FixedUpdate()
@@ -69,7 +69,7 @@ public class VroomBro : MonoBehaviour
         // 36, so 25) plus 5 upward.
         away.y = 0f;
         away.Normalize();
-        DuctTapeBro.Hurt(h, away, 350f);
+        DuctTapeBro.Hurt(h, away, SkibidiWorld.UNIT_DAMAGE);
         c.rigidbody.AddForce(away * Mathf.Min(speed * 1.2f, 25f) + Vector3.up * 5f, ForceMode.VelocityChange);
 
         if (hp > 0f)
