@@ -134,7 +134,7 @@ public static partial class SkibidiWorld
             // shx is the x centre of the 5 m wide stair, its wall opening and its sign.
             float shx = X + STX_O;
             // The room interior is 7 m tall, and the roof slab adds 0.6 m on top.
-            float ceilY = floorY + 7f + 0.6f;
+            float ceilY = floorY + HALL_H + 0.6f;
 
             var sgo = new GameObject("Station" + s);
             sgo.transform.SetParent(root.transform, false);
@@ -158,13 +158,13 @@ public static partial class SkibidiWorld
                         new Vector3(X + 35f, floorY + .12f, tz + e * .75f + .06f), true, false, true);
                 // The 0.6 m yellow strip always sits just inside z = ±4, the same line as the
                 // platform screen doors built below.
-                float edgeZ = side > 0 ? (Z + 4f - .6f) : (Z - 4f);
+                float edgeZ = side > 0 ? (Z + PLAT_HW - .6f) : (Z - PLAT_HW);
                 yelbro.Box(new Vector3(X - 33f, floorY + .02f, edgeZ),
                     new Vector3(X + 33f, floorY + .035f, edgeZ + .6f), true, false, false);
             }
 
             // roof over the room
-            WB(whitebro, cols, X - 36f, floorY + 7f, Z - 16f, X + 36f, ceilY, Z + 16f);
+            WB(whitebro, cols, X - 36f, floorY + HALL_H, Z - 16f, X + 36f, ceilY, Z + 16f);
 
             // north and south walls, with an opening for the stair on one side
             for (int hx = -1; hx <= 1; hx += 2)
@@ -202,7 +202,7 @@ public static partial class SkibidiWorld
                 if (holeSide >= 0 && holeSide < nStn - 1)
                 {
                     // This is an interior wall, so I add the track hole
-                    float holeZ = Z + (holeSide % 2 == 0 ? -6.6f : 6.6f);
+                    float holeZ = Z + (holeSide % 2 == 0 ? -TRK : TRK);
                     WB(concbro, cols, xe, floorY, Z - 16f, xf, ceilY, holeZ - 2.9f);
                     WB(concbro, cols, xe, floorY, holeZ + 2.9f, xf, ceilY, Z + 16f);
                     WB(concbro, cols, xe, floorY + 5.6f, holeZ - 2.9f, xf, ceilY, holeZ + 2.9f);
@@ -216,8 +216,8 @@ public static partial class SkibidiWorld
 
             // ceiling light strips
             for (int ls = -1; ls <= 1; ls++)
-                warmbro.Box(new Vector3(X - 32f, floorY + 7f - .18f, Z + ls * 9f - .5f),
-                            new Vector3(X + 32f, floorY + 7f - .02f, Z + ls * 9f + .5f));
+                warmbro.Box(new Vector3(X - 32f, floorY + HALL_H - .18f, Z + ls * 9f - .5f),
+                            new Vector3(X + 32f, floorY + HALL_H - .02f, Z + ls * 9f + .5f));
 
             // glowing panels along the long walls, kept clear of the stair opening
             for (int wz = -1; wz <= 1; wz += 2)
@@ -243,8 +243,8 @@ public static partial class SkibidiWorld
                 // reach the ceiling.
                 float px = X - 24.5f + 7f * pp;
                 whitebro.Box(new Vector3(px - .25f, floorY, Z - .25f),
-                            new Vector3(px + .25f, floorY + 7f, Z + .25f), true, false, true);
-                AddBox(cols, new Vector3(px, floorY + 3.5f, Z), new Vector3(0.5f, 7f, 0.5f));
+                            new Vector3(px + .25f, floorY + HALL_H, Z + .25f), true, false, true);
+                AddBox(cols, new Vector3(px, floorY + 3.5f, Z), new Vector3(0.5f, HALL_H, 0.5f));
 
                 // switchboards next to pillars every 2nd
                 if (pp % 2 == 0)
@@ -263,7 +263,7 @@ public static partial class SkibidiWorld
 
             // HAVE THE LIGHTS!!!
             for (int L = -2; L <= 2; L++)
-                RailLamp(new Vector3(X + L * W_TH, floorY + 6f, Z), 26f, 1.3f, new Color(1f, 0.96f, 0.88f));
+                RailLamp(new Vector3(X + L * 12f, floorY + 6f, Z), 26f, 1.3f, new Color(1f, 0.96f, 0.88f));
 
             // the stair
             float zTop = Z + sd * 34f;
@@ -289,15 +289,15 @@ public static partial class SkibidiWorld
             // -rise·run + run·rise = 0.
             var fwd = new Vector3(0f, -rise, -sd * totalRun) / totalLen;  // downhill direction
             var up = new Vector3(0f, totalRun, -sd * rise) / totalLen;   // mesh-surface normal
-            // Despite the names, bot is the upper end at zTop and top is the lower end. Both sit
+            // upperEnd is at zTop and lowerEnd at the foot of the stair. Both sit
             // 0.1 above the middle of the first step's drop, so the slope follows the tread edges.
-            var bot = new Vector3(shx, railY + .1f - .5f * yStep, zTop);
-            var top = new Vector3(shx, railY + .1f - .5f * yStep - rise, zTop - sd * totalRun);
+            var upperEnd = new Vector3(shx, railY + .1f - .5f * yStep, zTop);
+            var lowerEnd = new Vector3(shx, railY + .1f - .5f * yStep - rise, zTop - sd * totalRun);
             var ramp = new GameObject("StairRamp");
             ramp.transform.SetParent(root.transform, false);
             // Moving the 0.4 m thick box down by half its thickness puts its top face on the slope
             // line. The extra 0.4 length overlaps both ends.
-            ramp.transform.position = (bot + top) * .5f - up * .2f;
+            ramp.transform.position = (upperEnd + lowerEnd) * .5f - up * .2f;
             ramp.transform.rotation = Quaternion.LookRotation(fwd, up);
             ramp.AddComponent<BoxCollider>().size = new Vector3(5f, 0.4f, totalLen + 0.4f);
 
@@ -307,11 +307,11 @@ public static partial class SkibidiWorld
             WB(concbro, cols, shx + 2.5f, floorY - .6f, c0, shx + 2.9f, railY + .9f, c1);
             // just a tiny wall at end
             float endZ = sd > 0 ? Z + 16f : Z - 17.4f;
-            WB(concbro, cols, shx - 2.5f, floorY - .6f, endZ, shx + 2.5f, floorY, endZ + CAR_SCALE);
+            WB(concbro, cols, shx - 2.5f, floorY - .6f, endZ, shx + 2.5f, floorY, endZ + 1.4f);
 
             // An extra lamp hangs over the lower stair, 19 m out from the station centre on the
             // stair side.
-            RailLamp(new Vector3(shx, floorY + DOOR_H, Z + sd * 19f), 14f, 1.1f, new Color(1f, 0.96f, 0.88f));
+            RailLamp(new Vector3(shx, floorY + 3.2f, Z + sd * 19f), 14f, 1.1f, new Color(1f, 0.96f, 0.88f));
 
             // sign over the top of the stair
             float signZ = zTop + sd * .6f;
@@ -327,17 +327,17 @@ public static partial class SkibidiWorld
             // Four fixed screen sections in station-local x leave 2.4 m gaps centred at -7, 0 and
             // 7; for example, -8.2..-5.8 is centred at -7. Each gap is filled by two 1.2 m leaves,
             // one on either side of DoorXs[dr].
-            float[] yL0 = { -30f, -5.8f, 1.2f, 8.2f }, yL1 = { -8.2f, -1.2f, 5.8f, 30f };
+            float[] secX0 = { -30f, -5.8f, 1.2f, 8.2f }, secX1 = { -8.2f, -1.2f, 5.8f, 30f };
             for (int side_ = 0; side_ < 2; side_++)
             {
                 // Positions are local to sgo, which sits at (X, floorY, Z). So dz = ±4 is the
                 // yellow edge line, and y 1.07 centres the 2.1 m panels.
-                float dz = (side_ == 0) ? -4f : 4f;
+                float dz = (side_ == 0) ? -PLAT_HW : PLAT_HW;
                 platL[s][side_] = new Transform[3];
                 platR[s][side_] = new Transform[3];
                 for (int e = 0; e < 4; e++)
                     Panel(sgo.transform, CubeMesh, matYard,
-                        new Vector3((yL0[e] + yL1[e]) * .5f, 1.07f, dz), new Vector3(yL1[e] - yL0[e], 2.1f, 0.12f));
+                        new Vector3((secX0[e] + secX1[e]) * .5f, 1.07f, dz), new Vector3(secX1[e] - secX0[e], 2.1f, 0.12f));
                 for (int dr = 0; dr < 3; dr++)
                 {
                     // The leaves are stored so that the train serving this platform side can drive
@@ -376,8 +376,8 @@ public static partial class SkibidiWorld
                     new Vector3(xE, floorY + .12f, Z + e * .75f + .06f), true, false, true);
 
             // colour-tagged band along the side walls
-            side.Box(new Vector3(xW, floorY + FLOOR_H, Z - 2.9f), new Vector3(xE, floorY + 3.75f, Z - 2.82f));
-            side.Box(new Vector3(xW, floorY + FLOOR_H, Z + 2.82f), new Vector3(xE, floorY + 3.75f, Z + 2.9f));
+            side.Box(new Vector3(xW, floorY + 3.6f, Z - 2.9f), new Vector3(xE, floorY + 3.75f, Z - 2.82f));
+            side.Box(new Vector3(xW, floorY + 3.6f, Z + 2.82f), new Vector3(xE, floorY + 3.75f, Z + 2.9f));
 
             // Lights
             for (float lx = xW + 10f; lx < xE - 5f; lx += 22f)
@@ -386,12 +386,12 @@ public static partial class SkibidiWorld
 
             // THE TRAIN
             int sd = (a % 2 == 0) ? 1 : -1;
-            var root_ = new GameObject("Train" + a);
-            root_.transform.SetParent(root.transform, false);
+            var train = new GameObject("Train" + a);
+            train.transform.SetParent(root.transform, false);
             // The train starts centred on the first station, at the rail height that Y0 below
             // repeats.
-            root_.transform.position = new Vector3(st[sL].x, floorY + .14f, Z);
-            var body = root_.AddComponent<Rigidbody>();
+            train.transform.position = new Vector3(st[sL].x, floorY + .14f, Z);
+            var body = train.AddComponent<Rigidbody>();
             // The body is kinematic with no gravity, so it is moved from code rather than by
             // physics; interpolation smooths that motion between physics steps.
             body.isKinematic = true;
@@ -402,26 +402,26 @@ public static partial class SkibidiWorld
             // material array given to the renderer.
             var carWhiteBro = new MeshBro(); // white exterior
             var carDarkBro = new MeshBro();  // couplers and ceiling light strip
-            var carVisual_Sign = new MeshBro(); // coloured band
-            var carTint = new MeshBro();     // bogie blocks
+            var carBand = new MeshBro(); // coloured band
+            var carBogie = new MeshBro();     // bogie blocks
             var insideBro = new MeshBro();    // Metal interior wall
 
             // floor
-            insideBro.Box(new Vector3(-11f, -.3f, -2.1f), new Vector3(DEPTH, .02f, 2.1f));
+            insideBro.Box(new Vector3(-11f, -.3f, -2.1f), new Vector3(11f, .02f, 2.1f));
 
             // roof
-            carWhiteBro.Box(new Vector3(-11f, DOOR_H, -2.2f), new Vector3(DEPTH, 3.5f, 2.2f));
+            carWhiteBro.Box(new Vector3(-11f, 3.2f, -2.2f), new Vector3(11f, 3.5f, 2.2f));
 
-            // On the door side (sidd == sd), SplitBox is told to leave the openings.
-            for (int sidd = -1; sidd <= 1; sidd += 2)
+            // On the door side (wallSide == sd), SplitBox is told to leave the openings.
+            for (int wallSide = -1; wallSide <= 1; wallSide += 2)
             {
                 // split door holes pos.
-                SplitBox(carWhiteBro, .02f, 1f, sidd * 2f, sidd * 2.1f, sidd == sd);
+                SplitBox(carWhiteBro, .02f, 1f, wallSide * 2f, wallSide * 2.1f, wallSide == sd);
                 // tint
-                SplitBox(carVisual_Sign, .9f, 1.2f, sidd * 2.1f, sidd * 2.13f, sidd == sd);
+                SplitBox(carBand, .9f, 1.2f, wallSide * 2.1f, wallSide * 2.13f, wallSide == sd);
                 // full-height upper sides (glass fix)
-                insideBro.Box(new Vector3(-11f, 3f, Mathf.Min(sidd * 2f, sidd * 2.1f)),
-                          new Vector3(DEPTH, DOOR_H, Mathf.Max(sidd * 2f, sidd * 2.1f)));
+                insideBro.Box(new Vector3(-11f, 3f, Mathf.Min(wallSide * 2f, wallSide * 2.1f)),
+                          new Vector3(11f, 3.2f, Mathf.Max(wallSide * 2f, wallSide * 2.1f)));
 
                 // seat ribs in the lower part
                 for (int e = 0; e < 11; e++)
@@ -429,56 +429,56 @@ public static partial class SkibidiWorld
                     float ex = -11f + 2.2f * e;
                     // Ribs stand every 2.2 m from x = -11. On the door side, ribs within 1.5 m of
                     // -7, 0 or 7 are skipped, for example e = 2 at -6.6 and e = 5 at 0.
-                    if (sidd == sd && (Mathf.Abs(ex - -7f) < 1.5f || Mathf.Abs(ex) < 1.5f
+                    if (wallSide == sd && (Mathf.Abs(ex - -7f) < 1.5f || Mathf.Abs(ex) < 1.5f
                                        || Mathf.Abs(ex - 7f) < 1.5f))
                         continue;                   // keep the door openings clear
-                    insideBro.Box(new Vector3(ex - .06f, 1f, Mathf.Min(sidd * 2f, sidd * 2.1f)),
-                              new Vector3(ex + .06f, 3f, Mathf.Max(sidd * 2f, sidd * 2.1f)));
+                    insideBro.Box(new Vector3(ex - .06f, 1f, Mathf.Min(wallSide * 2f, wallSide * 2.1f)),
+                              new Vector3(ex + .06f, 3f, Mathf.Max(wallSide * 2f, wallSide * 2.1f)));
                 }
             }
 
             // ends
             for (int hd = -1; hd <= 1; hd += 2)
             {
-                carWhiteBro.Box(new Vector3(Mathf.Min(hd * 10.9f, hd * DEPTH), .02f, -2.1f),
-                            new Vector3(Mathf.Max(hd * 10.9f, hd * DEPTH), 1f, 2.1f));
-                insideBro.Box(new Vector3(Mathf.Min(hd * 10.9f, hd * DEPTH), 1f, -2.1f),
-                          new Vector3(Mathf.Max(hd * 10.9f, hd * DEPTH), 3f, 2.1f));
+                carWhiteBro.Box(new Vector3(Mathf.Min(hd * 10.9f, hd * 11f), .02f, -2.1f),
+                            new Vector3(Mathf.Max(hd * 10.9f, hd * 11f), 1f, 2.1f));
+                insideBro.Box(new Vector3(Mathf.Min(hd * 10.9f, hd * 11f), 1f, -2.1f),
+                          new Vector3(Mathf.Max(hd * 10.9f, hd * 11f), 3f, 2.1f));
                 // coupler faces out
                 for (int side_ = -1; side_ <= 1; side_ += 2)
-                    carDarkBro.Box(new Vector3(Mathf.Min(hd * DEPTH, hd * 11.05f), .5f, side_ * CAR_SCALE - .2f),
-                               new Vector3(Mathf.Max(hd * DEPTH, hd * 11.05f), .8f, side_ * CAR_SCALE + .2f));
+                    carDarkBro.Box(new Vector3(Mathf.Min(hd * 11f, hd * 11.05f), .5f, side_ * 1.4f - .2f),
+                               new Vector3(Mathf.Max(hd * 11f, hd * 11.05f), .8f, side_ * 1.4f + .2f));
             }
 
             // bogie blocks
             for (int b = 0; b < 2; b++)
             {
-                float x = (b == 0) ? -9.8f : CAR_SCALE;
-                float z = (b == 0) ? -1.4f : 9.8f;
+                float x0 = (b == 0) ? -9.8f : 1.4f;
+                float x1 = (b == 0) ? -1.4f : 9.8f;
                 // The bogie blocks sit on the -sd side, away from the doors.
-                carTint.Box(new Vector3(x, .38f, Mathf.Min(-sd * 1.45f, -sd * 1.95f)),
-                          new Vector3(z, .48f, Mathf.Max(-sd * 1.45f, -sd * 1.95f)));
-                carTint.Box(new Vector3(x, .48f, Mathf.Min(-sd * 1.95f, -sd * 2f)),
-                          new Vector3(z, 1f, Mathf.Max(-sd * 1.95f, -sd * 2f)));
+                carBogie.Box(new Vector3(x0, .38f, Mathf.Min(-sd * 1.45f, -sd * 1.95f)),
+                          new Vector3(x1, .48f, Mathf.Max(-sd * 1.45f, -sd * 1.95f)));
+                carBogie.Box(new Vector3(x0, .48f, Mathf.Min(-sd * 1.95f, -sd * 2f)),
+                          new Vector3(x1, 1f, Mathf.Max(-sd * 1.95f, -sd * 2f)));
             }
 
             // warm light strip along the ceiling
-            carDarkBro.Box(new Vector3(-10f, 3.15f, -.3f), new Vector3(10f, DOOR_H, .3f), false, true, true);
+            carDarkBro.Box(new Vector3(-10f, 3.15f, -.3f), new Vector3(10f, 3.2f, .3f), false, true, true);
 
             // interior roof/grab rails / frames
             float[] gx = { -9f, -3.5f, 3.5f, 9f };
             for (int g = 0; g < 4; g++)
                 insideBro.AddMesh(CylMesh, Matrix4x4.TRS(new Vector3(gx[g], .02f, 0f), Quaternion.identity,
-                    new Vector3(.04f, DOOR_H, .04f)));
+                    new Vector3(.04f, 3.2f, .04f)));
 
             // Build may return null. In that case the train keeps its colliders, light and doors
             // but gets no renderer.
-            var mesh = MeshBro.Build("Train" + a, new[] { carWhiteBro, insideBro, carVisual_Sign, carTint, carDarkBro });
+            var mesh = MeshBro.Build("Train" + a, new[] { carWhiteBro, insideBro, carBand, carBogie, carDarkBro });
             if (mesh != null)
             {
                 meshes.Add(mesh);
-                root_.AddComponent<MeshFilter>().sharedMesh = mesh;
-                var mr = root_.AddComponent<MeshRenderer>();
+                train.AddComponent<MeshFilter>().sharedMesh = mesh;
+                var mr = train.AddComponent<MeshRenderer>();
                 // Materials by submesh: white body, dark interior, parity glow band, car cloth,
                 // warm strip.
                 mr.sharedMaterials = new[] { matRail, matDark, a % 2 == 0 ? matGlowOr : matGlowGr, matCar, mWarm };
@@ -486,21 +486,21 @@ public static partial class SkibidiWorld
             }
 
             // train colliders
-            AddBox(root_, new Vector3(0f, -.14f, 0f), new Vector3(22f, .32f, 4.2f));
-            AddBox(root_, new Vector3(0f, 3.35f, 0f), new Vector3(22f, .3f, 4.4f));
-            AddBox(root_, new Vector3(-10.95f, 1.6f, 0f), new Vector3(.1f, DOOR_H, 4.2f));
-            AddBox(root_, new Vector3(10.95f, 1.6f, 0f), new Vector3(.1f, DOOR_H, 4.2f));
-            AddBox(root_, new Vector3(0f, 1.6f, -sd * 2.05f), new Vector3(22f, DOOR_H, .1f));
+            AddBox(train, new Vector3(0f, -.14f, 0f), new Vector3(22f, .32f, 4.2f));
+            AddBox(train, new Vector3(0f, 3.35f, 0f), new Vector3(22f, .3f, 4.4f));
+            AddBox(train, new Vector3(-10.95f, 1.6f, 0f), new Vector3(.1f, 3.2f, 4.2f));
+            AddBox(train, new Vector3(10.95f, 1.6f, 0f), new Vector3(.1f, 3.2f, 4.2f));
+            AddBox(train, new Vector3(0f, 1.6f, -sd * 2.05f), new Vector3(22f, 3.2f, .1f));
             // The door side is four segments with the same gaps at -7, 0 and 7 as the platform
             // screens, plus a strip above them, so the openings line up at a station.
-            float[] cy0 = { -11f, -5.8f, 1.2f, 8.2f }, cy1 = { -8.2f, -1.2f, 5.8f, 11f };
+            float[] segX0 = { -11f, -5.8f, 1.2f, 8.2f }, segX1 = { -8.2f, -1.2f, 5.8f, 11f };
             for (int e = 0; e < 4; e++)
-                AddBox(root_, new Vector3((cy0[e] + cy1[e]) * .5f, 1.6f, sd * 2.05f),
-                    new Vector3(cy1[e] - cy0[e], DOOR_H, 0.1f));
-            AddBox(root_, new Vector3(0f, 3.1f, sd * 2.05f), new Vector3(22f, .2f, .1f));
+                AddBox(train, new Vector3((segX0[e] + segX1[e]) * .5f, 1.6f, sd * 2.05f),
+                    new Vector3(segX1[e] - segX0[e], 3.2f, 0.1f));
+            AddBox(train, new Vector3(0f, 3.1f, sd * 2.05f), new Vector3(22f, .2f, .1f));
 
             var lgo = new GameObject("CabLight");
-            lgo.transform.SetParent(root_.transform, false);
+            lgo.transform.SetParent(train.transform, false);
             lgo.transform.localPosition = new Vector3(0f, 2.6f, 0f);
             var L = lgo.AddComponent<Light>();
             L.type = LightType.Point;
@@ -511,7 +511,7 @@ public static partial class SkibidiWorld
 
             // ChooChooBro gets the body, door side, track z, rail height, both station x positions
             // and the door leaves; A starts at 0.
-            var cc = root_.AddComponent<ChooChooBro>();
+            var cc = train.AddComponent<ChooChooBro>();
             cc.Body = body;
             cc.Sd = sd;
             cc.Z = Z;
@@ -524,9 +524,9 @@ public static partial class SkibidiWorld
             {
                 // The car door leaves sit just inside the door-side wall at sd·1.95, split on
                 // either side of DoorXs like the platform leaves.
-                cc.DoorL[d] = Panel(root_.transform, CubeMesh, matYard,
+                cc.DoorL[d] = Panel(train.transform, CubeMesh, matYard,
                     new Vector3(DoorXs[d] - 0.6f, 1.55f, sd * 1.95f), new Vector3(1.2f, 3f, 0.1f));
-                cc.DoorR[d] = Panel(root_.transform, CubeMesh, matYard,
+                cc.DoorR[d] = Panel(train.transform, CubeMesh, matYard,
                     new Vector3(DoorXs[d] + 0.6f, 1.55f, sd * 1.95f), new Vector3(1.2f, 3f, 0.1f));
             }
             // a & 1 picks platform side 0 (-Z) for even tunnels and 1 (+Z) for odd ones, the same
