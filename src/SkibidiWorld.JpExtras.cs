@@ -156,7 +156,7 @@ public static partial class SkibidiWorld
                 for (int t = -1; t <= 1; t++)
                 {
                     mRed.AddMesh(CylMesh, Matrix4x4.TRS(cpos + rot * new Vector3(t * 1.2f, 0, frW / 2 - 1.5f), Quaternion.identity, new Vector3(0.4f, 0.5f, 0.4f)));
-                    mRed.AddMesh(CylMesh, Matrix4x4.TRS(cpos + rot * new Vector3(t * CAR_SCALE, 0, -frW / 2 - 0.7f), Quaternion.identity, new Vector3(0.4f, 0.5f, 0.4f)));
+                    mRed.AddMesh(CylMesh, Matrix4x4.TRS(cpos + rot * new Vector3(t * 1.4f, 0, -frW / 2 - 0.7f), Quaternion.identity, new Vector3(0.4f, 0.5f, 0.4f)));
                 }
                 RailLamp(cpos + rot * new Vector3(0, 2.3f, 0.3f), 9f, 1.2f, new Color(1f, .72f, .42f));
                 // Text cycles through JpWords.Noren by candidate index and sits just in front of
@@ -167,7 +167,7 @@ public static partial class SkibidiWorld
             else      // 小店: sun visor, counter, lanterns, goods shelf
             {
                 // outW is the width across x and depN the depth along z.
-                float outW = DOOR_H, depN = 2.2f;
+                float outW = 3.2f, depN = 2.2f;
                 // Back and side walls only; the front stays open.
                 put4(mBan, -outW / 2, 0, depN / 2 - 0.1f, outW / 2, 2.6f, depN / 2, true);
                 put4(mBan, -outW / 2, 0, -depN / 2, -outW / 2 + 0.1f, 2.6f, depN / 2, true);
@@ -246,31 +246,31 @@ public static partial class SkibidiWorld
             var p = trees[t];
             koCircles.Add(new Vector3(p.x, p.z, 4f));
             // 桜 (Sakura): leaning trunk + 2 boughs + 4-lump canopy
-            var up = Quaternion.Euler(0, rnd(0f, 360f), 0);
-            var q3 = up * Quaternion.Euler(0, 0, 9f);                 // trunk lean
-            var q4 = up * Quaternion.Euler(0, 0, -14f);               // canopy lean
+            var turn = Quaternion.Euler(0, rnd(0f, 360f), 0);
+            var q3 = turn * Quaternion.Euler(0, 0, 9f);               // trunk lean
+            var q4 = turn * Quaternion.Euler(0, 0, -14f);             // canopy lean
             var top = p + q3 * new Vector3(0, 2.8f, 0);               // trunk top
             var canopy = top + q4 * new Vector3(0, 2.1f, 0);          // canopy center
             mTr.AddMesh(CylMesh, Matrix4x4.TRS(p, q3, new Vector3(0.45f, 2.8f, 0.45f)));
             mTr.AddMesh(CylMesh, Matrix4x4.TRS(top, q4, new Vector3(0.34f, 2.1f, 0.34f)));
-            mTr.AddMesh(CylMesh, Matrix4x4.TRS(p + q3 * new Vector3(0, 1.9f, 0), up * Quaternion.Euler(0, 0, -55f), new Vector3(0.16f, 1.8f, 0.16f)));
-            mTr.AddMesh(CylMesh, Matrix4x4.TRS(p + q3 * new Vector3(0, 2.3f, 0), up * Quaternion.Euler(0, 90f, W_HT), new Vector3(0.14f, 1.5f, 0.14f)));
+            mTr.AddMesh(CylMesh, Matrix4x4.TRS(p + q3 * new Vector3(0, 1.9f, 0), turn * Quaternion.Euler(0, 0, -55f), new Vector3(0.16f, 1.8f, 0.16f)));
+            mTr.AddMesh(CylMesh, Matrix4x4.TRS(p + q3 * new Vector3(0, 2.3f, 0), turn * Quaternion.Euler(0, 90f, 50f), new Vector3(0.14f, 1.5f, 0.14f)));
             // Centre of the canopy spheres, 1.6 above the end of the upper trunk.
-            var hero = canopy + Vector3.up * 1.6f;
+            var crown = canopy + Vector3.up * 1.6f;
             var lumps = new[] { Vector3.zero, new Vector3(2f, -0.4f, 0.5f), new Vector3(-1.9f, -0.3f, -0.7f), new Vector3(0.3f, 1.3f, 0.3f) };
             var sizes = new[] { 3f, 2.1f, 2f, 2f };
             // Four canopy lumps with offsets turned by the tree yaw, squashed to three quarters
             // height and alternating the two blossom shades.
-            for (int l = 0; l < 4; l++) (l % 2 == 0 ? mSA : mSB).AddMesh(SphMesh, Matrix4x4.TRS(hero + up * lumps[l], up, new Vector3(sizes[l], sizes[l] * .75f, sizes[l])));
+            for (int l = 0; l < 4; l++) (l % 2 == 0 ? mSA : mSB).AddMesh(SphMesh, Matrix4x4.TRS(crown + turn * lumps[l], turn, new Vector3(sizes[l], sizes[l] * .75f, sizes[l])));
             for (int k = 0; k < 22; k++)   // petal puffs around the canopy
             {
-                float ang = rnd(0f, 6.28f), rr = rnd(2.2f, FLOOR_H), rs = rnd(.3f, .6f);
-                (k % 2 == 0 ? mSB : mSA).AddMesh(SphMesh, Matrix4x4.TRS(hero + new Vector3(Mathf.Cos(ang) * rr, rnd(-1.6f, 1.2f), Mathf.Sin(ang) * rr), Quaternion.identity, Vector3.one * rs));
+                float ang = rnd(0f, 6.28f), rr = rnd(2.2f, 3.6f), rs = rnd(.3f, .6f);
+                (k % 2 == 0 ? mSB : mSA).AddMesh(SphMesh, Matrix4x4.TRS(crown + new Vector3(Mathf.Cos(ang) * rr, rnd(-1.6f, 1.2f), Mathf.Sin(ang) * rr), Quaternion.identity, Vector3.one * rs));
             }
             // fallen petals
             for (int k = 0; k < 30; k++) { float ang = rnd(0, 6.28f), rr = rnd(0.5f, 3.8f); (k % 2 == 0 ? mSA : mSB).AddMesh(CubeMesh, Matrix4x4.TRS(p + new Vector3(Mathf.Cos(ang) * rr, 0.03f, Mathf.Sin(ang) * rr), Quaternion.Euler(0, rnd(0, 360), 0), new Vector3(0.22f, .02f, .14f))); }
             // Collider covers the trunk only; the canopy has none.
-            AddBox(col, p + new Vector3(0, CAR_SCALE, 0), new Vector3(0.70f, 2.8f, 0.70f));
+            AddBox(col, p + new Vector3(0, 1.4f, 0), new Vector3(0.70f, 2.8f, 0.70f));
         }
 
         // ---- lamps: 46 pole lamps along the sidewalks, glow strips cycle three colours
@@ -332,16 +332,16 @@ public static partial class SkibidiWorld
             var plaster = new Color(0.94f - n, 0.94f - n, 0.92f - n);
             if (y < 10) return new Color(0.62f - n, 0.63f - n, 0.66f - n);           // plinth
             if (y > 244) return new Color(0.80f - n, 0.81f - n, 0.84f - n);          // parapet band
-            // tx repeats every 128 pixels, so both halves draw the same bay; right is true for x
+            // tx repeats every 128 pixels, so both halves draw the same bay; left is true for x
             // below 128.
-            int tx = x % 128; bool right = x < 128;
+            int tx = x % 128; bool left = x < 128;
             // Dark divider in columns 118 to 121 of each half.
             if (tx >= 118 && tx <= 121) return new Color(0.34f, 0.35f, 0.38f);       // mullion
             // Band in rows 44 to 53 over the bay, with a grey strip in rows 40 to 43 under it.
             if (tx >= 12 && tx <= 115 && y >= 44 && y <= 53) return new Color(0.86f, 0.85f, 0.82f);  // cream BAND
             if (tx >= 12 && tx <= 115 && y >= 40 && y < 44) return new Color(0.55f, 0.55f, 0.56f);
             // shutter on the left half
-            if (right && tx >= 22 && tx <= 62 && y >= 12 && y <= 36)
+            if (left && tx >= 22 && tx <= 62 && y >= 12 && y <= 36)
                 return (y % 4 == 0) ? new Color(0.55f, 0.57f, 0.6f) : new Color(0.84f, 0.86f, 0.88f);
             // Window frame spans rows 56 to 206; the glass is inset 5 pixels from it and crossed
             // by bars at columns 63-64 and rows 130-131.
@@ -350,17 +350,17 @@ public static partial class SkibidiWorld
             bool glass = y >= 61 && y <= 201 && tx >= 19 && tx <= 108;
             if (!(glass && tx != 63 && tx != 64 && y != 130 && y != 131))
                 return new Color(0.24f, 0.27f, 0.32f);                               // frame / mullion
-            // Glass gradient from dark blue at row 61 to light blue at row 201; row 131 gives gy =
+            // Glass gradient from dark blue at row 61 to light blue at row 201; row 131 gives grad =
             // 70 / 140 = 0.5.
-            float gy = (y - 61f) / 140f;
-            Color inside = Color.Lerp(new Color(0.12f, 0.22f, 0.38f), new Color(0.62f, 0.78f, 0.94f), gy);
+            float grad = (y - 61f) / 140f;
+            Color inside = Color.Lerp(new Color(0.12f, 0.22f, 0.38f), new Color(0.62f, 0.78f, 0.94f), grad);
             // shelf display on the left + hanging plates on the right
-            if (right && y > 140 && y < 201)
+            if (left && y > 140 && y < 201)
                 inside = Color.Lerp(inside, new Color(0.95f, 0.9f, 0.78f), 0.75f - (y % 6 == 0 ? .1f : 0));
             // Above this, the shelf tint mixes in 75 percent cream, or 65 on every sixth row; here
             // plates fill 3 of every 8 rows above row 150 in columns 66 to 107 of the half where x
             // is 128 or more.
-            if (!right && tx >= 66 && tx <= 107 && y % 8 < 3 && y > 150)
+            if (!left && tx >= 66 && tx <= 107 && y % 8 < 3 && y > 150)
                 inside = new Color(0.78f, 0.8f, 0.82f);
             // diagonal glare streaks
             if ((tx + y) % 70 < 6) inside = Color.Lerp(inside, Color.white, 0.18f);
