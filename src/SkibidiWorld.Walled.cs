@@ -49,7 +49,7 @@ public static partial class SkibidiWorld
         var coneM = MakeCone(14);
 
         // stone: big blocks with mortar
-        Texture2D stZ; var mStone = MatsGoBrr.TexN(64,64,(x,y)=>{
+        Texture2D stZ; var stoneTex = MatsGoBrr.TexN(64,64,(x,y)=>{
             // Running-bond bricks: rows are 16 pixels high and every odd row is shifted by 16, so
             // with 32-pixel bricks the joints alternate. For x=20, y=20: row=1, off=16,
             // bx=36%32=4, so the pixel is brick, not mortar.
@@ -60,15 +60,15 @@ public static partial class SkibidiWorld
             float n = MatsGoBrr.Hash(x/2+row*7, y/2)*0.10f;
             return mortar ? new Color(0.42f,0.40f,0.37f) : new Color(0.74f-n,0.71f-n,0.66f-n);
         }, 2.4f, out stZ);
-        var mStoneM = MatsGoBrr.Make(Color.white, 0f, 0.10f, mStone);
-        MatsGoBrr.Bump(mStoneM, stZ, 1.0f);
+        var mStone = MatsGoBrr.Make(Color.white, 0f, 0.10f, stoneTex);
+        MatsGoBrr.Bump(mStone, stZ, 1.0f);
         // plaster: pale panels with a framed window (3 tints)
         Texture2D plZ; var plaster = MatsGoBrr.TexN(64,64,(x,y)=>{
             float n = MatsGoBrr.Hash(x, y/2)*0.06f;
             // The brown frame covers a rectangle slightly larger than the window. Window pixels
             // are tested first, so only the frame's border shows.
             bool seam = x>=20 && x<=43 && y>=22 && y<=51;
-            bool win  = x>=23 && x<=40 && y>=25 && y<=CAR_COUNT;
+            bool win  = x>=23 && x<=40 && y>=25 && y<=48;
             if (win) {
                 // Mullions form a cross: a two-pixel vertical bar at x 31 to 32 and a one-pixel
                 // horizontal bar at y 36.
@@ -131,17 +131,16 @@ public static partial class SkibidiWorld
         // Each builder here collects geometry for exactly one material and is turned into an
         // object only at the spawn step near the end. Whatever is added to a builder takes that
         // builder's material.
-        var cx = new MeshBro(0.25f,0.25f); var stone = new MeshBro(0.0625f,0.0625f);
-        var roofC = new MeshBro[3]{ new MeshBro(0.1666667f,0.2f), new MeshBro(0.1666667f,0.2f), new MeshBro(0.1666667f,0.2f) };
+        var ground = new MeshBro(0.25f,0.25f); var stone = new MeshBro(0.0625f,0.0625f);
         var roofF = new MeshBro[2]{ new MeshBro(1f,1f), new MeshBro(1f,1f) };
         var roofDec = new MeshBro(1f,1f);
         var cob2 = new MeshBro(0.25f,0.25f);
         var water = new MeshBro(1f,1f);
-        MeshBro cWall = new MeshBro(1f,1f), cLim = new MeshBro(1f,1f);
-        MeshBro cPin = new MeshBro(1f,1f), cBal = new MeshBro(1f,1f);
-        MeshBro cTr = new MeshBro(1f,1f), fPole = new MeshBro(1f,1f), fLamp = new MeshBro(1f,1f);
+        MeshBro giant = new MeshBro(1f,1f), giantDark = new MeshBro(1f,1f);
+        MeshBro giantEye = new MeshBro(1f,1f), torch = new MeshBro(1f,1f);
+        MeshBro trunk = new MeshBro(1f,1f), spruce = new MeshBro(1f,1f), oak = new MeshBro(1f,1f);
         var hillG = new MeshBro(1f,1f); var hillR = new MeshBro(1f,1f);
-        var dTr = new MeshBro[4]{ new MeshBro(1f,1f), new MeshBro(1f,1f), new MeshBro(1f,1f), new MeshBro(1f,1f) };
+        var fields = new MeshBro[4]{ new MeshBro(1f,1f), new MeshBro(1f,1f), new MeshBro(1f,1f), new MeshBro(1f,1f) };
         MeshBro dLamp = new MeshBro(1f,1f), dPost = new MeshBro(1f,1f);
         var chT = new ChunkyMeshBro[3]{ new ChunkyMeshBro(80f,1f/6f,0.2f), new ChunkyMeshBro(80f,1f/6f,0.2f), new ChunkyMeshBro(80f,1f/6f,0.2f) };
         var chR = new ChunkyMeshBro[2]{ new ChunkyMeshBro(80f,1f,1f), new ChunkyMeshBro(80f,1f,1f) };
@@ -151,9 +150,9 @@ public static partial class SkibidiWorld
         var hillPts = new List<Vector3>();
         // These footprints are passed with the ramp list to WFootOK and WTreeOK, so every later
         // placement is tested against them.
-        var wPlaced = new List<Vector4>();   // [cx,cz,w,d] of every house footprint
+        var wPlaced = new List<Vector4>();   // [minx,minz,maxx,maxz] of every house footprint, padded by 1
         // The visible ground plane sits 0.01 below gy.
-        cx.Plane(gy-0.01f, -6000f,-6000f,6000f,6000f, true);
+        ground.Plane(gy-0.01f, -6000f,-6000f,6000f,6000f, true);
 
         var gndGo = new GameObject("WalledGround"); gndGo.transform.SetParent(root.transform,false);
         // The 2-unit-thick box is centred at gy-1, so its top face lies exactly at gy.
@@ -179,7 +178,7 @@ public static partial class SkibidiWorld
                 // Gates sit at 0, 90, 180 and 270 degrees. The yaw atan2(cos, sin) gives a forward
                 // direction of (cos ang, sin ang), so each gatehouse faces straight out along its
                 // radius.
-                Gatehouse(stone, cWall, cLim, cPin, cBal, gate, Mathf.Atan2(Mathf.Cos(ang), Mathf.Sin(ang))*Mathf.Rad2Deg, rng, JpWords.Ring[ri] + JpWords.Dir[g] + "門");
+                Gatehouse(stone, giant, giantDark, giantEye, torch, gate, Mathf.Atan2(Mathf.Cos(ang), Mathf.Sin(ang))*Mathf.Rad2Deg, rng, JpWords.Ring[ri] + JpWords.Dir[g] + "門");
                 // wall panels between the gates, with merlons on both faces
                 float aStart = ang + gHalf;
                 float aEnd = ang + Mathf.PI*0.5f - gHalf;
@@ -205,11 +204,11 @@ public static partial class SkibidiWorld
                     // face.
                     for (int oi=-1;oi<=1;oi+=2) for (int oh=-1;oh<=1;oh+=2) {
                         var pos = mid + tang*(oi*len*0.25f) + outN*(oh*5.2f);
-                        stone.OBox(new Vector3(pos.x, gy+W_HT+1.7f, pos.y), ry, new Vector3(1.6f,3.4f,DOOR_H), true, false, true);
+                        stone.OBox(new Vector3(pos.x, gy+W_HT+1.7f, pos.y), ry, new Vector3(1.6f,3.4f,3.2f), true, false, true);
                     }
                     // Every third panel, starting with the second, gets a small lit box 6.35 out
                     // on each face.
-                    if (s%3==1) { for (int oo=-1;oo<=1;oo+=2) { Vector2 cp = mid + outN*(oo*6.35f); cBal.Box(new Vector3(cp.x-0.25f,gy+34f,cp.y-0.25f), new Vector3(cp.x+0.25f,gy+35f,cp.y+0.25f), true, true, true); } }
+                    if (s%3==1) { for (int oo=-1;oo<=1;oo+=2) { Vector2 cp = mid + outN*(oo*6.35f); torch.Box(new Vector3(cp.x-0.25f,gy+34f,cp.y-0.25f), new Vector3(cp.x+0.25f,gy+35f,cp.y+0.25f), true, true, true); } }
                     // a round watch tower every fifth panel
                     if (s%5==0 && s>0) {
                         stone.AddMesh(CylMesh, Matrix4x4.TRS(new Vector3(mid.x, gy, mid.y), Quaternion.identity, new Vector3(8.5f,58f,8.5f)));
@@ -295,7 +294,7 @@ public static partial class SkibidiWorld
             // Dividing 9 by the moat radius turns 9 units of arc into an angle, so the test means
             // within about 9 units of an axis.
             if (off < 9f/moatR) {
-                SolidBox(stone, new Vector3(mid.x, gy, mid.y), ry, new Vector3(W_TH,0.5f,DEPTH));
+                SolidBox(stone, new Vector3(mid.x, gy, mid.y), ry, new Vector3(12f,0.5f,11f));
             } else {
                 // Elsewhere, two low walls run 4.4 either side of the moat's centre line, just
                 // outside the 8-wide water strip.
@@ -315,13 +314,13 @@ public static partial class SkibidiWorld
             var tp = new Vector3(ox*24f, gy, oz*18f);
             stone.AddMesh(CylMesh, Matrix4x4.TRS(tp, Quaternion.identity, new Vector3(5.5f,46f,5.5f)));
             roofDec.AddMesh(coneM, Matrix4x4.TRS(tp + new Vector3(0f,46f,0f), Quaternion.identity, new Vector3(14f,14f,14f)));
-            AddCollider(tp + new Vector3(0f,23f,0f), new Vector3(DEPTH,46f,DEPTH));
+            AddCollider(tp + new Vector3(0f,23f,0f), new Vector3(11f,46f,11f));
         }
         // a spire with a blue cone on top of the keep
         stone.AddMesh(CylMesh, Matrix4x4.TRS(new Vector3(0f,gy+34f,0f), Quaternion.identity, new Vector3(8f,26f,8f)));
         roofDec.AddMesh(coneM, Matrix4x4.TRS(new Vector3(0f,gy+60f,0f), Quaternion.identity, new Vector3(18f,18f,18f)));
         // a glowing strip on the keep's south face
-        cBal.Box(new Vector3(-3f,gy+3f,-16.4f), new Vector3(3f,gy+6f,-16f), true, true, true);
+        torch.Box(new Vector3(-3f,gy+3f,-16.4f), new Vector3(3f,gy+6f,-16f), true, true, true);
         // a small fountain basin north of the keep
         stone.AddMesh(CylMesh, Matrix4x4.TRS(new Vector3(0f,gy,-50f), Quaternion.identity, new Vector3(7f,1f,7f)));
         water.AddMesh(CylMesh, Matrix4x4.TRS(new Vector3(0f,gy+0.9f,-50f), Quaternion.identity, new Vector3(6.3f,0.2f,6.3f)));
@@ -330,34 +329,34 @@ public static partial class SkibidiWorld
         AddCollider(new Vector3(0f,gy+0.5f,-50f), new Vector3(14f,1f,14f));
 
         // The spacing of the house grid, in world units.
-        float it = 16f;
+        float gridStep = 16f;
         // —— houses fill the inner ring and the outer belt, clear of the ring
         // streets, the moat, the axis roads and the ramps ——
-        for (float bx=-420f; bx<=420f; bx+=it) for (float bz=-420f; bz<=420f; bz+=it) {
+        for (float bx=-420f; bx<=420f; bx+=gridStep) for (float bz=-420f; bz<=420f; bz+=gridStep) {
             float x=bx+RF(-1f,1f), z=bz+RF(-1f,1f);
             float r=Mathf.Sqrt(x*x+z*z);
             bool mainRing = r>70f && r<205f;
             bool outer = r>242f && r<408f;
             // Only two annuli are built on: 70 to 205 and 242 to 408 from the centre.
             if (!mainRing && !outer) continue;
-            if (Mathf.Abs(x)<W_TH || Mathf.Abs(z)<W_TH) continue;
+            if (Mathf.Abs(x)<12f || Mathf.Abs(z)<12f) continue;
             // Spots within 9 of the ring streets at 130 and 340 are dropped. The street at 540
             // lies outside this grid.
             if (Mathf.Abs(r-130f)<9f || Mathf.Abs(r-340f)<9f) continue;
             // This band around the moat at radius 280 is kept clear.
             if (r>262f && r<298f) continue;
-            if (WReserved(ramps,x,z,DEPTH)) continue;
+            if (WReserved(ramps,x,z,11f)) continue;
             // Spots that pass the filters are kept with a chance of 62% in the inner ring and 72%
             // in the outer belt.
             if (rng.NextDouble()>(mainRing ? 0.62 : 0.72)) continue;
-            float w = mainRing ? RF(10f,13.5f) : RF(8f,DEPTH);
-            float dep=mainRing ? RF(10f,13.5f) : RF(8f,DEPTH);
-            float ph = mainRing ? RF(7f,W_TH) : RF(5f,8.5f);
+            float w = mainRing ? RF(10f,13.5f) : RF(8f,11f);
+            float dep=mainRing ? RF(10f,13.5f) : RF(8f,11f);
+            float ph = mainRing ? RF(7f,12f) : RF(5f,8.5f);
             float rh = mainRing ? RF(4f,6f) : RF(3f,5f);
             // Sizes are drawn before this check, so a rejected house still uses up random values.
             if (!WFootOK(x,z,w,dep,ramps, wPlaced)) continue;
-            int pz = rng.Next(3);
-            PlaceHouseG(chT[pz], chR[rng.Next(2)], bodyParent, x,z,w,dep,ph,rh, rng.NextDouble()<0.5, gy);
+            int tint = rng.Next(3);
+            PlaceHouseG(chT[tint], chR[rng.Next(2)], bodyParent, x,z,w,dep,ph,rh, rng.NextDouble()<0.5, gy);
             // About 16% of houses also get a board with a name picked from JpWords.Old.
             if (rng.NextDouble()<0.16) HouseBoard(hdWood, x,z,w,dep,ph,gy, JpWords.Old[rng.Next(JpWords.Old.Length)]);
         }
@@ -375,10 +374,10 @@ public static partial class SkibidiWorld
                 if (Mathf.Abs(so)<14f || rng.NextDouble()>0.68) continue;
                 var p = d*dist + tg*so;
                 float px2=p.x + RF(-1f,1f), pz2=p.y + RF(-1f,1f);
-                float w2=RF(8f,DEPTH), dep2=RF(8f,DEPTH);
+                float w2=RF(8f,11f), dep2=RF(8f,11f);
                 if (!WFootOK(px2,pz2,w2,dep2, ramps, wPlaced)) continue;
-                int pz = rng.Next(3);
-                PlaceHouseG(chT[pz], chR[rng.Next(2)], bodyParent, px2,pz2,w2,dep2, RF(5f,8.5f),RF(3f,5f), rng.NextDouble()<0.5, gy);
+                int tint = rng.Next(3);
+                PlaceHouseG(chT[tint], chR[rng.Next(2)], bodyParent, px2,pz2,w2,dep2, RF(5f,8.5f),RF(3f,5f), rng.NextDouble()<0.5, gy);
             }
         }
 
@@ -401,7 +400,7 @@ public static partial class SkibidiWorld
                 for (int t=0;t<7;t++) hillPts.Add(new Vector3(x+RF(-17f,17f), gy, z+RF(-17f,17f)));
             } else if (rr<0.30) {
                 if (!WFootOK(x,z,14f,22f,ramps, wPlaced)) continue;
-                int pzK = rng.Next(3); PlaceHouseG(chT[pzK], chR[1], bodyParent, x,z, 14f,22f, 7f,5f, false, gy);
+                int tint = rng.Next(3); PlaceHouseG(chT[tint], chR[1], bodyParent, x,z, 14f,22f, 7f,5f, false, gy);
             } else if (rr<0.32 && wtPlaced<6) {
                 if (!WFootOK(x,z,10f,10f,ramps, wPlaced)) continue;
                 // a small stone tower with a pointed roof
@@ -409,13 +408,13 @@ public static partial class SkibidiWorld
                 stone.Box(new Vector3(x-3.5f,gy,z-3.5f), new Vector3(x+3.5f,gy+14f,z+3.5f), false, false, true);
                 AddCollider(new Vector3(x,gy+7f,z), new Vector3(7f,14f,7f));
                 roofF[0].AddMesh(coneM, Matrix4x4.TRS(new Vector3(x, gy+14f, z), Quaternion.identity, new Vector3(9f,5f,9f)));
-                for (int o=0;o<4;o++) stone.AddMesh(CubeMesh, Matrix4x4.TRS(new Vector3(x, gy+W_TH, z-4f), Quaternion.Euler(0,0,45f+o*90f)*Quaternion.identity, new Vector3(1.2f,18f,0.3f)));
+                for (int o=0;o<4;o++) stone.AddMesh(CubeMesh, Matrix4x4.TRS(new Vector3(x, gy+12f, z-4f), Quaternion.Euler(0,0,45f+o*90f), new Vector3(1.2f,18f,0.3f)));
             } else if (rr<0.82) {
                 // Fields use tighter margins than the cell filter, so that a 36-unit square does
                 // not reach the axis roads or the street at 540.
                 if (len<464f || len>626f || Mathf.Abs(len-540f)<26f || Mathf.Abs(x)<25f || Mathf.Abs(z)<25f) continue;
                 // Each field picks one of four crop materials by which builder it goes into.
-                dTr[rng.Next(4)].Plane(gy+0.025f, x-18f, z-18f, x+18f, z+18f, true);
+                fields[rng.Next(4)].Plane(gy+0.025f, x-18f, z-18f, x+18f, z+18f, true);
             }
         }
         // scattered trees beyond the town
@@ -443,9 +442,9 @@ public static partial class SkibidiWorld
                 for (int so=-1; so<=1; so+=2) {
                     Vector2 lp = d*dist + tg*(so*7.5f);
                     dLamp.AddMesh(CylMesh, Matrix4x4.TRS(new Vector3(lp.x, gy, lp.y), Quaternion.identity, new Vector3(0.14f,4f,0.14f)));
-                    // The lamp head goes into cBal, so it takes the same glowing torch material as
+                    // The lamp head goes into torch, so it takes the same glowing torch material as
                     // the wall lights.
-                    cBal.Box(new Vector3(lp.x-0.3f,gy+4f,lp.y-0.3f), new Vector3(lp.x+0.3f,gy+4.7f,lp.y+0.3f), true, true, true);
+                    torch.Box(new Vector3(lp.x-0.3f,gy+4f,lp.y-0.3f), new Vector3(lp.x+0.3f,gy+4.7f,lp.y+0.3f), true, true, true);
                 }
             }
         }
@@ -465,27 +464,27 @@ public static partial class SkibidiWorld
         // Cleared after the tree pass and the lamp and decor spawns.
         hdStone = null; hdWood = null;
 
-        Spawn("Ground", cx, mGround, false);
+        Spawn("Ground", ground, mGround, false);
 
         // From here each builder is spawned with its material. Anything added to a builder after
         // its spawn call would not appear in that spawned object.
-        Spawn("WStone", stone, mStoneM, true);
+        Spawn("WStone", stone, mStone, true);
         for (int i=0;i<3;i++) chT[i].Spawn("WPlaster"+i, mPlaster[i], true, 520f, gy);
         for (int i=0;i<2;i++) chR[i].Spawn("WRoofH"+i, mRoof[i], true, 520f, gy);   // only dense roofs are chunked
         for (int i=0;i<2;i++) Spawn("WRoof"+i, roofF[i], mRoof[i], true);   // spires and towers
         Spawn("WRoofBlue", roofDec, mDecTile, true);
         Spawn("WCobble", cob2, mCob, false);
         Spawn("WWater", water, mWater, false);
-        Spawn("WGiant", cWall, mRock, true);
-        Spawn("WGiantDark", cLim, mGiantDark, false);
-        Spawn("WGiantEye", cPin, mGiantEye, false);
-        Spawn("WTorch", cBal, mTorchFire, false);
-        Spawn("WTrunk", cTr, mTrunk, true);
-        Spawn("WSpruce", fPole, mSpruce, true);
-        Spawn("WOak", fLamp, mOak, true);
+        Spawn("WGiant", giant, mRock, true);
+        Spawn("WGiantDark", giantDark, mGiantDark, false);
+        Spawn("WGiantEye", giantEye, mGiantEye, false);
+        Spawn("WTorch", torch, mTorchFire, false);
+        Spawn("WTrunk", trunk, mTrunk, true);
+        Spawn("WSpruce", spruce, mSpruce, true);
+        Spawn("WOak", oak, mOak, true);
         Spawn("WHill", hillG, mGrass, false);
         Spawn("WHillG", hillR, mRockHill, false);
-        for (int i=0;i<4;i++) Spawn("WField"+i, dTr[i], fieldMats[i], false);
+        for (int i=0;i<4;i++) Spawn("WField"+i, fields[i], fieldMats[i], false);
 
         // InsideBro gets the same blds list that was cleared at the start of this build.
         var ins = root.AddComponent<InsideBro>(); ins.List = blds;
