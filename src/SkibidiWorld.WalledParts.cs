@@ -39,7 +39,7 @@ public static partial class SkibidiWorld
         GameObject cols = null;
         // One collider holder per set, parented to root, made only when colliders are requested.
         if (colliders) { cols = new GameObject(tag + "Cols"); cols.transform.SetParent(root.transform, false); }
-        var rng = new System.Random(seed);
+        var rng = new Random(seed);
         for (int i = 0; i < pts.Count; i++)
         {
             // At is given the root x,z for every batch, so all parts of one tree are grouped by
@@ -82,7 +82,7 @@ public static partial class SkibidiWorld
                 // tree's yawed frame.
                 Vector3 ctr = tip + Vector3.up * (1.5f * s);
                 bMesh.AddMesh(disk, Matrix4x4.TRS(ctr, cyaw, new Vector3(2.5f * s, 1.9f * s, 2.5f * s)));
-                bMesh.AddMesh(disk, Matrix4x4.TRS(ctr + cyaw * new Vector3(1.5f * s, -0.3f * s, 0.4f * s), cyaw, new Vector3(1.7f * s, CAR_SCALE * s, 1.7f * s)));
+                bMesh.AddMesh(disk, Matrix4x4.TRS(ctr + cyaw * new Vector3(1.5f * s, -0.3f * s, 0.4f * s), cyaw, new Vector3(1.7f * s, 1.4f * s, 1.7f * s)));
                 bMesh.AddMesh(disk, Matrix4x4.TRS(ctr + cyaw * new Vector3(-1.4f * s, -0.2f * s, -0.5f * s), cyaw, new Vector3(1.6f * s, 1.3f * s, 1.6f * s)));
                 bMesh.AddMesh(disk, Matrix4x4.TRS(ctr + cyaw * new Vector3(0.2f * s, 1.0f * s, 0.2f * s), cyaw, new Vector3(1.6f * s, 1.3f * s, 1.6f * s)));
             }
@@ -157,7 +157,7 @@ public static partial class SkibidiWorld
         var faces = new Vector3[seg][];
         for (int i = 0; i < seg; i++)
         {
-            float a0 = 6.2831855f * i / seg, a1 = 6.2831855f * (i + 1) / seg;
+            float a0 = Mathf.PI * 2f * i / seg, a1 = Mathf.PI * 2f * (i + 1) / seg;
             faces[i] = new[] { new Vector3(Mathf.Cos(a0) * 0.5f, 0f, Mathf.Sin(a0) * 0.5f), new Vector3(Mathf.Cos(a1) * 0.5f, 0f, Mathf.Sin(a1) * 0.5f), new Vector3(0f, 1f, 0f) };
         }
         return MeshFromFaces(faces, new Vector3(0f, 0.3f, 0f), new Vector2(1f, 1f), "Cone");
@@ -240,27 +240,27 @@ public static partial class SkibidiWorld
     /// <summary>
     /// True when the point is closer than pad to any ramp segment; an empty list reserves nothing.
     /// </summary>
-    static bool WReserved(System.Collections.Generic.List<Vector4> ramps, float x, float z, float pad)
+    static bool WReserved(List<Vector4> ramps, float x, float z, float pad)
     {
         for (int i = 0; i < ramps.Count; i++) if (SegDist(x, z, ramps[i]) < pad) return true;
         return false;
     }
 
     // a building footprint, ramp-aware: no ramp axle/under-deck, keeps its order off the axle track, and rejects overlaps
-    static bool WFootOK(float x, float z, float w, float d, System.Collections.Generic.List<Vector4> ramps, System.Collections.Generic.List<Vector4> placed)
+    static bool WFootOK(float x, float z, float w, float d, List<Vector4> ramps, List<Vector4> placed)
     {
         // On success the footprint's rectangle, padded by 1, is appended to placed, so call this
         // once per building that is then actually placed; a rejection leaves the list unchanged.
         float r = Mathf.Sqrt(x * x + z * z);
         // Half the footprint's extent along the radial direction plus 1; e.g. x 100, z 0, w 10, d
-        // 8 gives 6, so the 130 mount check rejects r from 119.4 to 140.6.
+        // 8 gives 6, so the 130 ring-street check rejects r from 119.4 to 140.6.
         float halfRadial = (Mathf.Abs(x) * w * 0.5f + Mathf.Abs(z) * d * 0.5f) / Mathf.Max(r, 1f) + 1f;
         float halfDiag = Mathf.Sqrt(w * w + d * d) * 0.5f;   // rotation-safe reach (a house may turn beyond axis-aligned)
         // Keeps the footprint's edge 7.5 clear of each axis line.
         if (Mathf.Abs(x) < w * 0.5f + 7.5f || Mathf.Abs(z) < d * 0.5f + 7.5f) return false;
-        float[] rs = { 130f, 340f, 540f }; for (int i = 0; i < rs.Length; i++) if (Mathf.Abs(r - rs[i]) < halfRadial + 4.6f) return false;               // gantry mounts
-        if (Mathf.Abs(r - 280f) < halfRadial + 5.2f) return false;                                                                                    // centre mount
-        float[] ror = { W_RIN, W_RMID, W_ROUT }; for (int i = 0; i < ror.Length; i++) if (Mathf.Abs(r - ror[i]) < halfRadial + 10.5f) return false;      // 20 wide ring roads
+        float[] rs = { 130f, 340f, 540f }; for (int i = 0; i < rs.Length; i++) if (Mathf.Abs(r - rs[i]) < halfRadial + 4.6f) return false;               // ring streets
+        if (Mathf.Abs(r - 280f) < halfRadial + 5.2f) return false;                                                                                    // moat
+        float[] ror = { W_RIN, W_RMID, W_ROUT }; for (int i = 0; i < ror.Length; i++) if (Mathf.Abs(r - ror[i]) < halfRadial + 10.5f) return false;      // walls
         // E.g. w 10 and d 8 give halfDiag about 6.4, so no ramp segment may come within about 12.2
         // of the centre.
         if (WReserved(ramps, x, z, halfDiag + 5.8f)) return false;                                                            // ramp axle + under-deck: a house that rotates to square there hides the slope
@@ -275,7 +275,7 @@ public static partial class SkibidiWorld
     /// Same zones as WFootOK with fixed clearances, plus 2 beyond any accepted house rectangle, 3
     /// from its wall; trees are not recorded, so they may stand close to one another.
     /// </summary>
-    static bool WTreeOK(float x, float z, System.Collections.Generic.List<Vector4> ramps, System.Collections.Generic.List<Vector4> placed)
+    static bool WTreeOK(float x, float z, List<Vector4> ramps, List<Vector4> placed)
     {
         float r = Mathf.Sqrt(x * x + z * z);
         if (Mathf.Abs(x) < 9f || Mathf.Abs(z) < 9f) return false;
@@ -297,7 +297,7 @@ public static partial class SkibidiWorld
         // D places a box given in figure units: offsets and sizes are multiplied by s, turned by q
         // and added to cpos; lx and lz shift the figure but are not scaled.
         Action<MeshBro, float, float, float, float, float, float> D = (m2, cx, cy, cz, sx, sy, sz) => m2.OBox(cpos + q * new Vector3(lx + cx * s, cy * s, lz + cz * s), yaw, new Vector3(sx * s, sy * s, sz * s), true, true, true);
-        D(mb, -1.9f, 5.5f, 0f, 2.8f, DEPTH, DOOR_H); D(mb, 1.9f, 5.5f, 0f, 2.8f, DEPTH, DOOR_H);
+        D(mb, -1.9f, 5.5f, 0f, 2.8f, 11f, 3.2f); D(mb, 1.9f, 5.5f, 0f, 2.8f, 11f, 3.2f);
         D(mb, 0f, 12.6f, 0f, 4.4f, 3.0f, 7.4f); D(mb, 0f, 18f, 0f, 5.0f, 8f, 8.4f);
         D(mb, 0f, 17f, -5.6f, 3.0f, 10f, 2.6f); D(mb, 0f, 17f, 5.6f, 3.0f, 10f, 2.6f);
         mb.AddMesh(SphMesh, Matrix4x4.TRS(cpos + q * new Vector3(lx, 24.6f * s, lz), q, new Vector3(2.5f * s, 2.6f * s, 2.5f * s)));   // the round head on the bust
