@@ -32,7 +32,7 @@ public static partial class SkibidiWorld
         var go = new GameObject("ConeCol"); go.transform.SetParent(root.transform, false);
         go.transform.position = basePos;
         go.transform.localScale = new Vector3(dia, h, dia);
-        var mc = go.AddComponent<MeshCollider>(); mc.sharedMesh = cone;
+        go.AddComponent<MeshCollider>().sharedMesh = cone;
     }
     static Mesh MakeMound()
     {
@@ -59,7 +59,7 @@ public static partial class SkibidiWorld
         var go = new GameObject("MoundCol"); go.transform.SetParent(root.transform, false);
         go.transform.position = p; go.transform.rotation = Quaternion.Euler(0, yaw, 0);
         go.transform.localScale = sc;
-        var mc = go.AddComponent<MeshCollider>(); mc.sharedMesh = m;
+        go.AddComponent<MeshCollider>().sharedMesh = m;
     }
     public static void CookHotCold(UnityEngine.SceneManagement.Scene scene)
     {
