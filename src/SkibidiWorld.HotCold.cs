@@ -33,9 +33,9 @@ public static partial class SkibidiWorld {
         Func<float, float, float> R = (a, b) => a + (float)rng.NextDouble() * (b - a);
         // The unit cube spans -0.5..0.5 on each axis, so a TRS scale gives its full size and the
         // position is its centre.
-        MeshBro th = new MeshBro(1, 1);
-        th.Box(new Vector3(-0.5f, -0.5f, -0.5f), new Vector3(0.5f, 0.5f, 0.5f), true, true, true);
-        CubeMesh = th.ToMesh("Cube"); meshes.Add(CubeMesh);
+        MeshBro cub = new MeshBro(1, 1);
+        cub.Box(new Vector3(-0.5f, -0.5f, -0.5f), new Vector3(0.5f, 0.5f, 0.5f), true, true, true);
+        CubeMesh = cub.ToMesh("Cube"); meshes.Add(CubeMesh);
         CylMesh = ShapeBro.Cylinder(16); meshes.Add(CylMesh);
         SphMesh = ShapeBro.Lathe(new ProfileBro().Arc(0, 0, 1, -90, 90, 8), 14); meshes.Add(SphMesh);
         mWarm = MatsGoBrr.Glow(new Color(1.0f, 0.92f, 0.70f), 3.0f);
@@ -68,9 +68,9 @@ public static partial class SkibidiWorld {
         Material mDirt = MatsGoBrr.Make(new Color(0.16f, 0.12f, 0.11f), 0f, 0.1f, null);
         Material mStone = MatsGoBrr.Make(new Color(0.62f, 0.62f, 0.64f), 0f, 0.1f, null);
         Material mFenceM = MatsGoBrr.Make(new Color(0.20f, 0.20f, 0.22f), 0.3f, 0.4f, null);
-        Material mParapet = MatsGoBrr.Make(new Color(0.18f, 0.11f, 0.09f), 0f, 0.1f, null);
-        Material mGlass = MatsGoBrr.Make(new Color(0.65f, 0.80f, 0.92f), 0.2f, 0.6f, null);
-        Material mDecay = MatsGoBrr.Glow(new Color(0.55f, 0.16f, 0.45f), 2.2f);
+        Material mCliffHot = MatsGoBrr.Make(new Color(0.18f, 0.11f, 0.09f), 0f, 0.1f, null);
+        Material mCliffCold = MatsGoBrr.Make(new Color(0.65f, 0.80f, 0.92f), 0.2f, 0.6f, null);
+        Material mSeaHot = MatsGoBrr.Glow(new Color(0.55f, 0.16f, 0.45f), 2.2f);
         Material mColdWater = MatsGoBrr.Make(new Color(0.12f, 0.36f, 0.62f), 0.2f, 0.9f, null);
         // Each builder collects geometry for one material and is turned into an object only at the
         // very end by Spawn.
@@ -83,20 +83,20 @@ public static partial class SkibidiWorld {
         List<Vector4> others = new List<Vector4>();
         ChunkyMeshBro rockChunk = new ChunkyMeshBro(70f, 1, 1), spikeChunk = new ChunkyMeshBro(70f, 1, 1), driftChunk = new ChunkyMeshBro(70f, 1, 1);
         GameObject colsP = new GameObject("HCCols"); colsP.transform.SetParent(root.transform, false);
-        // The hot surface covers x -350..0 and the cold one 0..UNIT_DAMAGE, both 0.01 below ground
+        // The hot surface covers x -350..0 and the cold one 0..350, both 0.01 below ground
         // so they do not flicker against other flat geometry placed at ground height.
         hSurf.Plane(gy - 0.01f, -350f, -250f, 0f, 250f, true);
-        cSurf.Plane(gy - 0.01f, 0f, -250f, UNIT_DAMAGE, 250f, true);
+        cSurf.Plane(gy - 0.01f, 0f, -250f, 350f, 250f, true);
         GameObject gGrp = new GameObject("HCGround"); gGrp.transform.SetParent(root.transform, false);
         // The slab is 2 tall with its centre 1 below ground, so its top sits exactly at gy.
         gGrp.transform.position = new Vector3(0, gy - 1f, 0);
         AddBox(gGrp, Vector3.zero, new Vector3(700f, 2f, 500f)); // 700x500 slab
-        // These planes and the cliff boxes beside them hang DOOR_H below the ground level, filling
+        // These planes and the cliff boxes beside them hang 3.2 below the ground level, filling
         // the view past the map edge.
-        hSea.Plane(gy - DOOR_H, -30000f, -30000f, 0f, 30000f, true);        // HOT "sea" plane (decorative)
-        cSea.Plane(gy - DOOR_H, 0f, -30000f, 30000f, 30000f, true);         // COLD "sea" plane
-        hCliff.Box(new Vector3(-350f, gy - DOOR_H, -250f), new Vector3(0f, gy - 0.02f, 250f), false, false, true);
-        cCliff.Box(new Vector3(0f, gy - DOOR_H, -250f), new Vector3(UNIT_DAMAGE, gy - 0.02f, 250f), false, false, true);
+        hSea.Plane(gy - 3.2f, -30000f, -30000f, 0f, 30000f, true);        // HOT "sea" plane (decorative)
+        cSea.Plane(gy - 3.2f, 0f, -30000f, 30000f, 30000f, true);         // COLD "sea" plane
+        hCliff.Box(new Vector3(-350f, gy - 3.2f, -250f), new Vector3(0f, gy - 0.02f, 250f), false, false, true);
+        cCliff.Box(new Vector3(0f, gy - 3.2f, -250f), new Vector3(350f, gy - 0.02f, 250f), false, false, true);
         // World-rim walls
         AddBox(colsP, new Vector3(-351f, 25f, 0), new Vector3(2f, 60f, 504f));
         // The walls are 2 thick and centred at ±351 and ±251, so their inner faces sit at ±350 and
@@ -105,7 +105,7 @@ public static partial class SkibidiWorld {
         AddBox(colsP, new Vector3(0, 25f, -251f), new Vector3(704f, 60f, 2f));
         AddBox(colsP, new Vector3(0, 25f, 251f), new Vector3(704f, 60f, 2f));
         // Fence posts + rails around the edge
-        for (float fx = -350f; fx <= UNIT_DAMAGE; fx += 14f) {
+        for (float fx = -350f; fx <= 350f; fx += 14f) {
             // Posts every 14 units along both long edges at z ±249.6, just inside the walls, each
             // 0.3 square and 3 tall.
             for (int side = -1; side <= 1; side += 2) gFence.Box(new Vector3(fx - 0.15f, gy, side * 249.6f - 0.15f), new Vector3(fx + 0.15f, gy + 3f, side * 249.6f + 0.15f), true, false, true);
@@ -114,17 +114,17 @@ public static partial class SkibidiWorld {
             for (int side = -1; side <= 1; side += 2) gFence.Box(new Vector3(side * 349.6f - 0.15f, gy, fz - 0.15f), new Vector3(side * 349.6f + 0.15f, gy + 3f, fz + 0.15f), true, false, true);
         }
         // Rails are 0.2 tall bars at 2.4–2.6 above ground, running the full length of each edge.
-        for (int side = -1; side <= 1; side += 2) gFence.Box(new Vector3(-350f, gy + 2.4f, side * 249.6f - 0.05f), new Vector3(UNIT_DAMAGE, gy + 2.6f, side * 249.6f + 0.05f), true, true, true);
+        for (int side = -1; side <= 1; side += 2) gFence.Box(new Vector3(-350f, gy + 2.4f, side * 249.6f - 0.05f), new Vector3(350f, gy + 2.6f, side * 249.6f + 0.05f), true, true, true);
         for (int side = -1; side <= 1; side += 2) gFence.Box(new Vector3(side * 349.6f - 0.05f, gy + 2.4f, -250f), new Vector3(side * 349.6f + 0.05f, gy + 2.6f, 250f), true, true, true);
         // Flame cones along the hot edges
-        for (float bz = -250f; bz <= 250f; bz += W_TH) hFlame.AddMesh(cone, Matrix4x4.TRS(new Vector3(-351.5f, gy - 0.5f, bz), Quaternion.identity, new Vector3(3f, R(2.5f, 6f), 3f)));
-        for (float bx = -350f; bx <= 0f; bx += W_TH) {
+        for (float bz = -250f; bz <= 250f; bz += 12f) hFlame.AddMesh(cone, Matrix4x4.TRS(new Vector3(-351.5f, gy - 0.5f, bz), Quaternion.identity, new Vector3(3f, R(2.5f, 6f), 3f)));
+        for (float bx = -350f; bx <= 0f; bx += 12f) {
             // Flames along the north and south edges run only from x -350 to 0, so only the hot
             // half gets them.
             for (int side = -1; side <= 1; side += 2) hFlame.AddMesh(cone, Matrix4x4.TRS(new Vector3(bx, gy - 0.5f, side * 251.5f), Quaternion.identity, new Vector3(3f, R(2.5f, 6f), 3f)));
         }
         // === VOLCANOES (HOT) ===
-        float[,] hotEx = { { -300, -170, 40, 60 }, { -250, 120, 35, 55 }, { -170, -60, 45, 70 }, { -110, 190, 30, 45 }, { -120, -190, 30, W_HT }, { -290, 0, 38, 58 }, { -60, 60, 26, 38 } };
+        float[,] hotEx = { { -300, -170, 40, 60 }, { -250, 120, 35, 55 }, { -170, -60, 45, 70 }, { -110, 190, 30, 45 }, { -120, -190, 30, 50 }, { -290, 0, 38, 58 }, { -60, 60, 26, 38 } };
         for (int i = 0; i < hotEx.GetLength(0); i++) {
             float fx = hotEx[i, 0], fz = hotEx[i, 1], rr = hotEx[i, 2], hh = hotEx[i, 3];
             // The cone is scaled to diameter rr*2 and height hh, and ConeCol is given the same
@@ -143,7 +143,7 @@ public static partial class SkibidiWorld {
                 Vector3 d = p1 - p0; Vector3 up = new Vector3(Mathf.Cos(a), 0.5f, Mathf.Sin(a)).normalized;
                 // A cube stretched to the segment's length and aimed along it, tilted by the
                 // outward up vector and lifted 0.6 so it lies on the flank instead of inside it.
-                hLava.AddMesh(CubeMesh, Matrix4x4.TRS((p0 + p1) * 0.5f + up * 0.6f, Quaternion.LookRotation(d.normalized, up), new Vector3(R(2.2f, FLOOR_H), 0.5f, d.magnitude)));
+                hLava.AddMesh(CubeMesh, Matrix4x4.TRS((p0 + p1) * 0.5f + up * 0.6f, Quaternion.LookRotation(d.normalized, up), new Vector3(R(2.2f, 3.6f), 0.5f, d.magnitude)));
             }
             // Hot circles are (x, z, radius, w); a volcano's circle reaches 8 past its base.
             OuchZonesBro.Hot.Add(new Vector4(fx, fz, rr + 8f, -1f));
@@ -182,13 +182,13 @@ public static partial class SkibidiWorld {
             OuchZonesBro.Hot.Add(new Vector4(lx, lz, 2.1f, 5f));
         }
         for (int i = 0; i < 80; i++) { // rocks (crushables)
-            float rx = R(-340f, STX_O), rz = R(-240f, 240f), s = R(1.2f, DOOR_H);
+            float rx = R(-340f, -20f), rz = R(-240f, 240f), s = R(1.2f, 3.2f);
             // Rocks are grouped through At by their own x and z and are not checked against any
             // other placement.
             rockChunk.At(rx, rz).AddMesh(SphMesh, Matrix4x4.TRS(new Vector3(rx, gy, rz), Quaternion.Euler(0, R(0, 360), 0), new Vector3(s, s * 0.6f, s * R(0.7f, 1.2f))));
         }
         // === ICE PEAKS (COLD): a main peak with two smaller ones beside it, each with a snow cap ===
-        float[,] coldEx = { { 300, -160, 45, 80 }, { 240, 140, 40, 70 }, { 160, -70, 38, 60 }, { 110, 190, 30, W_HT }, { 130, -200, 30, 48 }, { 310, 10, 42, 75 }, { 70, 60, 25, 34 }, { 320, 200, 28, 45 } };
+        float[,] coldEx = { { 300, -160, 45, 80 }, { 240, 140, 40, 70 }, { 160, -70, 38, 60 }, { 110, 190, 30, 50 }, { 130, -200, 30, 48 }, { 310, 10, 42, 75 }, { 70, 60, 25, 34 }, { 320, 200, 28, 45 } };
         for (int i = 0; i < coldEx.GetLength(0); i++) {
             float fx = coldEx[i, 0], fz = coldEx[i, 1], rr = coldEx[i, 2], hh = coldEx[i, 3];
             for (int j = 0; j < 3; j++) {
@@ -223,24 +223,24 @@ public static partial class SkibidiWorld {
             if (placed % 2 == 0) RailLamp(new Vector3(cx, gy + 5f, cz), 45f, 1.2f, new Color(0.55f, 0.8f, 1f));
         }
         // the PATH between the two halves
-        cWater.Plane(gy + 0.05f, -12f, -250f, W_TH, 250f, true);
+        cWater.Plane(gy + 0.05f, -12f, -250f, 12f, 250f, true);
         // The path is stored as a rectangle (min x, min z, max x, max z), matching the water plane
         // just drawn.
-        OuchZonesBro.ColdRect.Add(new Vector4(-12f, -250f, W_TH, 250f));
-        float[] tramline = { -150f, 0f, 150f };
+        OuchZonesBro.ColdRect.Add(new Vector4(-12f, -250f, 12f, 250f));
+        float[] hopZs = { -150f, 0f, 150f };
         // At z -150, 0 and 150 a raised slab spans the path at 2.2–3 above ground, with 0.2 deep
         // lips at both z ends rising to 3.9; a ramp from x ±28 at ground climbs to each slab end
         // at height 3.
         for (int ti = 0; ti < 3; ti++) { // hop platforms across the path, with ramps on both sides
-            float tzZ = tramline[ti];
+            float hopZ = hopZs[ti];
             WB(gStone, colsP,
-                -12f, gy + 2.2f, tzZ - 4f, W_TH, gy + 3f, tzZ + 4f);
+                -12f, gy + 2.2f, hopZ - 4f, 12f, gy + 3f, hopZ + 4f);
             WB(gStone, colsP,
-                -12f, gy + 3f, tzZ - 4f, W_TH, gy + 3.9f, tzZ - 3.8f);
+                -12f, gy + 3f, hopZ - 4f, 12f, gy + 3.9f, hopZ - 3.8f);
             WB(gStone, colsP,
-                -12f, gy + 3f, tzZ + 3.8f, W_TH, gy + 3.9f, tzZ + 4f);
-            RampSlab(gStone, new Vector3(-28f, gy, tzZ), new Vector3(-12f, gy + 3f, tzZ), 8f);
-            RampSlab(gStone, new Vector3(28f, gy, tzZ), new Vector3(W_TH, gy + 3f, tzZ), 8f);
+                -12f, gy + 3f, hopZ + 3.8f, 12f, gy + 3.9f, hopZ + 4f);
+            RampSlab(gStone, new Vector3(-28f, gy, hopZ), new Vector3(-12f, gy + 3f, hopZ), 8f);
+            RampSlab(gStone, new Vector3(28f, gy, hopZ), new Vector3(12f, gy + 3f, hopZ), 8f);
         }
         // Pass 0 handles volcanoes, pass 1 ice peaks, each adding a wide flat mound under the
         // feature.
@@ -250,7 +250,7 @@ public static partial class SkibidiWorld {
                 float fx = exx[h, 0], fz = exx[h, 1], rr = exx[h, 2], hh = exx[h, 3];
                 // room keeps the mound 3 inside the nearest map edge in x or z, and gap keeps it
                 // 30 clear of the centre line.
-                float room = Mathf.Min(UNIT_DAMAGE - Mathf.Abs(fx), 250f - Mathf.Abs(fz)) - 3f, gap = Mathf.Abs(fx) - 30f;
+                float room = Mathf.Min(350f - Mathf.Abs(fx), 250f - Mathf.Abs(fz)) - 3f, gap = Mathf.Abs(fx) - 30f;
                 // Example: a peak at x 70 with rr 25 has gap 40, so the mound radius is at most 40
                 // instead of 43.75, still above the 28 needed.
                 float rr2 = Mathf.Min(rr * 1.75f, Mathf.Min(room, gap));
@@ -281,7 +281,7 @@ public static partial class SkibidiWorld {
             while (got < want && tries++ < 600) {
                 // x is drawn so the hill stays r + 6 inside the outer edge and r + 36 away from
                 // the centre line.
-                float r = R(14f, 34f), fx = side == 0 ? R(-350f + r + 6f, -(36f + r)) : R(36f + r, UNIT_DAMAGE - r - 6f), fz = R(-250f + r + 6f, 250f - r - 6f);
+                float r = R(14f, 34f), fx = side == 0 ? R(-350f + r + 6f, -(36f + r)) : R(36f + r, 350f - r - 6f), fz = R(-250f + r + 6f, 250f - r - 6f);
                 bool bad = false;
                 // Hot radii are read through Mathf.Abs, and both hazard lists are checked
                 // whichever side the hill is on.
@@ -304,7 +304,7 @@ public static partial class SkibidiWorld {
             while (got < want && tries++ < 600) {
                 // Pits use the hill method with smaller radii, 8 from the edges and 4 from
                 // hazards.
-                float r = R(8f, 17f), fx = side == 0 ? R(-350f + r + 8f, -(36f + r)) : R(36f + r, UNIT_DAMAGE - r - 8f), fz = R(-250f + r + 8f, 250f - r - 8f);
+                float r = R(8f, 17f), fx = side == 0 ? R(-350f + r + 8f, -(36f + r)) : R(36f + r, 350f - r - 8f), fz = R(-250f + r + 8f, 250f - r - 8f);
                 bool bad = false;
                 for (int k = 0; k < OuchZonesBro.Hot.Count; k++) if (Vector2.Distance(new Vector2(fx, fz), new Vector2(OuchZonesBro.Hot[k].x, OuchZonesBro.Hot[k].y)) < Mathf.Abs(OuchZonesBro.Hot[k].z) + r + 4f) bad = true;
                 for (int k = 0; k < OuchZonesBro.Cold.Count; k++) if (Vector2.Distance(new Vector2(fx, fz), new Vector2(OuchZonesBro.Cold[k].x, OuchZonesBro.Cold[k].y)) < OuchZonesBro.Cold[k].z + r + 4f) bad = true;
@@ -325,7 +325,7 @@ public static partial class SkibidiWorld {
         // them.
         for (int i = 0; i < 60; i++) { // ice spikes (crushables)
             float sx = R(30f, 340f), sz = R(-240f, 240f), h = R(3f, 7f);
-            spikeChunk.At(sx, sz).AddMesh(cone, Matrix4x4.TRS(new Vector3(sx, gy, sz), Quaternion.identity, new Vector3(R(CAR_SCALE, 2.4f), h, R(CAR_SCALE, 2.4f))));
+            spikeChunk.At(sx, sz).AddMesh(cone, Matrix4x4.TRS(new Vector3(sx, gy, sz), Quaternion.identity, new Vector3(R(1.4f, 2.4f), h, R(1.4f, 2.4f))));
         }
         for (int i = 0; i < 50; i++) { // snow drifts (crushables)
             float dx = R(26f, 340f), dz = R(-240f, 240f), s = R(2f, 5f);
@@ -395,15 +395,15 @@ public static partial class SkibidiWorld {
         }
         Material mHouseWall = MatsGoBrr.Make(new Color(0.30f, 0.20f, 0.17f), 0f, 0.1f, null);
         Material mRoof = MatsGoBrr.Make(new Color(0.12f, 0.08f, 0.08f), 0f, 0.1f, null, false);
-        Material mWin = MatsGoBrr.Make(new Color(0.85f, 0.92f, 0.98f), 0f, 0.2f, null, false);
-        Material mPorch = MatsGoBrr.Make(new Color(0.96f, 0.98f, 1f), 0f, 0.3f, null, false);
+        Material mHouseWallCold = MatsGoBrr.Make(new Color(0.85f, 0.92f, 0.98f), 0f, 0.2f, null, false);
+        Material mRoofCold = MatsGoBrr.Make(new Color(0.96f, 0.98f, 1f), 0f, 0.3f, null, false);
         // All builders become objects here, after every placement is done, so a builder filled
         // after this point would never appear.
         Spawn("HCHouseHotWall", hHouseWall, mHouseWall, true); Spawn("HCHouseHotRoof", hHouseRoof, mRoof, true);
-        Spawn("HCHouseColdWall", cHouseWall, mWin, true); Spawn("HCHouseColdRoof", cHouseRoof, mPorch, true);
+        Spawn("HCHouseColdWall", cHouseWall, mHouseWallCold, true); Spawn("HCHouseColdRoof", cHouseRoof, mRoofCold, true);
         Spawn("HCGroundHot", hSurf, mRock, false); Spawn("HCGroundCold", cSurf, mSnow, false);
-        Spawn("HCSeaHot", hSea, mDecay, false); Spawn("HCSeaCold", cSea, mColdWater, false);
-        Spawn("HCCliffHot", hCliff, mParapet, false); Spawn("HCCliffCold", cCliff, mGlass, false);
+        Spawn("HCSeaHot", hSea, mSeaHot, false); Spawn("HCSeaCold", cSea, mColdWater, false);
+        Spawn("HCCliffHot", hCliff, mCliffHot, false); Spawn("HCCliffCold", cCliff, mCliffCold, false);
         Spawn("HCVolcano", hVolcano, mCharred, true); Spawn("HCIce", cIce, mIce, true);
         Spawn("HCSnow", cSnow, mSnowC, true); Spawn("HCLava", hLava, mLava, false);
         Spawn("HCSpot", hSpot, mLavaC, false); Spawn("HotFlameBro", hFlame, mLavaR, false);
@@ -416,7 +416,7 @@ public static partial class SkibidiWorld {
         // OuchZonesBro is added only after the static hazard lists are complete.
         root.AddComponent<OuchZonesBro>(); root.AddComponent<FoggyBro>(); var yc0 = root.AddComponent<YallComeHere>();
         // InsideBro shares the same blds list that was cleared at the start.
-        yc0.Engage = 45f; var isch0 = root.AddComponent<InsideBro>(); isch0.List = blds;
+        yc0.Engage = 45f; var inside = root.AddComponent<InsideBro>(); inside.List = blds;
         Lay(root);
         SkyBro.Apply(new Color(0.58f, 0.46f, 0.58f), 800f, 8000f, new Color(0.5f, 0.46f, 0.55f), new Color(0.32f, 0.28f, 0.5f));
         var dm = root.AddComponent<DarkModeBro>(); dm.Factor = 0.6f; dm.Tint = new Color(0.95f, 0.88f, 1f);
