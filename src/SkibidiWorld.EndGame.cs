@@ -116,12 +116,12 @@ public static partial class SkibidiWorld
 
         // Each batch becomes one object with one material at the spawn step, so a piece takes the
         // material of the batch it is added to.
-        var mCubes = new MeshBro(1, 1);
-        var mCyls = new MeshBro(1, 1);
+        var debris = new MeshBro(1, 1);
+        var rebar = new MeshBro(1, 1);
         var ruin = new MeshBro(1, 1);
-        var shipfinal = new MeshBro(1, 1);
-        var shipNav = new MeshBro(1, 1);
-        var shipVisor = new MeshBro(1, 1);
+        var shipHull = new MeshBro(1, 1);
+        var shipGlow = new MeshBro(1, 1);
+        var shipLights = new MeshBro(1, 1);
         var hill = new MeshBro(1, 1);
         var crater = new MeshBro(1, 1);
         var embers = new MeshBro(1, 1);
@@ -182,14 +182,14 @@ public static partial class SkibidiWorld
                 Quaternion.Euler(R(-40f, 40f), R(0f, 90f), R(-40f, 40f)),
                 new Vector3(R(1f, 2.5f), R(2f, 4f), R(1f, 2.5f)), false);
         for (int i = 0; i < 6; i++)
-            mCyls.AddMesh(CylMesh, Matrix4x4.TRS(ledge + new Vector3(R(-1.5f, 1.5f), .5f, R(-1.8f, 1.8f)),
+            rebar.AddMesh(CylMesh, Matrix4x4.TRS(ledge + new Vector3(R(-1.5f, 1.5f), .5f, R(-1.8f, 1.8f)),
                 Quaternion.Euler(R(-25f, 25f), 0, R(-25f, 25f)), new Vector3(.09f, R(3f, 6f), .09f)));
         RotBox(ruin, new Vector3(cx, gy + 15.5f, 0f), Quaternion.identity, new Vector3(4f, 3f, 21f), true); // cliff step
         RotBox(ruin, new Vector3(cx + 15f, gy + 2.3f, 25f), Quaternion.Euler(6f, 35f, 80f), new Vector3(4.5f, 4.5f, 20f), true);
         RotBox(ruin, new Vector3(cx + 22f, gy + 1.5f, 8f), Quaternion.Euler(0f, 20f, 15f), new Vector3(6f, 3f, 9f), true);
         // A 14×46 collidable base under the cliff, centred on its foot.
-        RotBox(mCubes, new Vector3(cx, gy + 0.5f, 0f), Quaternion.identity, new Vector3(14f, 1f, 46f), true);
-        RailLamp(new Vector3(cx + 10f, gy + W_TH, 0f), 70f, 1.6f, new Color(1f, 0.55f, 0.25f));
+        RotBox(debris, new Vector3(cx, gy + 0.5f, 0f), Quaternion.identity, new Vector3(14f, 1f, 46f), true);
+        RailLamp(new Vector3(cx + 10f, gy + 12f, 0f), 70f, 1.6f, new Color(1f, 0.55f, 0.25f));
 
         // ---------- city blocks along the edge ----------
         for (int i = 0; i < 42; i++)
@@ -202,7 +202,7 @@ public static partial class SkibidiWorld
             // With cx = -208, only side-0 blocks can reach this test. A block at x = -235, z = 20
             // is 27 from cx and gets skipped, while one at x = -240 is kept.
             if (Mathf.Abs(bp.x - cx) < 30f && Mathf.Abs(bp.z) < 40f) continue;    // keep the cliff alley clear
-            float bl = R(W_TH, 28f), bs = R(10f, 22f), bh = R(8f, 34f), ry = R(0f, 360f);
+            float bl = R(12f, 28f), bs = R(10f, 22f), bh = R(8f, 34f), ry = R(0f, 360f);
             Quaternion brot = Quaternion.Euler(0, ry, 0);
             // The four walls make a roofless shell. Each offset is rotated by brot to follow the
             // block's yaw, and each wall gets its own height from 25% to 100% of bh. Centring at
@@ -214,20 +214,20 @@ public static partial class SkibidiWorld
                 Vector3 sz = lr ? new Vector3(bl, 1, 0.8f) : new Vector3(0.8f, 1, bs);
                 float hh = bh * R(.25f, 1f); sz.y = hh;
                 Quaternion lot = brot * Quaternion.Euler(R(-5, 5), 0, R(-5, 5));
-                RotBox(mCubes, new Vector3(bp.x, gy + hh * 0.5f, bp.z) + brot * off, lot, sz, true);
+                RotBox(debris, new Vector3(bp.x, gy + hh * 0.5f, bp.z) + brot * off, lot, sz, true);
             }
             // rubble
             int rub = 1 + rng.Next(3);
             for (int k = 0; k < rub; k++)
-                RotBox(mCubes, new Vector3(bp.x, gy + R(2, bh), bp.z) + brot * new Vector3(R(-3, 3), 0, R(-3, 3)),
+                RotBox(debris, new Vector3(bp.x, gy + R(2, bh), bp.z) + brot * new Vector3(R(-3, 3), 0, R(-3, 3)),
                     Quaternion.Euler(R(-25, 25), R(0, 360), R(-25, 25)), new Vector3(bl * .7f, .6f, bs * .7f), false);
             for (int k = 0; k < 5; k++)
-                mCyls.AddMesh(CylMesh, Matrix4x4.TRS(new Vector3(bp.x, gy + bh * .5f, bp.z) + brot * new Vector3(R(-bl * .4f, bl * .4f), 0, R(-bs * .4f, bs * .4f)),
-                    Quaternion.Euler(R(-30, 30), R(0, 360), R(-30, 30)), new Vector3(.08f, R(5f, W_TH), .08f)));
+                rebar.AddMesh(CylMesh, Matrix4x4.TRS(new Vector3(bp.x, gy + bh * .5f, bp.z) + brot * new Vector3(R(-bl * .4f, bl * .4f), 0, R(-bs * .4f, bs * .4f)),
+                    Quaternion.Euler(R(-30, 30), R(0, 360), R(-30, 30)), new Vector3(.08f, R(5f, 12f), .08f)));
             // The index counts skipped blocks too, so a skipped multiple of four gets no lamp.
             if (i % 4 == 0)
             {                                                                    // a road lamp lighting one
-                embers.Box(new Vector3(bp.x - .6f, gy, bp.z - .6f), new Vector3(bp.x + .6f, gy + CAR_SCALE, bp.z + .6f), true, true, true);
+                embers.Box(new Vector3(bp.x - .6f, gy, bp.z - .6f), new Vector3(bp.x + .6f, gy + 1.4f, bp.z + .6f), true, true, true);
                 RailLamp(new Vector3(bp.x, gy + 5f, bp.z), 55f, 1.6f, new Color(1f, 0.5f, 0.2f));
             }
         }
@@ -240,31 +240,31 @@ public static partial class SkibidiWorld
             int side = rng.Next(4); float a = R(-265f, 265f), b = R(225f, 268f);
             Vector3 bp = side == 0 ? new Vector3(-b, 0, a) : side == 1 ? new Vector3(b, 0, a) : side == 2 ? new Vector3(a, 0, -b) : new Vector3(a, 0, b);
             float s = R(0.8f, 4.5f);
-            mCubes.AddMesh(CubeMesh, Matrix4x4.TRS(new Vector3(bp.x, gy + s * .3f, bp.z),
-                Quaternion.Euler(R(0, 360), R(0, 360), R(0, 360)), new Vector3(s, s * R(.4f, .9f), s * R(.6f, CAR_SCALE))));
+            debris.AddMesh(CubeMesh, Matrix4x4.TRS(new Vector3(bp.x, gy + s * .3f, bp.z),
+                Quaternion.Euler(R(0, 360), R(0, 360), R(0, 360)), new Vector3(s, s * R(.4f, .9f), s * R(.6f, 1.4f))));
         }
 
         // ---------- ship ----------
         var shipPos = new Vector3(880f, gy + 260f, -220f);
         var shipRot = Quaternion.Euler(0f, -24f, -7f);
-        shipfinal.AddMesh(SphMesh, Matrix4x4.TRS(shipPos, shipRot, new Vector3(230f, 24f, 46f)));
-        shipfinal.AddMesh(SphMesh, Matrix4x4.TRS(shipPos + shipRot * new Vector3(10f, -18f, 0f), shipRot, new Vector3(190f, 14f, 36f)));
-        shipfinal.AddMesh(CubeMesh, Matrix4x4.TRS(shipPos + shipRot * new Vector3(-10f, 22f, 0f), shipRot, new Vector3(320f, 6f, 14f)));
-        shipfinal.AddMesh(CubeMesh, Matrix4x4.TRS(shipPos + shipRot * new Vector3(-205f, W_TH, 0f), shipRot, new Vector3(46f, 44f, 4f)));
-        shipfinal.AddMesh(CubeMesh, Matrix4x4.TRS(shipPos + shipRot * new Vector3(-150f, -6f, 48f),
+        shipHull.AddMesh(SphMesh, Matrix4x4.TRS(shipPos, shipRot, new Vector3(230f, 24f, 46f)));
+        shipHull.AddMesh(SphMesh, Matrix4x4.TRS(shipPos + shipRot * new Vector3(10f, -18f, 0f), shipRot, new Vector3(190f, 14f, 36f)));
+        shipHull.AddMesh(CubeMesh, Matrix4x4.TRS(shipPos + shipRot * new Vector3(-10f, 22f, 0f), shipRot, new Vector3(320f, 6f, 14f)));
+        shipHull.AddMesh(CubeMesh, Matrix4x4.TRS(shipPos + shipRot * new Vector3(-205f, 12f, 0f), shipRot, new Vector3(46f, 44f, 4f)));
+        shipHull.AddMesh(CubeMesh, Matrix4x4.TRS(shipPos + shipRot * new Vector3(-150f, -6f, 48f),
             shipRot * Quaternion.Euler(0, 0, 14), new Vector3(100f, 3f, 40f)));                                     // engine housing
-        shipfinal.AddMesh(CubeMesh, Matrix4x4.TRS(shipPos + shipRot * new Vector3(-150f, -6f, -48f),
+        shipHull.AddMesh(CubeMesh, Matrix4x4.TRS(shipPos + shipRot * new Vector3(-150f, -6f, -48f),
             shipRot * Quaternion.Euler(0, 0, -14), new Vector3(100f, 3f, 40f)));
-        shipfinal.AddMesh(coneM, Matrix4x4.TRS(shipPos + shipRot * new Vector3(228f, 0f, 0f),
+        shipHull.AddMesh(coneM, Matrix4x4.TRS(shipPos + shipRot * new Vector3(228f, 0f, 0f),
             shipRot * Quaternion.Euler(0, 0, -90), new Vector3(46f, 90f, 40f)));                                    // nose cone
         for (int s = -1; s <= 1; s += 2)                                     // orange slits, both sides
         {
-            shipNav.AddMesh(CubeMesh, Matrix4x4.TRS(shipPos + shipRot * new Vector3(-232f, 0f, s * 13f), shipRot, new Vector3(8f, W_TH, W_TH)));
+            shipGlow.AddMesh(CubeMesh, Matrix4x4.TRS(shipPos + shipRot * new Vector3(-232f, 0f, s * 13f), shipRot, new Vector3(8f, 12f, 12f)));
         }
         // The dots run from x = -190 to -190 + 35×10.5 = 177.5 along the hull, switching between z
         // = +22 and z = -22.
         for (int i = 0; i < 36; i++)                                         // emissive dots along the hull, alternating sides
-            shipVisor.AddMesh(CubeMesh, Matrix4x4.TRS(shipPos + shipRot * new Vector3(-190f + i * 10.5f, -2f, (i % 2 == 0 ? 1f : -1f) * 22f),
+            shipLights.AddMesh(CubeMesh, Matrix4x4.TRS(shipPos + shipRot * new Vector3(-190f + i * 10.5f, -2f, (i % 2 == 0 ? 1f : -1f) * 22f),
                 shipRot, new Vector3(3f, 2f, 1f)));
 
         // ---------- distant hills ----------
@@ -284,9 +284,9 @@ public static partial class SkibidiWorld
         // ---------- spawn ----------
         Spawn("EGMud", ground, mGround, false); Spawn("EGOuter", outer, mVoid, false);
         Spawn("EGCrater", crater, mCrater, false);
-        Spawn("EGDebris", mCubes, mMetal, true); Spawn("EGRust", mCyls, mRust, true);
+        Spawn("EGDebris", debris, mMetal, true); Spawn("EGRust", rebar, mRust, true);
         Spawn("EGMetalA", ruin, mDark, true);
-        Spawn("EGShip", shipfinal, mShip, false); Spawn("EGShipGlow", shipNav, mNeon, false); Spawn("EGShipLight", shipVisor, mIce, false);
+        Spawn("EGShip", shipHull, mShip, false); Spawn("EGShipGlow", shipGlow, mNeon, false); Spawn("EGShipLight", shipLights, mIce, false);
         Spawn("EGHill", hill, mHill, false); Spawn("EGSun", sun, mSun, false);
         Spawn("EGEmber", embers, mEmber, false);
 
