@@ -106,15 +106,15 @@ public static partial class SkibidiWorld
         // Every offset below is in local space and turned by yaw about the vertical axis.
         Quaternion qy = Quaternion.Euler(0f, yaw, 0f);
         RotBox(mat, c + qy * new Vector3(0f, 0.42f, 0.35f), qy,
-            new Vector3(0.85f, 0.12f, CAR_SCALE), true);                       // sagging mat
+            new Vector3(0.85f, 0.12f, 1.4f), true);                            // sagging mat
         RotBox(mat, c + qy * new Vector3(0f, 0.66f, -0.58f), qy * Quaternion.Euler(28f, 0f, 0f),
             new Vector3(0.85f, 0.12f, 0.95f), false);                          // backrest
-        // z takes only -1 and 1, mirroring the legs and rails on both sides.
-        for (int z = -1; z <= 1; z += 2)
+        // s takes only -1 and 1, mirroring the legs and rails on both sides.
+        for (int s = -1; s <= 1; s += 2)
         {
-            RotBox(frame, c + qy * new Vector3(z * 0.38f, 0.2f, 0.95f), qy, new Vector3(0.07f, 0.4f, 0.07f), false); // front leg
-            RotBox(frame, c + qy * new Vector3(z * 0.38f, 0.2f, -0.2f), qy, new Vector3(0.07f, 0.4f, 0.07f), false); // legrest leg
-            RotBox(frame, c + qy * new Vector3(z * 0.44f, 0.34f, 0.3f), qy, new Vector3(0.05f, 0.06f, 1.5f), false);  // side rail
+            RotBox(frame, c + qy * new Vector3(s * 0.38f, 0.2f, 0.95f), qy, new Vector3(0.07f, 0.4f, 0.07f), false); // front leg
+            RotBox(frame, c + qy * new Vector3(s * 0.38f, 0.2f, -0.2f), qy, new Vector3(0.07f, 0.4f, 0.07f), false); // legrest leg
+            RotBox(frame, c + qy * new Vector3(s * 0.44f, 0.34f, 0.3f), qy, new Vector3(0.05f, 0.06f, 1.5f), false);  // side rail
         }
     }
 
