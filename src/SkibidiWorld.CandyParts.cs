@@ -18,17 +18,17 @@ public static partial class SkibidiWorld
     private static void CandyWindows(MeshBro win, MeshBro frm,
                                      float x0, float z0, float x1, float z1, float y0, float y1)
     {
-        // Walls shorter than FLOOR_H get no windows at all.
-        if (y1 - y0 < FLOOR_H) return;
+        // Walls shorter than 3.6 get no windows at all.
+        if (y1 - y0 < 3.6f) return;
         // There is one window per 4.5 units of length, with at least one. For example, a width of
         // 10 gives (int)2.22 = 2 windows per face.
-        int along = Mathf.Max(1, (int)((x1 - x0) / 4.5f));
-        int atAlong = Mathf.Max(1, (int)((z1 - z0) / 4.5f));
-        for (int i = 0; i < along; i++)
+        int alongX = Mathf.Max(1, (int)((x1 - x0) / 4.5f));
+        int alongZ = Mathf.Max(1, (int)((z1 - z0) / 4.5f));
+        for (int i = 0; i < alongX; i++)
         {
             // Windows are centred in equal slots. With a width of 10 and 2 windows, they sit at
             // x0+2.5 and x0+7.5.
-            float cx = x0 + (i + 0.5f) * (x1 - x0) / along;
+            float cx = x0 + (i + 0.5f) * (x1 - x0) / alongX;
             // north and south faces
             for (int side = -1; side <= 1; side += 2)
             {
@@ -45,9 +45,9 @@ public static partial class SkibidiWorld
                         new Vector3(cx + 0.7f, y0 + 2.9f, Mathf.Max(inner, winOuter)), true, true, true);
             }
         }
-        for (int i = 0; i < atAlong; i++)
+        for (int i = 0; i < alongZ; i++)
         {
-            float cz = z0 + (i + 0.5f) * (z1 - z0) / atAlong;
+            float cz = z0 + (i + 0.5f) * (z1 - z0) / alongZ;
             // east and west faces
             for (int side = -1; side <= 1; side += 2)
             {
