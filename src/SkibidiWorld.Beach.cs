@@ -37,10 +37,10 @@ public static partial class SkibidiWorld
         meshes.Add(palBlade);
         // The same cone with 8 segments. It serves as hut roofs, umbrella canopies and sand-castle
         // spires.
-        var palNut = ShapeBro.Flat(ShapeBro.Lathe(new ProfileBro().Corner(0f, 0f).Corner(1f, 0f).Corner(0f, 1f), 8));
-        meshes.Add(palNut);
-        var palRock = MakeMound();
-        meshes.Add(palRock);
+        var roofCone = ShapeBro.Flat(ShapeBro.Lathe(new ProfileBro().Corner(0f, 0f).Corner(1f, 0f).Corner(0f, 1f), 8));
+        meshes.Add(roofCone);
+        var mound = MakeMound();
+        meshes.Add(mound);
 
         var colGO = new GameObject("BeachCols");
         // Parent of every box collider added below, so the colliders stay separate from the visual
@@ -73,7 +73,7 @@ public static partial class SkibidiWorld
             if (y % 8 == 0) l *= 0.7f;
             return new Color(0.66f * l, 0.46f * l, 0.28f * l);
         });
-        var foam = MatsGoBrr.Tex(32, 32, (x, y) =>
+        var rockTex = MatsGoBrr.Tex(32, 32, (x, y) =>
         {
             // Coarse 2×2 hash blocks plus fine per-pixel hash give a mottled grey-white, between
             // 0.5 and 0.87.
@@ -101,18 +101,18 @@ public static partial class SkibidiWorld
         var gSea = Mt(Color.white, 0.85f, water);
         var gFoam = Mt(new Color(.96f, .99f, 1f), 0.6f, null);
         var gBoard = Mt(Color.white, 0.1f, plank);
-        var gDeck = Mt(Color.white, 0.12f, foam);
+        var gRock = Mt(Color.white, 0.12f, rockTex);
         var gThatch = Mt(Color.white, 0.05f, thatch);
         var gTrunk = Mt(Color.white, 0.05f, MatsGoBrr.Grad(new Color(.40f, .27f, .16f), new Color(.62f, .45f, .28f)));
         var gLeaf = Mt(Color.white, 0.2f, MatsGoBrr.Grad(new Color(.10f, .42f, .14f), new Color(.48f, .80f, .28f)));
-        var gStem = Mt(new Color(.36f, .24f, .14f), 0.3f, null);
+        var gNut = Mt(new Color(.36f, .24f, .14f), 0.3f, null);
         var gWhite = Mt(new Color(.96f, .96f, .94f), 0.3f, MatsGoBrr.Noise(16, .06f));
         var gRed = Mt(new Color(.88f, .18f, .16f), 0.3f, MatsGoBrr.Noise(16, .06f));
         var gStripe = Mt(Color.white, 0.7f, stripeTex);
         var gGlow = Mt(new Color(1f, 1f, 1f), 0f, null);
         var gIsle = Mt(new Color(.30f, .62f, .28f), 0.1f, MatsGoBrr.Noise(16, .12f));
         // Reuses the sand texture for the distant islands' lower body.
-        var gBody1 = Mt(Color.white, 0.05f, sand);
+        var gIsleBody = Mt(Color.white, 0.05f, sand);
 
         // umbrella colours
         var umbCol = new[] { new Color(.95f, .22f, .22f), new Color(1f, .82f, .18f), new Color(.18f, .55f, .95f), new Color(1f, .52f, .18f) };
@@ -142,7 +142,7 @@ public static partial class SkibidiWorld
             boardCol[i] = new MeshBro(1f, 1f);
         }
 
-        var sMesh = new MeshBro(.13f, .13f);
+        var sSand = new MeshBro(.13f, .13f);
         var sUnder = new MeshBro(.03f, .03f);
         var sWalk = new MeshBro(.5f, .5f);
         var sTrunk = new MeshBro(1f, 1f);
@@ -163,7 +163,7 @@ public static partial class SkibidiWorld
         var sIsle = new MeshBro(1f, 1f);
         var sHill = new MeshBro(1f, 1f);
 
-        #region B1~ ISLAND + WET ZONE + LAGOON + FOAM (3 shells here)
+        #region ISLAND + WET ZONE + LAGOON + FOAM
         // rE is 184², the squared island radius used by the strip loop below.
         const float sandTop = 0f, rE = 33856f;
         for (float x = -184f; x < 184f; x += 4f)
@@ -173,18 +173,18 @@ public static partial class SkibidiWorld
             // the strip −184..−180, a=184 and z=0, so it is skipped.
             float a = Mathf.Max(Mathf.Abs(x), Mathf.Abs(x + 4f));
             float z = Mathf.Sqrt(Mathf.Max(0f, rE - a * a));
-            if (z > 1f) sMesh.Plane(c + sandTop - 0.03f, -z, x, z, x + 4f, true);
+            if (z > 1f) sSand.Plane(c + sandTop - 0.03f, -z, x, z, x + 4f, true);
         }
 
         // Radius and height pairs run outward. The shore drops from 0 at radius 174–184 to −3.2 at
         // 234, so the sand disc meets a sloping wet band.
-        var wet = ProfMesh(new float[] { 234f, -3.2f, W_RIN, -2.2f, 212f, -1.5f, 202f, -0.7f, 194f, -0.2f, 184f, 0f, 174f, 0f }, 40);
+        var wet = ProfMesh(new float[] { 234f, -3.2f, 220f, -2.2f, 212f, -1.5f, 202f, -0.7f, 194f, -0.2f, 184f, 0f, 174f, 0f }, 40);
         SpawnM("BeachWet", wet, gWet, false, new Vector3(0f, c, 0f));
         var lag = ProfMesh(new float[] { 320f, -1.4f, 260f, -1.4f, 208f, -1.4f }, 40);
         SpawnM("BeachLagoon", lag, gLag, false, new Vector3(0f, c, 0f));
         // At −1.36 the foam sits just above the lagoon's −1.4. It draws on top of the lagoon
         // without z-fighting.
-        var fm = ProfMesh(new float[] { W_RIN - 3f, -1.36f, 210f, -1.36f }, 40);
+        var fm = ProfMesh(new float[] { 217f, -1.36f, 210f, -1.36f }, 40);
         SpawnM("BeachFoam", fm, gFoam, false, new Vector3(0f, c, 0f));
 
         // One huge plane below the lagoon level fills the horizon in every direction.
@@ -196,14 +196,14 @@ public static partial class SkibidiWorld
         seaAnim.Speed = new Vector2(0.004f, 0.0025f);
         #endregion
 
-        #region B2~ GROUND + RING WALLS + BOARDWALKS
+        #region GROUND + RING WALLS + BOARDWALKS
         var gnd = new GameObject("BeachGround");
         gnd.transform.SetParent(root.transform, false);
         // The 2-high box is centred at c−1, so its top face lies exactly at ground height c.
         gnd.transform.position = new Vector3(0f, c - 1f, 0f);
         AddBox(gnd, Vector3.zero, new Vector3(390f, 2f, 390f));
 
-        RingWalls(c, 191f, CAR_COUNT, 40f);
+        RingWalls(c, 191f, 48, 40f);
 
         // Planks are 1.15 wide on a 1.3 pitch, leaving 0.15 gaps. Together they form a 5.2-wide
         // walk along the x axis.
@@ -221,7 +221,7 @@ public static partial class SkibidiWorld
         // Accepts a point only if a prop of radius rr at that point stays within radius 180. For
         // example, rr=10 allows distances up to 170.
         Func<float, float, float, bool> ok = (px, pz, rr) => px * px + pz * pz < (180f - rr) * (180f - rr);
-        #region B3~ COCONUT PALMS (A RING + SCATTERED)
+        #region COCONUT PALMS (A RING + SCATTERED)
         // 18 in a ring
         for (int i = 0; i < 18; i++)
         {
@@ -230,7 +230,7 @@ public static partial class SkibidiWorld
             float t = i / 18f * 6.2832f + rnd(-.12f, .12f), rr = 178f + rnd(-3f, 3f);
             float px = Mathf.Cos(t) * rr, pz = Mathf.Sin(t) * rr;
             placed.Add(new Vector4(px, pz, 4f, 0f));
-            float trH = rnd(8f, W_TH);
+            float trH = rnd(8f, 12f);
             PalmInto(sTrunk, sLeaf, sNut, palBlade, new Vector3(px, c, pz), trH, t, rnd(2.5f, 5f), rnd(5f, 6.5f), rng);
             // The collider spans the trunk from the ground to trunk height, centred at half
             // height.
@@ -242,13 +242,13 @@ public static partial class SkibidiWorld
             // When no site is found the palm is skipped, so fewer than 30 may appear. The same
             // applies to every PickBox loop below.
             if (!PickBox(rng, placed, 190f, 55f, 4f, ok, out var px, out var pz)) continue;
-            float trH = rnd(7f, W_TH);
+            float trH = rnd(7f, 12f);
             PalmInto(sTrunk, sLeaf, sNut, palBlade, new Vector3(px, c, pz), trH, rnd(0f, 6.28f), rnd(1.5f, 4.5f), rnd(4.8f, 6.5f), rng);
             AddBox(colGO, new Vector3(px, c + trH * .5f, pz), new Vector3(.9f, trH, .9f));
         }
         #endregion
 
-        #region C1~ BEACH HUTS (4)
+        #region BEACH HUTS (4)
         for (int i = 0; i < 4; i++)
         {
             if (!PickBox(rng, placed, 190f, 70f, 10f, ok, out var px, out var pz)) continue;
@@ -267,13 +267,13 @@ public static partial class SkibidiWorld
             }
             // The cone is scaled to a wide 6.4 × 2.8 roof with its base just below the post tops
             // at 3.4.
-            sThatch.AddMesh(palNut, Matrix4x4.TRS(p0 + new Vector3(0, 3.3f, 0), Quaternion.Euler(0f, f, 0f), new Vector3(6.4f, 2.8f, 6.4f)));
+            sThatch.AddMesh(roofCone, Matrix4x4.TRS(p0 + new Vector3(0, 3.3f, 0), Quaternion.Euler(0f, f, 0f), new Vector3(6.4f, 2.8f, 6.4f)));
             RotBox(sHutWood, p0 + rot * new Vector3(0f, .55f, 2.6f), rot, new Vector3(5.2f, 1.1f, .9f), true);
-            for (int j = -1; j <= 1; j++) sHutWood.AddMesh(CylMesh, Matrix4x4.TRS(p0 + rot * new Vector3(j * 1.5f, 0f, FLOOR_H), Quaternion.identity, new Vector3(.35f, .7f, .35f)));
+            for (int j = -1; j <= 1; j++) sHutWood.AddMesh(CylMesh, Matrix4x4.TRS(p0 + rot * new Vector3(j * 1.5f, 0f, 3.6f), Quaternion.identity, new Vector3(.35f, .7f, .35f)));
         }
         #endregion
 
-        #region C2~ LIFEGUARD TOWERS ON STILTS + STAIRS
+        #region LIFEGUARD TOWERS ON STILTS + STAIRS
         for (int i = 0; i < 2; i++)
         {
             if (!PickBox(rng, placed, 190f, 80f, 8f, ok, out var px, out var pz)) continue;
@@ -286,9 +286,9 @@ public static partial class SkibidiWorld
                 Seg(sHutWood, p, p + Vector3.up * 3.3f, .14f);
                 AddBox(colGO, p + Vector3.up * 1.65f, new Vector3(.35f, 3.3f, .35f));
             }
-            RotBox(sHutWood, p0 + new Vector3(0, 3.35f, 0), rot, new Vector3(FLOOR_H, .25f, FLOOR_H), true);
+            RotBox(sHutWood, p0 + new Vector3(0, 3.35f, 0), rot, new Vector3(3.6f, .25f, 3.6f), true);
             RotBox(sTowerW, p0 + new Vector3(0, 4.6f, 0), rot, new Vector3(2.6f, 2.2f, 2.6f), true);
-            RotBox(sTowerR, p0 + new Vector3(0, 5.9f, 0), rot, new Vector3(FLOOR_H, .3f, FLOOR_H), false);
+            RotBox(sTowerR, p0 + new Vector3(0, 5.9f, 0), rot, new Vector3(3.6f, .3f, 3.6f), false);
             // The band is 2.66 wide against the cabin's 2.6, so it shows just outside the white
             // walls.
             RotBox(sTowerR, p0 + new Vector3(0, 4.3f, 0), rot, new Vector3(2.66f, .4f, 2.66f), false);
@@ -298,7 +298,7 @@ public static partial class SkibidiWorld
         }
         #endregion
 
-        #region C3~ BEACH CHAIRS (18)
+        #region BEACH CHAIRS (18)
         for (int i = 0; i < 18; i++)
         {
             if (!PickBox(rng, placed, 190f, 45f, 7f, ok, out var px, out var pz)) continue;
@@ -312,7 +312,7 @@ public static partial class SkibidiWorld
             AddBox(colGO, new Vector3(px, c + 1.9f, pz), new Vector3(.4f, 3.8f, .4f));
             // The canopy is centred 0.9 below top and scaled 1.8 high. The knob at top+0.9
             // therefore sits at its peak.
-            umb[col].AddMesh(palNut, Matrix4x4.TRS(top - new Vector3(0, .9f, 0), Quaternion.Euler(0f, rnd(0f, 45f), 0f), new Vector3(2.7f, 1.8f, 2.7f)));
+            umb[col].AddMesh(roofCone, Matrix4x4.TRS(top - new Vector3(0, .9f, 0), Quaternion.Euler(0f, rnd(0f, 45f), 0f), new Vector3(2.7f, 1.8f, 2.7f)));
             // Odd-numbered umbrellas are turned 180° so their loungers face the other way.
             float f = rnd(-35f, 35f) + (i % 2 == 0 ? 0f : 180f);
             var rot = Quaternion.Euler(0, f, 0);
@@ -328,7 +328,7 @@ public static partial class SkibidiWorld
         }
         #endregion
 
-        #region C4~ ROCK CLUSTERS ON THE SAND (26)
+        #region ROCK CLUSTERS ON THE SAND (26)
         for (int i = 0; i < 26; i++)
         {
             if (!PickBox(rng, placed, 190f, 40f, 4f, ok, out var px, out var pz)) continue;
@@ -341,15 +341,15 @@ public static partial class SkibidiWorld
                 var p = new Vector3(px, c, pz) + o;
                 // Each rock is a squashed, tilted sphere lifted by 0.15 r, so it sits partly
                 // buried.
-                sRock.AddMesh(SphMesh, Matrix4x4.TRS(p + Vector3.up * (r * .15f), Quaternion.Euler(rnd(-12f, 12f), rnd(0f, 360f), rnd(-12f, 12f)), new Vector3(r * rnd(.9f, CAR_SCALE), r * rnd(.5f, .8f), r * rnd(.9f, 1.3f))));
-                // Only rocks with r above CAR_SCALE get a collider. Smaller rocks stay purely
+                sRock.AddMesh(SphMesh, Matrix4x4.TRS(p + Vector3.up * (r * .15f), Quaternion.Euler(rnd(-12f, 12f), rnd(0f, 360f), rnd(-12f, 12f)), new Vector3(r * rnd(.9f, 1.4f), r * rnd(.5f, .8f), r * rnd(.9f, 1.3f))));
+                // Only rocks with r above 1.4 get a collider. Smaller rocks stay purely
                 // visual.
-                if (r > CAR_SCALE) AddBox(colGO, p + Vector3.up * (r * .3f), new Vector3(r * 1.5f, r * .9f, r * 1.5f));
+                if (r > 1.4f) AddBox(colGO, p + Vector3.up * (r * .3f), new Vector3(r * 1.5f, r * .9f, r * 1.5f));
             }
         }
         #endregion
 
-        #region C5~ SAND CASTLES ON RANDOM SITES (6)
+        #region SAND CASTLES ON RANDOM SITES (6)
         for (int i = 0; i < 6; i++)
         {
             if (!PickBox(rng, placed, 190f, 40f, 4f, ok, out var px, out var pz)) continue;
@@ -359,7 +359,7 @@ public static partial class SkibidiWorld
             // visual only.
             MeshColAt(CylMesh, p, 0f, new Vector3(2.6f, 1.2f, 2.6f));
             sCastle.AddMesh(CylMesh, Matrix4x4.TRS(p + new Vector3(0f, 1.2f, 0f), Quaternion.identity, new Vector3(1.5f, 1.0f, 1.5f)));
-            sCastle.AddMesh(palNut, Matrix4x4.TRS(p + new Vector3(0f, 2.2f, 0f), Quaternion.identity, new Vector3(1.6f, 1.2f, 1.6f)));
+            sCastle.AddMesh(roofCone, Matrix4x4.TRS(p + new Vector3(0f, 2.2f, 0f), Quaternion.identity, new Vector3(1.6f, 1.2f, 1.6f)));
             for (int j = 0; j < 4; j++)
             {
                 // Four turrets at 90° steps, offset by 0.4 rad, stand on a 2.9 radius around the
@@ -367,7 +367,7 @@ public static partial class SkibidiWorld
                 float f = j * 1.5708f + .4f;
                 var tp = p + new Vector3(Mathf.Cos(f) * 2.9f, 0f, Mathf.Sin(f) * 2.9f);
                 sCastle.AddMesh(CylMesh, Matrix4x4.TRS(tp, Quaternion.identity, new Vector3(.7f, 1.9f, .7f)));
-                sCastle.AddMesh(palNut, Matrix4x4.TRS(tp + new Vector3(0f, 1.9f, 0f), Quaternion.identity, new Vector3(.8f, .9f, .8f)));
+                sCastle.AddMesh(roofCone, Matrix4x4.TRS(tp + new Vector3(0f, 1.9f, 0f), Quaternion.identity, new Vector3(.8f, .9f, .8f)));
             }
             Seg(sPole, p + new Vector3(0f, 3.4f, 0f), p + new Vector3(0f, 4.6f, 0f), .03f);
             // The red flag sits just right of the pole near its top.
@@ -375,7 +375,7 @@ public static partial class SkibidiWorld
         }
         #endregion
 
-        #region C6~ SURFBOARDS, BEACH BALLS + DRIFTWOOD
+        #region SURFBOARDS, BEACH BALLS + DRIFTWOOD
         for (int i = 0; i < 10; i++)
         {
             if (!PickBox(rng, placed, 190f, 45f, 2f, ok, out var px, out var pz)) continue;
@@ -407,13 +407,13 @@ public static partial class SkibidiWorld
         }
         #endregion
 
-        #region C7~ ROWBOATS (2)
-        int nCrate = 0;
-        while (nCrate < 2)
+        #region ROWBOATS (2)
+        int nBoat = 0;
+        while (nBoat < 2)
         {
             // A failed pick also counts toward the two, so the loop always ends after two
             // attempts.
-            if (!PickBox(rng, placed, 190f, 70f, 5f, ok, out var px, out var pz)) { nCrate++; continue; }
+            if (!PickBox(rng, placed, 190f, 70f, 5f, ok, out var px, out var pz)) { nBoat++; continue; }
             float f = rnd(0f, 360f);
             var rot = Quaternion.Euler(0, f, 0);
             var p = new Vector3(px, c, pz);
@@ -425,11 +425,11 @@ public static partial class SkibidiWorld
             RotBox(sBoat, p + rot * new Vector3(0f, .55f, 2.05f), rot, new Vector3(1.7f, .7f, .14f), true);
             RotBox(sBoat, p + rot * new Vector3(0f, .55f, -2.05f), rot, new Vector3(1.7f, .7f, .14f), true);
             RotBox(sBoat, p + rot * new Vector3(0f, .55f, .2f), rot, new Vector3(1.5f, .1f, .4f), false);
-            nCrate++;
+            nBoat++;
         }
         #endregion
 
-        #region D1~ DISTANT ISLANDS
+        #region DISTANT ISLANDS
         for (int i = 0; i < 5; i++)
         {
             // 1.2566 rad is 72°, so five islands spread around the full circle at 650–950 units,
@@ -437,20 +437,20 @@ public static partial class SkibidiWorld
             float t = i * 1.2566f + rnd(-.3f, .3f), rr = rnd(650f, 950f); // lumps angled away from each other
             var p = new Vector3(Mathf.Cos(t) * rr, c - 1.5f, Mathf.Sin(t) * rr);
             float w = rnd(45f, 80f);
-            sIsle.AddMesh(palRock, Matrix4x4.TRS(p, Quaternion.identity, new Vector3(w, rnd(10f, 20f), w * .8f)));
+            sIsle.AddMesh(mound, Matrix4x4.TRS(p, Quaternion.identity, new Vector3(w, rnd(10f, 20f), w * .8f)));
             // A narrower, taller mound raised by 6 forms the green hill on each island body.
-            sHill.AddMesh(palRock, Matrix4x4.TRS(p + new Vector3(0f, 6f, 0f), Quaternion.identity, new Vector3(w * .55f, rnd(18f, 34f), w * .45f)));
+            sHill.AddMesh(mound, Matrix4x4.TRS(p + new Vector3(0f, 6f, 0f), Quaternion.identity, new Vector3(w * .55f, rnd(18f, 34f), w * .45f)));
         }
         #endregion
 
         // Spawning happens only after all placement loops, because every loop above may still add
         // to any builder.
-        Spawn("BeachSand", sMesh, gSand, false);
+        Spawn("BeachSand", sSand, gSand, false);
         Spawn("BeachBoardwalk", sWalk, gBoard, false);
         Spawn("BeachTrunk", sTrunk, gTrunk, true);
         Spawn("BeachLeaf", sLeaf, gLeaf, true);
-        Spawn("BeachNut", sNut, gStem, true);
-        Spawn("BeachRock", sRock, gDeck, true);
+        Spawn("BeachNut", sNut, gNut, true);
+        Spawn("BeachRock", sRock, gRock, true);
         Spawn("BeachPole", sPole, gWhite, true);
         Spawn("BeachFrame", sFrame, gWhite, true);
         Spawn("BeachThatch", sThatch, gThatch, true);
@@ -462,7 +462,7 @@ public static partial class SkibidiWorld
         Spawn("BeachBall", sBall, gStripe, true);
         Spawn("BeachLogs", sLogs, gBoard, true);
         Spawn("BeachBoat", sBoat, gBoard, true);
-        Spawn("BeachIsle", sIsle, gBody1, false);
+        Spawn("BeachIsle", sIsle, gIsleBody, false);
         Spawn("BeachIsleHill", sHill, gIsle, false);
         // One object per palette colour for umbrellas, mattresses and boards, matching the four
         // parallel builder arrays.
@@ -473,12 +473,12 @@ public static partial class SkibidiWorld
             Spawn("BeachBoard" + i, boardCol[i], gBoardCol[i], true);
         }
 
-        FinishWorld(scene, 35f, 330f, new Color(.78f, .90f, .97f), UNIT_DAMAGE, 2800f,
+        FinishWorld(scene, 35f, 330f, new Color(.78f, .90f, .97f), 350f, 2800f,
             new Color(.72f, .74f, .78f), new Color(.42f, .70f, .95f));
         PlsWorkBro.Log.LogInfo("OOOHHHH Beach is cooked");
     }
 
-    #region D2~ RIVER STRIP
+    #region RIVER STRIP
     /// <summary>
     /// Lays a flat ribbon of width w at height y along the points, read as (x, z). Fewer than two
     /// points give no strips, only the joint discs.
