@@ -77,11 +77,11 @@ public static partial class SkibidiWorld
         Func<float, float, float> R = (a, b) => a + (float)rng.NextDouble() * (b - a);
 
         // ---------- meshes ----------
-        var g0 = new MeshBro(1f, 1f);
+        var cub = new MeshBro(1f, 1f);
         // A unit cube centred on the origin, so a TRS scale equals the finished box size;
         // InitWorld repeats this same setup.
-        g0.Box(new Vector3(-0.5f, -0.5f, -0.5f), new Vector3(0.5f, 0.5f, 0.5f), true, true, true);
-        CubeMesh = g0.ToMesh("Cube"); meshes.Add(CubeMesh);
+        cub.Box(new Vector3(-0.5f, -0.5f, -0.5f), new Vector3(0.5f, 0.5f, 0.5f), true, true, true);
+        CubeMesh = cub.ToMesh("Cube"); meshes.Add(CubeMesh);
         CylMesh = ShapeBro.Cylinder(8); meshes.Add(CylMesh);
         SphMesh = ShapeBro.Lathe(new ProfileBro().Arc(0f, 0f, 1f, -90f, 90f, 6), 12); meshes.Add(SphMesh);
         mWarm = MatsGoBrr.Glow(new Color(1f, 0.92f, 0.7f), 3f);
@@ -513,9 +513,9 @@ public static partial class SkibidiWorld
         blds.Clear();
         root = new GameObject(rootName);
         if (scene.IsValid() && scene.isLoaded) SceneManager.MoveGameObjectToScene(root, scene);
-        var g0 = new MeshBro(1f, 1f);
-        g0.Box(new Vector3(-0.5f, -0.5f, -0.5f), new Vector3(0.5f, 0.5f, 0.5f), true, true, true);
-        CubeMesh = g0.ToMesh("Cube"); meshes.Add(CubeMesh);
+        var cub = new MeshBro(1f, 1f);
+        cub.Box(new Vector3(-0.5f, -0.5f, -0.5f), new Vector3(0.5f, 0.5f, 0.5f), true, true, true);
+        CubeMesh = cub.ToMesh("Cube"); meshes.Add(CubeMesh);
         CylMesh = ShapeBro.Cylinder(cylSeg); meshes.Add(CylMesh);
         SphMesh = ShapeBro.Lathe(new ProfileBro().Arc(0f, 0f, 1f, -90f, 90f, 6), 12); meshes.Add(SphMesh);
         mWarm = MatsGoBrr.Glow(new Color(1f, 0.92f, 0.7f), 3f);
