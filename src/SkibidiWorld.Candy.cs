@@ -258,9 +258,9 @@ public static partial class SkibidiWorld
         List<Vector2> rivA = new List<Vector2>();
         List<Vector2> rivB = new List<Vector2>();
         // rivA runs along x with z taken from its sine, and rivB runs along z with x taken from
-        // its sine. Both span -375 to 375, past the walls at ±177, with points spaced W_TH apart.
-        for (float along = -375f; along <= 375f; along += W_TH) rivA.Add(new Vector2(along, W_HT * Mathf.Sin(along / 60f + 0.4f) - 30f));
-        for (float along = -375f; along <= 375f; along += W_TH) rivB.Add(new Vector2(60f * Mathf.Sin(along / 55f + 2f) + 40f, along));
+        // its sine. Both span -375 to 375, past the walls at ±177, with points spaced 12 apart.
+        for (float along = -375f; along <= 375f; along += 12f) rivA.Add(new Vector2(along, 50f * Mathf.Sin(along / 60f + 0.4f) - 30f));
+        for (float along = -375f; along <= 375f; along += 12f) rivB.Add(new Vector2(60f * Mathf.Sin(along / 55f + 2f) + 40f, along));
         // The foam strips are wider (27 and 25, against 22 and 20) and lower, so a foam band shows
         // on each bank. rivB lies 0.005 above rivA, so where they cross one surface wins instead
         // of fighting. Streaks at +0.1 sit over both.
@@ -290,7 +290,7 @@ public static partial class SkibidiWorld
         {
             // bz uses rivA's formula, so each of these bridges is centred on that river's
             // centreline at bx.
-            float bz = W_HT * Mathf.Sin(bx / 60f + 0.4f) - 30f;
+            float bz = 50f * Mathf.Sin(bx / 60f + 0.4f) - 30f;
             float slope = 0.8333333f * Mathf.Cos(bx / 60f + 0.4f);
             CandyBridge(waffle, caneRed, caneWhite, new Vector3(bx, groundY, bz), new Vector2(1f, slope).normalized, 30f, 6f);
         }
@@ -309,8 +309,8 @@ public static partial class SkibidiWorld
         // consult it.
         List<Vector4> placed = new List<Vector4>();
         // A spot passes only if its distance to each river polyline exceeds a margin plus 0.6 of
-        // the footprint rr. The margin is DEPTH for rivA and 10 for rivB.
-        Func<float, float, float, bool> clear = (px, pz, rr) => DistPoly(rivA, px, pz) > DEPTH + rr * 0.6f && DistPoly(rivB, px, pz) > 10f + rr * 0.6f;
+        // the footprint rr. The margin is 11 for rivA and 10 for rivB.
+        Func<float, float, float, bool> clear = (px, pz, rr) => DistPoly(rivA, px, pz) > 11f + rr * 0.6f && DistPoly(rivB, px, pz) > 10f + rr * 0.6f;
 
         // houses with an upper floor, roof balls, a flag and sometimes a ramp
         for (int house = 0; house < 14; house++)
@@ -319,8 +319,8 @@ public static partial class SkibidiWorld
             // If PickBox finds no spot, the whole house is skipped along with every draw it would
             // have made, so 14 is only a maximum.
             if (!PickBox(rng, placed, 145f, 55f, 21f, clear, out hx, out hz)) continue;
-            float wide = range(DEPTH, 20f);
-            float deep = range(DEPTH, 20f);
+            float wide = range(11f, 20f);
+            float deep = range(11f, 20f);
             float high = range(4f, 7f);
             int style = rng.Next(0, 7);
             // Waffle (style 6) can stay only on houses 0, 3, 6, 9 and 12; on any other house a 6
@@ -335,7 +335,7 @@ public static partial class SkibidiWorld
             // The frame is 2.6 wide on the +z face. The door, 2 wide and drawn with window's
             // material, reaches further out (z1 + 0.14 against 0.09), so it shows in front of the
             // frame.
-            frame.Box(new Vector3(hx - 1.3f, groundY, z1 - 0.02f), new Vector3(hx + 1.3f, groundY + DOOR_H, z1 + 0.09f), true, true, true);
+            frame.Box(new Vector3(hx - 1.3f, groundY, z1 - 0.02f), new Vector3(hx + 1.3f, groundY + 3.2f, z1 + 0.09f), true, true, true);
             window.Box(new Vector3(hx - 1f, groundY, z1 - 0.02f), new Vector3(hx + 1f, groundY + 2.9f, z1 + 0.14f), true, true, true);
 
             float roof = groundY + high + 0.5f;
@@ -365,9 +365,9 @@ public static partial class SkibidiWorld
                 into.AddMesh(SphMesh, Matrix4x4.TRS(spot, Quaternion.identity, new Vector3(size, size * 0.85f, size)));
             }
             // The flag is a 2.2 red pole followed by a white piece that slants 0.7 toward +x,
-            // ending DOOR_H above top.
+            // ending 3.2 above top.
             Seg(caneRed, new Vector3(ux, top, uz), new Vector3(ux, top + 2.2f, uz), 0.16f);
-            Seg(caneWhite, new Vector3(ux, top + 2.2f, uz), new Vector3(ux + 0.7f, top + DOOR_H, uz), 0.16f);
+            Seg(caneWhite, new Vector3(ux, top + 2.2f, uz), new Vector3(ux + 0.7f, top + 3.2f, uz), 0.16f);
 
             // Houses 1, 4, 7, 10 and 13 get no ramp, and the face draw is made only for the other
             // houses.
@@ -412,7 +412,7 @@ public static partial class SkibidiWorld
             float tx, tz;
             // The footprint passed is rad + 6, larger than the tower itself, since the cream crown
             // reaches 1.2 × rad.
-            if (!PickBox(rng, placed, 159f, W_HT, rad + 6f, clear, out tx, out tz)) continue;
+            if (!PickBox(rng, placed, 159f, 50f, rad + 6f, clear, out tx, out tz)) continue;
             Vector3 basePos = new Vector3(tx, groundY, tz);
             Vector3 scale = new Vector3(rad, tall, rad);
             tower.AddMesh(towerMesh, Matrix4x4.TRS(basePos, Quaternion.identity, scale));
@@ -446,7 +446,7 @@ public static partial class SkibidiWorld
             float size = range(6f, 13f);
             float jx, jz;
             if (!PickBox(rng, placed, 159f, 45f, size + 3f, clear, out jx, out jz)) continue;
-            float tall = size * range(1f, CAR_SCALE);
+            float tall = size * range(1f, 1.4f);
             Vector3 spot = new Vector3(jx, groundY, jz);
             Vector3 scale = new Vector3(size, tall, size);
             // j % 6 cycles the six colours, so with all twelve placed each colour appears twice.
@@ -515,7 +515,7 @@ public static partial class SkibidiWorld
         {
             float palmX, palmZ;
             if (!PickBox(rng, placed, 167f, 35f, 3.5f, clear, out palmX, out palmZ)) continue;
-            float tall = range(7f, W_TH);
+            float tall = range(7f, 12f);
             PalmInto(trunk, leaf, nut, cone7, new Vector3(palmX, groundY, palmZ), tall, range(0f, 6.28f), range(1.5f, 4f), range(4.5f, 6.5f), rng);
             // The box is 0.9 wide and centred at half the trunk height, so it spans exactly from
             // groundY to groundY + tall.
@@ -528,7 +528,7 @@ public static partial class SkibidiWorld
             float lx, lz;
             if (!PickBox(rng, placed, 167f, 30f, 2.5f, clear, out lx, out lz)) continue;
             float stick = range(5f, 8f);
-            float size = range(CAR_SCALE, 2.2f);
+            float size = range(1.4f, 2.2f);
             float yaw = range(0f, 360f);
             Seg(lolStick, new Vector3(lx, groundY, lz), new Vector3(lx, groundY + stick, lz), 0.13f);
             AddBox(cols, new Vector3(lx, groundY + stick * 0.5f, lz), new Vector3(0.4f, stick, 0.4f));
@@ -556,7 +556,7 @@ public static partial class SkibidiWorld
             if (!PickBox(rng, placed, 167f, 30f, 3f, clear, out cx, out cz)) continue;
             float tall = range(5f, 7f);
             float angle = range(0f, 6.28f);
-            float hook = CAR_SCALE;
+            float hook = 1.4f;
             Vector3 dir = new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle));
             Vector3 foot = new Vector3(cx, groundY, cz);
             Vector3 top = foot + Vector3.up * tall;
@@ -597,7 +597,7 @@ public static partial class SkibidiWorld
         {
             float dx = range(-169f, 169f);
             float dz = range(-169f, 169f);
-            float size = range(0.5f, CAR_SCALE);
+            float size = range(0.5f, 1.4f);
             // i % 5 spreads the 120 drops evenly, 24 per colour. At is given the same x and z as
             // the drop's position.
             drops[i % 5].At(dx, dz).AddMesh(SphMesh, Matrix4x4.TRS(new Vector3(dx, groundY, dz), Quaternion.Euler(0f, range(0f, 360f), 0f), new Vector3(size, size * 0.8f, size)));
@@ -641,11 +641,11 @@ public static partial class SkibidiWorld
         Spawn("CandyLolStick", lolStick, caneWhiteMat, true);
         for (int i = 0; i < 3; i++) Spawn("CandyLol" + i.ToString(), lols[i], lolMats[i], true);
         for (int i = 0; i < 4; i++) Spawn("CandyFar" + i.ToString(), fars[i], farMats[i], false);
-        kisses.Spawn("CandyKiss", kissMat, true, W_RIN, groundY);
+        kisses.Spawn("CandyKiss", kissMat, true, 220f, groundY);
         for (int i = 0; i < 5; i++) drops[i].Spawn("CandyDrop" + i.ToString(), dropMats[i], true, 200f, groundY);
 
         // FinishWorld runs only after every candy object has been spawned.
-        FinishWorld(scene, 40f, 260f, new Color(1f, 0.82f, 0.92f), W_RIN, 2200f, new Color(0.82f, 0.74f, 0.8f), new Color(0.6f, 0.82f, 1f));
+        FinishWorld(scene, 40f, 260f, new Color(1f, 0.82f, 0.92f), 220f, 2200f, new Color(0.82f, 0.74f, 0.8f), new Color(0.6f, 0.82f, 1f));
         PlsWorkBro.Log.LogInfo("OOOHHHH Candy is cooked");
     }
 }
