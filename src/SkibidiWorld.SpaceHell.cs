@@ -117,7 +117,7 @@ public static partial class SkibidiWorld
             if (Mathf.PerlinNoise(u * 2.6f + 40, v * 2.6f + 40) > 0.72f) a *= 0.6f;
             return new Color(a * 1.05f, a * 0.95f, a * 0.88f);
         });
-        var sunMat = Mt(Color.white, 0.5f, earthTex);
+        var earthMat = Mt(Color.white, 0.5f, earthTex);
         var moonMat = Mt(Color.white, 0.05f, moonTex);
         var amberMat = MatsGoBrr.Glow(new Color(1.0f, 0.8f, 0.32f), 3f);   // super amber
         var rockMat = Mt(Color.white, 0.1f, astTex);
@@ -190,7 +190,7 @@ public static partial class SkibidiWorld
         }
 
         Spawn("SpaceSun", sun, amberMat, false);                // yellow super star, no shadow on the map
-        Spawn("SpaceEarth", earth, sunMat, false);
+        Spawn("SpaceEarth", earth, earthMat, false);
         Spawn("SpaceMoon", moon, moonMat, false);
         Spawn("SpaceStarW", starsW, starW, false);
         Spawn("SpaceStarY", starsY, starY, false);
@@ -222,7 +222,7 @@ public static partial class SkibidiWorld
                          float[] roadXc, float[] roadZc, float[] rx, float[] rz)
     {
         // The array is indexed by style (0, 1, 2) chosen per car below.
-        var meshesCar = new Mesh[] { CookCarMesh(0), CookCarMesh(1), CookCarMesh(2) };
+        var carMeshes = new Mesh[] { CookCarMesh(0), CookCarMesh(1), CookCarMesh(2) };
         var glass = MatsGoBrr.Make(new Color(0.1f, 0.16f, 0.22f), 0.8f, 0.95f, null, false);
         var trim = MatsGoBrr.Make(new Color(0.05f, 0.05f, 0.06f), 0f, 0.25f, null, false);
         var head = MatsGoBrr.Glow(new Color(1f, 0.97f, 0.85f), 3f);   // white headlights
@@ -282,7 +282,7 @@ public static partial class SkibidiWorld
             int style = roll < 0.5 ? 0 : (roll < 0.75 ? 1 : 2);
             float speed = style == 0 ? R(11f, 17f) : (style == 1 ? R(21f, 30f) : R(6f, 10f));
 
-            go.AddComponent<MeshFilter>().sharedMesh = meshesCar[style];
+            go.AddComponent<MeshFilter>().sharedMesh = carMeshes[style];
             var mr = go.AddComponent<MeshRenderer>();
             // Unity binds sharedMaterials by submesh index, so this order must line up with the
             // car mesh's submeshes.
@@ -360,7 +360,7 @@ public static partial class SkibidiWorld
         AddBox(cols, new Vector3(0, 30, 301), new Vector3(604f, 80f, 2f));
         // This shared exclusion list is consulted by every later PickBox call; river segments and
         // the cave add their own entries.
-        var crustRects = new List<Vector4>();
+        var placed = new List<Vector4>();
 
         // CRACKING GLOWING LAVA PITS with crusted shores
         int pits = 0;
@@ -375,7 +375,7 @@ public static partial class SkibidiWorld
         for (int i = 0; i < 14; i++)
         {
             float rad = R(10f, 26f);
-            if (!PickBox(rng, crustRects, 270f, 40f, rad + 4f, null, out float px, out float pz)) continue;
+            if (!PickBox(rng, placed, 270f, 40f, rad + 4f, null, out float px, out float pz)) continue;
             lavaP(px, pz, rad);
             for (int k = 0; k < 4; k++)                                 // rocks in the lava
             {
@@ -404,7 +404,7 @@ public static partial class SkibidiWorld
                 lavaP(t, z, 5f);
                 // Rivers do not consult PickBox and may cross pits; their rectangles only keep
                 // later props away.
-                crustRects.Add(new Vector4(t, z, 8f, 0f));   // keep later props off the river
+                placed.Add(new Vector4(t, z, 8f, 0f));   // keep later props off the river
             }
         }
 
@@ -412,7 +412,7 @@ public static partial class SkibidiWorld
         for (int i = 0; i < 30; i++)
         {
             float size = R(4f, 9f);
-            if (!PickBox(rng, crustRects, 288f, 0f, size * 0.5f + 3f, null, out float px, out float pz)) continue;
+            if (!PickBox(rng, placed, 288f, 0f, size * 0.5f + 3f, null, out float px, out float pz)) continue;
             float h = R(15f, 50f);
             var p = new Vector3(px, gy, pz);
             spikes.AddMesh(cone, Matrix4x4.TRS(p, Quaternion.Euler(0f, R(0f, 360f), 0f), new Vector3(size, h, size)));
@@ -422,18 +422,18 @@ public static partial class SkibidiWorld
         // IRON PILLARS with glowing caps
         for (int i = 0; i < 14; i++)
         {
-            if (!PickBox(rng, crustRects, 285f, 0f, 5f, null, out float px, out float pz)) continue;
+            if (!PickBox(rng, placed, 285f, 0f, 5f, null, out float px, out float pz)) continue;
             float ph = R(8f, 22f);
             iron.AddMesh(CylMesh, Matrix4x4.TRS(new Vector3(px, gy, pz), Quaternion.identity, new Vector3(1.8f, ph, 1.8f)));
             iron.Box(new Vector3(px - 2.4f, gy, pz - 2.4f), new Vector3(px + 2.4f, gy + 1.2f, pz + 2.4f), true, false, true);  // chunky base
-            AddBox(cols, new Vector3(px, gy + ph * 0.5f, pz), new Vector3(FLOOR_H, ph, FLOOR_H));
+            AddBox(cols, new Vector3(px, gy + ph * 0.5f, pz), new Vector3(3.6f, ph, 3.6f));
             // Glowing caps go on pillars i = 0, 3, 6, 9 and 12, but only those that were placed.
             if (i % 3 == 0) embers.Box(new Vector3(px - 0.3f, gy + ph, pz - 0.3f), new Vector3(px + 0.3f, gy + ph + 0.8f, pz + 0.3f), true, true, true);
         }
         // CURVED BONE ARCHES: rows of segmented tubes bowing over the floor
         for (int i = 0; i < 5; i++)
         {
-            if (!PickBox(rng, crustRects, 275f, 0f, 14f, null, out float px, out float pz)) continue;
+            if (!PickBox(rng, placed, 275f, 0f, 14f, null, out float px, out float pz)) continue;
             float spanH = R(8f, 13f), rise = R(9f, 15f), aRot = R(0f, 360f);
             var rotq = Quaternion.Euler(0f, aRot, 0f);
             for (int s = 0; s < 7; s++)
@@ -459,7 +459,7 @@ public static partial class SkibidiWorld
         {
             // Each cluster holds three lumps within ±1.2 of the picked spot; no colliders are
             // added for rubble.
-            if (!PickBox(rng, crustRects, 290f, 0f, 3f, null, out float px, out float pz)) continue;
+            if (!PickBox(rng, placed, 290f, 0f, 3f, null, out float px, out float pz)) continue;
             for (int k = 0; k < 3; k++)
             {
                 float sz = R(0.5f, 0.9f);
@@ -478,7 +478,7 @@ public static partial class SkibidiWorld
         for (int s = -1; s <= 1; s += 2) spikes.AddMesh(cone, Matrix4x4.TRS(new Vector3(cvx + s * 3.5f, gy + 18f, cvz + 2f), Quaternion.Euler(0f, 0f, -s * 25f), new Vector3(2.2f, 14f, 2.2f)));
         for (int s = -1; s <= 1; s += 2)
             embers.AddMesh(SphMesh, Matrix4x4.TRS(new Vector3(cvx + s * 1.2f, gy + 12f, cvz), Quaternion.identity, new Vector3(0.5f, 0.4f, 0.4f)));
-        crustRects.Add(new Vector4(cvx, cvz, 20f, 0f));           // keep props off the cave
+        placed.Add(new Vector4(cvx, cvz, 20f, 0f));           // keep props off the cave
         RailLamp(new Vector3(cvx, gy + 10f, cvz - 6f), 70f, 2f, new Color(1f, 0.35f, 0.08f));   // doorway lamp
         for (int i = 0; i < 140; i++)                                   // floor embers
             embers.AddMesh(CubeMesh, Matrix4x4.TRS(new Vector3(R(-300, 300), gy + R(2, 70), R(-300, 300)),
