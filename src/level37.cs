@@ -23,8 +23,7 @@ public class Level37Bro : MonoBehaviour
     public float GroundY;
 
     /// <summary>
-    /// Room size, ceiling height and water height in metres. The stair code also reuses CEIL and
-    /// WATER as per-step turn and rise.
+    /// Room size, ceiling height and water height in metres.
     /// </summary>
     const float CS = 48f, CEIL = 14f, WATER = 0.35f;
 
@@ -60,7 +59,7 @@ public class Level37Bro : MonoBehaviour
     public void Init()
     {
         // Tile texture: grout lines every 32 px over slightly varied white tiles.
-        var dots = MatsGoBrr.Tex(128, 128, (x, y) =>
+        var tileTex = MatsGoBrr.Tex(128, 128, (x, y) =>
         {
             // Pixels 0 and 1 of every 32 form a 2-pixel grout grid.
             if (x % 32 < 2 || y % 32 < 2)
@@ -68,8 +67,8 @@ public class Level37Bro : MonoBehaviour
             float e = 0.95f + 0.05f * MatsGoBrr.Hash(x / 32, y / 32);
             return new Color(e, e, e);
         });
-        mWall = MatsGoBrr.Make(new Color(0.88f, 0.91f, 0.83f), 0f, 0.55f, dots, false);
-        mFloor = MatsGoBrr.Make(new Color(0.30f, 0.74f, 0.66f), 0f, 0.35f, dots, false);
+        mWall = MatsGoBrr.Make(new Color(0.88f, 0.91f, 0.83f), 0f, 0.55f, tileTex, false);
+        mFloor = MatsGoBrr.Make(new Color(0.30f, 0.74f, 0.66f), 0f, 0.35f, tileTex, false);
         mLamp = MatsGoBrr.Glow(new Color(0.97f, 1f, 0.90f), 2f);
 
         // The pool water: a translucent overlay.
@@ -126,13 +125,13 @@ public class Level37Bro : MonoBehaviour
         float camY = Mathf.Max(0f, cp.y - GroundY);          // m above the pool floor
         // When the camera looks down more than 0.15, this is the distance along the view ray to
         // the floor, capped at 250 m. Otherwise it is a fixed 80 m.
-        float glass = fw.y < -0.15f ? Mathf.Min(camY / -fw.y, 250f) : 80f;
+        float lookDist = fw.y < -0.15f ? Mathf.Min(camY / -fw.y, 250f) : 80f;
         // Multiplying by the horizontal length of the view vector turns the ray distance into a
-        // ground distance. For example, camY = 30 and fw.y = -0.5 give glass = 60 and a focus 60 x
+        // ground distance. For example, camY = 30 and fw.y = -0.5 give lookDist = 60 and a focus 60 x
         // 0.866 ≈ 52 m ahead. Looking straight down gives a zero direction, so the focus is the
         // camera itself.
         Vector3 focus = cp + new Vector3(fw.x, 0f, fw.z).normalized
-                         * glass * new Vector2(fw.x, fw.z).magnitude;
+                         * lookDist * new Vector2(fw.x, fw.z).magnitude;
 
         // The load radius grows by one cell per 60 m of height, from 3 up to 6. For example, camY
         // = 120 gives r = 5.
@@ -167,8 +166,8 @@ public class Level37Bro : MonoBehaviour
 
         var deep = new Color(0.36f, 0.47f, 0.42f);
         // The second and third arguments grow with camera height and with the load radius.
-        SkyBro.Apply(deep, (camY + 50f) / 0.6f,
-                             (camY + r * CS) / 0.65f,
+        SkyBro.Apply(deep, (camY + 50f) / SkyBro.FogStartScale,
+                             (camY + r * CS) / SkyBro.FogEndScale,
                              new Color(0.56f, 0.64f, 0.56f), deep);
     }
 
@@ -360,7 +359,7 @@ public class Level37Bro : MonoBehaviour
         for (int k = 0; k < 14; k++)
         {
             // Splits the 10 m opening from 25 to 35 into 14 strips, each 10/14 m wide.
-            float u = 25f + 10f * k / CEIL, v1 = 25f + 10f * (k + 1) / CEIL;
+            float u = 25f + 10f * k / 14f, v1 = 25f + 10f * (k + 1) / 14f;
             // A half-circle of radius 5 centred at s = 30, springing from 2.5 m. Strip k = 0 has
             // mid ≈ -4.64 and a soffit at about 4.36 m. The middle strips reach about 7.5 m.
             float mid = (u + v1) * .5f - 30f, mh = 2.5f + Mathf.Sqrt(Mathf.Max(0f, 25f
@@ -398,9 +397,9 @@ public class Level37Bro : MonoBehaviour
         const int n = 40;   // 14 deg of turn and 0.35 m of rise per step
         for (int k = 0; k < n; k++)
         {
-            float a = k * CEIL * Mathf.Deg2Rad, b = (k + 1) * CEIL * Mathf.Deg2Rad;
+            float a = k * 14f * Mathf.Deg2Rad, b = (k + 1) * 14f * Mathf.Deg2Rad;
             // Each step is a 0.5 m thick block from radius 3 to radius 8.
-            float y = 0.5f + k * WATER, yUp = y - 0.5f;
+            float y = 0.5f + k * 0.35f, yUp = y - 0.5f;
             wall.Quad(p(a, 3f, y), p(b, 3f, y), p(b, 8f, y), p(a, 8f, y));             // top
             wall.Quad(p(a, 3f, yUp), p(a, 8f, yUp), p(b, 8f, yUp), p(b, 3f, yUp));     // bottom
             wall.Quad(p(a, 8f, yUp), p(a, 8f, y), p(b, 8f, y), p(b, 8f, yUp));         // outer face
