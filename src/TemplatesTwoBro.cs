@@ -9,7 +9,7 @@
 using System;
 using UnityEngine;
 
-// Build-plan set 2: GARDEN, LIBRARY, KITCHEN, LAB, SUPERMARKET.
+// Room layouts: garden, library, kitchen, lab, supermarket.
 public static class TemplatesTwoBro
 {
     /// <summary>
@@ -144,42 +144,41 @@ public static class TemplatesTwoBro
         // units is floor(w/1.4) capped at 6, and it is at least 3 because w≥5. Example w=6: 4
         // units at cx-2.1, cx-0.7, cx+0.7 and cx+2.1.
         float us = cx - (units-1)*0.7f;
-        // The counter centre is 0.5 in from the back wall; the underscore keeps it apart from the
-        // room centre cz.
-        float cz_ = z1-0.5f;
+        // The counter centre is 0.5 in from the back wall.
+        float counterZ = z1-0.5f;
         for (int u=0;u<units;u++)
         {
             float ux = us + u*1.4f;
             // u%3 cycles sink, stove, prep, so every run starts with a sink; with 4 units the
             // kinds are 0,1,2,0.
             int kind = u%3;
-            f.B(9, ux, 0f, cz_, 1.4f, 0.9f, 0.7f, true);                          // base cabinet
-            f.B(5, ux, 0.1f, cz_-0.36f, 1.2f,0.7f,0.02f, false);                  // door
+            f.B(9, ux, 0f, counterZ, 1.4f, 0.9f, 0.7f, true);                          // base cabinet
+            f.B(5, ux, 0.1f, counterZ-0.36f, 1.2f,0.7f,0.02f, false);                  // door
             if (kind==0)
             {
                 // SINK: basin + taps (small cylinders) + backsplash
-                for (int s=-1;s<=1;s+=2) for (int tt=-1;tt<=1;tt+=2) f.Cyl(5, ux+s*0.3f, 0.9f, cz_+tt*0.15f, 0.13f,0.03f);
-                // The nested loop above puts four small pieces at ux±0.3, cz_±0.15; this and the
+                for (int s=-1;s<=1;s+=2) for (int tt=-1;tt<=1;tt+=2) f.Cyl(5, ux+s*0.3f, 0.9f, counterZ+tt*0.15f, 0.13f,0.03f);
+                // The nested loop above puts four small pieces at ux±0.3, counterZ±0.15; this and the
                 // next line stack on the (-0.3, -0.15) one.
-                f.Cyl(9, ux-0.3f, 0.93f, cz_-0.15f, 0.17f,0.2f);
-                f.Cyl(5, ux-0.3f, 1.13f, cz_-0.15f, 0.18f,0.03f);               // bowl
-                f.B(9, ux, 1.9f, cz_, 1.4f, 0.3f, 0.7f, false);                   // backsplash
-                f.B(9, ux, 2.2f, cz_, 0.4f,1.0f,0.4f, false);                    // upper shelf
+                f.Cyl(9, ux-0.3f, 0.93f, counterZ-0.15f, 0.17f,0.2f);
+                f.Cyl(5, ux-0.3f, 1.13f, counterZ-0.15f, 0.18f,0.03f);               // bowl
+                f.B(9, ux, 1.9f, counterZ, 1.4f, 0.3f, 0.7f, false);                   // backsplash
+                f.B(9, ux, 2.2f, counterZ, 0.4f,1.0f,0.4f, false);                    // upper shelf
             }
             else if (kind==1)
             {
                 // STOVE: hot plate + kettle
-                f.B(5, ux, 0.9f, cz_, 0.9f,0.02f,0.5f, false);                    // hot plate
-                f.Cyl(9, ux+0.4f, 0.9f, cz_+0.2f, 0.03f,0.3f);                  // kettle
-                f.B(9, ux+0.4f, 1.15f, cz_+0.12f, 0.04f,0.04f,0.2f, false);      // spout
+                f.B(5, ux, 0.9f, counterZ, 0.9f,0.02f,0.5f, false);                    // hot plate
+                f.Cyl(9, ux+0.4f, 0.9f, counterZ+0.2f, 0.03f,0.3f);                  // kettle
+                f.B(9, ux+0.4f, 1.15f, counterZ+0.12f, 0.04f,0.04f,0.2f, false);      // spout
             }
             else
             {
                 // PREP: chopping board + veggies + a bowl
-                f.B(3, ux, 0.9f, cz_, 1.0f,0.05f,0.5f, false);                    // board
-                f.B(8, ux-0.2f, 0.95f, cz_, 0.25f,0.06f,0.2f, false);            // "veggie" (leaf)
-                f.B(14, ux+0.15f,0.95f,cz_, 0.2f,0.06f,0.2f, false);            // cactus bite
-                f.Cyl(4, ux+0.4f, 0.95f, cz_+0.15f, 0.1f,0.08f);               // bowl (cup)
+                f.B(3, ux, 0.9f, counterZ, 1.0f,0.05f,0.5f, false);                    // board
+                f.B(8, ux-0.2f, 0.95f, counterZ, 0.25f,0.06f,0.2f, false);            // "veggie" (leaf)
+                f.B(14, ux+0.15f,0.95f,counterZ, 0.2f,0.06f,0.2f, false);            // cactus bite
+                f.Cyl(4, ux+0.4f, 0.95f, counterZ+0.15f, 0.1f,0.08f);               // bowl (cup)
             }
         }
         // CENTRE ISLAND when there's room
