@@ -31,7 +31,7 @@ public static class TexBro
 
     public static UnityEngine.Material Wood(UnityEngine.Color tint)
     {
-        UnityEngine.Texture2D def;
+        UnityEngine.Texture2D nrm;
         var t = MatsGoBrr.TexN(64, 64, delegate (int x, int y)
         {
             // Planks are 16 pixels wide. The hash of the strip index shifts the sine phase so each
@@ -45,12 +45,12 @@ public static class TexBro
             g += (MatsGoBrr.Hash(x, y) - 0.5f) * 0.06f;
             if (x % 16 == 0) g *= 0.55f;                       // plank seam grooves -> bump in normal too
             return new UnityEngine.Color(g, g * 0.95f, g * 0.88f, 1f);
-        }, 1.4f, out def);
-        return MkT(t, def, tint, 0.2f, 0f, 0.6f);
+        }, 1.4f, out nrm);
+        return MkT(t, nrm, tint, 0.2f, 0f, 0.6f);
     }
     public static UnityEngine.Material Plaster(UnityEngine.Color tint)
     {
-        UnityEngine.Texture2D def;
+        UnityEngine.Texture2D nrm;
         var t = MatsGoBrr.TexN(64, 64, delegate (int x, int y)
         {
             // Dividing by the texture size maps pixels to the 0..1 range that Fbm is sampled over
@@ -59,12 +59,12 @@ public static class TexBro
             float n = MatsGoBrr.Fbm(x / 64f, y / 64f, 4);
             float g = 0.84f + n * 0.16f + (MatsGoBrr.Hash(x, y) - 0.5f) * 0.04f;
             return new UnityEngine.Color(g, g, g * 0.97f, 1f);
-        }, 1.2f, out def);
-        return MkT(t, def, tint, 0.12f, 0f, 0.5f);
+        }, 1.2f, out nrm);
+        return MkT(t, nrm, tint, 0.12f, 0f, 0.5f);
     }
     public static UnityEngine.Material Tiles(UnityEngine.Color tint)
     {
-        UnityEngine.Texture2D def;
+        UnityEngine.Texture2D nrm;
         var t = MatsGoBrr.TexN(64, 64, delegate (int x, int y)
         {
             int row = y / 8;
@@ -78,24 +78,24 @@ public static class TexBro
             float g = (0.8f + MatsGoBrr.Hash((x + (row % 2) * 4) / 8 + row * 5, row) * 0.2f) * joint * shade;
             if (u == 0) g *= 0.7f;                             // vertical joint, shadowed side
             return new UnityEngine.Color(g, g, g, 1f);
-        }, 2f, out def);
-        return MkT(t, def, tint, 0.3f, 0f, 0.8f);
+        }, 2f, out nrm);
+        return MkT(t, nrm, tint, 0.3f, 0f, 0.8f);
     }
     public static UnityEngine.Material Metal(UnityEngine.Color tint, float metal = 0.3f)
     {
-        UnityEngine.Texture2D def;
+        UnityEngine.Texture2D nrm;
         var t = MatsGoBrr.TexN(32, 64, delegate (int x, int y)
         {
             // Hashing y/16 gives brightness bands 16 pixels tall that differ per column, a brushed
             // streak look, and the per-pixel hash adds fine noise on top.
             float g = 0.78f + MatsGoBrr.Hash(x, y / 16) * 0.14f + (MatsGoBrr.Hash(x, y) - 0.5f) * 0.05f;
             return new UnityEngine.Color(g, g, g, 1f);
-        }, 0.8f, out def);
-        return MkT(t, def, tint, 0.55f, metal, 0.4f);
+        }, 0.8f, out nrm);
+        return MkT(t, nrm, tint, 0.55f, metal, 0.4f);
     }
     public static UnityEngine.Material Cloth(UnityEngine.Color tint)
     {
-        UnityEngine.Texture2D def;
+        UnityEngine.Texture2D nrm;
         var t = MatsGoBrr.TexN(16, 16, delegate (int x, int y)
         {
             // Alternating pixels on (x + y) parity form a one-pixel checker that reads as a weave;
@@ -103,12 +103,12 @@ public static class TexBro
             float g = ((x + y) % 2 == 0 ? 0.88f : 0.78f);
             g += (MatsGoBrr.Hash(x, y) - 0.5f) * 0.06f;
             return new UnityEngine.Color(g, g, g, 1f);
-        }, 1.5f, out def);
-        return MkT(t, def, tint, 0.05f, 0f, 0.6f);
+        }, 1.5f, out nrm);
+        return MkT(t, nrm, tint, 0.05f, 0f, 0.6f);
     }
     public static UnityEngine.Material Rock(UnityEngine.Color tint)
     {
-        UnityEngine.Texture2D def;
+        UnityEngine.Texture2D nrm;
         var t = MatsGoBrr.TexN(64, 64, delegate (int x, int y)
         {
             float n = MatsGoBrr.Fbm(x / 64f, y / 64f, 6);
@@ -117,12 +117,12 @@ public static class TexBro
             float crack = UnityEngine.Mathf.Abs(MatsGoBrr.Fbm(x / 64f + 0.3f, y / 64f, 3) - 0.5f) < 0.02f ? 0.6f : 1f;
             float g = (0.62f + n * 0.38f) * crack;
             return new UnityEngine.Color(g, g, g, 1f);
-        }, 2.2f, out def);
-        return MkT(t, def, tint, 0.08f, 0f, 0.9f);
+        }, 2.2f, out nrm);
+        return MkT(t, nrm, tint, 0.08f, 0f, 0.9f);
     }
     public static UnityEngine.Material Grass(UnityEngine.Color tint)
     {
-        UnityEngine.Texture2D def;
+        UnityEngine.Texture2D nrm;
         var t = MatsGoBrr.TexN(64, 64, delegate (int x, int y)
         {
             float n = MatsGoBrr.Fbm(x / 64f, y / 64f, 8);
@@ -131,12 +131,12 @@ public static class TexBro
             // values above 0.9 become scattered bright blades.
             if (MatsGoBrr.Hash(x * 3, y * 7) > 0.9f) g += 0.12f;
             return new UnityEngine.Color(g, g, g, 1f);
-        }, 1.4f, out def);
-        return MkT(t, def, tint, 0.04f, 0f, 0.5f);
+        }, 1.4f, out nrm);
+        return MkT(t, nrm, tint, 0.04f, 0f, 0.5f);
     }
     public static UnityEngine.Material Crops(UnityEngine.Color tint)
     {
-        UnityEngine.Texture2D def;
+        UnityEngine.Texture2D nrm;
         var t = MatsGoBrr.TexN(32, 32, delegate (int x, int y)
         {
             // The sine completes four cycles across 32 rows, one every 8 pixels, so the furrows
@@ -144,12 +144,12 @@ public static class TexBro
             float rows = 0.5f + 0.5f * UnityEngine.Mathf.Sin(y / 32f * UnityEngine.Mathf.PI * 8f);
             float g = 0.62f + rows * 0.32f + (MatsGoBrr.Hash(x, y) - 0.5f) * 0.1f;
             return new UnityEngine.Color(g, g, g, 1f);
-        }, 2f, out def);
-        return MkT(t, def, tint, 0.05f, 0f, 0.7f);
+        }, 2f, out nrm);
+        return MkT(t, nrm, tint, 0.05f, 0f, 0.7f);
     }
     public static UnityEngine.Material Water()
     {
-        UnityEngine.Texture2D def;
+        UnityEngine.Texture2D nrm;
         var t = MatsGoBrr.TexN(64, 64, delegate (int x, int y)
         {
             float n = MatsGoBrr.Fbm(x / 64f, y / 64f, 4);
@@ -158,10 +158,10 @@ public static class TexBro
             // n * 6 bends those bands with the noise so they read as ripples.
             if (UnityEngine.Mathf.Sin((x + y) * 0.4f + n * 6f) > 0.92f) g += 0.15f;
             return new UnityEngine.Color(g, g, g, 1f);
-        }, 2.5f, out def);
+        }, 2.5f, out nrm);
         // Water is the only material given a fixed blue tint and a metal value, combined with the
         // highest smoothness here, 0.9.
-        return MkT(t, def, new UnityEngine.Color(0.16f, 0.36f, 0.55f), 0.9f, 0.3f, 0.5f);
+        return MkT(t, nrm, new UnityEngine.Color(0.16f, 0.36f, 0.55f), 0.9f, 0.3f, 0.5f);
     }
 
     /// <summary>
@@ -175,7 +175,7 @@ public static class TexBro
 
     public static UnityEngine.Material Asphalt()
     {
-        UnityEngine.Texture2D def;
+        UnityEngine.Texture2D nrm;
         var t = MatsGoBrr.TexN(128, 128, delegate (int x, int y)
         {
             float n = MatsGoBrr.Fbm(x / 128f, y / 128f, 4);
@@ -188,13 +188,13 @@ public static class TexBro
             // Blue is raised by 8 percent and green by 2 percent, giving the dark grey a cool
             // cast, since Mk adds no tint.
             return new UnityEngine.Color(v, v * 1.02f, v * 1.08f, 1f);
-        }, 1.6f, out def);
-        return Mk(t, def, 0.12f, 0.7f);
+        }, 1.6f, out nrm);
+        return Mk(t, nrm, 0.12f, 0.7f);
     }
 
     public static UnityEngine.Material Sidewalk()
     {
-        UnityEngine.Texture2D def;
+        UnityEngine.Texture2D nrm;
         var t = MatsGoBrr.TexN(128, 128, delegate (int x, int y)
         {
             int row = y / 16;
@@ -209,13 +209,13 @@ public static class TexBro
             // them at a fixed darker grey instead of the per-slab brightness.
             if (w < 1 || v < 1) return C(0.55f, 0.55f, 0.57f, 0.7f);        // grout joints dark
             return C(0.82f, 0.82f, 0.84f, g);
-        }, 2f, out def);
-        return Mk(t, def, 0.2f, 0.8f);
+        }, 2f, out nrm);
+        return Mk(t, nrm, 0.2f, 0.8f);
     }
 
     public static UnityEngine.Material Ground()
     {
-        UnityEngine.Texture2D def;
+        UnityEngine.Texture2D nrm;
         var t = MatsGoBrr.TexN(128, 128, delegate (int x, int y)
         {
             float n = MatsGoBrr.Fbm(x / 128f, y / 128f, 4);
@@ -223,13 +223,13 @@ public static class TexBro
             // above the base colour before C scales it.
             float g = 0.82f + n * 0.22f + (MatsGoBrr.Hash(x * 5 + 2, y * 3 + 9) - 0.5f) * 0.05f;
             return C(0.82f, 0.84f, 0.86f, g);
-        }, 1f, out def);
-        return Mk(t, def, 0.1f, 0.5f);
+        }, 1f, out nrm);
+        return Mk(t, nrm, 0.1f, 0.5f);
     }
 
     public static UnityEngine.Material Lawn()
     {
-        UnityEngine.Texture2D def;
+        UnityEngine.Texture2D nrm;
         var t = MatsGoBrr.TexN(128, 128, delegate (int x, int y)
         {
             float n = MatsGoBrr.Fbm(x / 128f, y / 128f, 4);
@@ -238,8 +238,8 @@ public static class TexBro
             // The green lives in the base texture because Mk uses a white base colour; red is 55
             // percent and blue 42 percent of the green channel.
             return new UnityEngine.Color(b * 0.55f, b, b * 0.42f, 1f);   // green through base texture
-        }, 1.8f, out def);
-        return Mk(t, def, 0.08f, 0.7f);
+        }, 1.8f, out nrm);
+        return Mk(t, nrm, 0.08f, 0.7f);
     }
 
     public static UnityEngine.Material[] Floors()
@@ -247,7 +247,7 @@ public static class TexBro
         // Slot order is the public contract for the returned array: index 0 through 10 match the
         // floor styles below in sequence.
         var m = new UnityEngine.Material[11];
-        UnityEngine.Texture2D def;
+        UnityEngine.Texture2D nrm;
 
         var a = MatsGoBrr.TexN(256, 256, delegate (int x, int y)      // soft palette planks, subtle
         {
@@ -262,8 +262,8 @@ public static class TexBro
             // percent.
             if (u < 1 || y % 32 < 1) v *= 0.55f;                 // plank seam grooves
             return C(0.36f, 0.44f, 0.58f, v);
-        }, 1.2f, out def);
-        m[0] = Mk(a, def, 0.04f, 0.6f);                           // matte plank
+        }, 1.2f, out nrm);
+        m[0] = Mk(a, nrm, 0.04f, 0.6f);                           // matte plank
 
         a = MatsGoBrr.TexN(256, 256, delegate (int x, int y)       // chessboard: bright panels + sparkle + seams
         {
@@ -288,8 +288,8 @@ public static class TexBro
             float shade = baseShade * (0.95f + MatsGoBrr.Hash(tx * 3 + 1, ty * 5 + 2) * 0.08f);
             if (u == 0 || v == 0) shade *= 0.78f;                // thin seam darker
             return new UnityEngine.Color(col.r * shade, col.g * shade, col.b * shade, 1f);
-        }, 0.7f, out def);
-        m[1] = Mk(a, def, 0.5f, 0.3f);                            // glossy, slight seam bump
+        }, 0.7f, out nrm);
+        m[1] = Mk(a, nrm, 0.5f, 0.3f);                            // glossy, slight seam bump
 
         a = MatsGoBrr.TexN(256, 256, delegate (int x, int y)       // hardwood strips + course breaks
         {
@@ -307,8 +307,8 @@ public static class TexBro
             int phase = (int)(MatsGoBrr.Hash(course, strip + 40) * 64);
             if (grainY % 16 == 0 || u == 0 || (u + phase) % 64 == 0) v *= 0.42f;   // course, strip, end joints
             return C(0.40f, 0.25f, 0.15f, v);
-        }, 1.6f, out def);
-        m[2] = Mk(a, def, 0.55f, 0.7f);                           // polished, heavy joint grooves
+        }, 1.6f, out nrm);
+        m[2] = Mk(a, nrm, 0.55f, 0.7f);                           // polished, heavy joint grooves
 
         a = MatsGoBrr.TexN(256, 256, delegate (int x, int y)       // parquet blocks + groove frames
         {
@@ -329,8 +329,8 @@ public static class TexBro
             bool joint = (horiz ? v % 8 == 0 : u % 8 == 0) || u == 0 || v == 0;  // groove frame + cell edges dark
             if (joint) v2 *= 0.45f;
             return C(0.64f, 0.42f, 0.25f, v2);
-        }, 1.5f, out def);
-        m[3] = Mk(a, def, 0.4f, 0.7f);                            // polished, grooves bump
+        }, 1.5f, out nrm);
+        m[3] = Mk(a, nrm, 0.4f, 0.7f);                            // polished, grooves bump
 
         a = MatsGoBrr.TexN(256, 256, delegate (int x, int y)       // checkered tiles + grout lines
         {
@@ -346,8 +346,8 @@ public static class TexBro
             else if (s < 0.01f) g *= 1.08f;
             g *= 0.94f + MatsGoBrr.TNoise(x / 256f * 8f, y / 256f * 8f, 8, 8) * 0.1f;
             return C(0.93f, 0.94f, 0.96f, g);
-        }, 0.8f, out def);
-        m[4] = Mk(a, def, 0.6f, 0.4f);                            // smooth
+        }, 0.8f, out nrm);
+        m[4] = Mk(a, nrm, 0.6f, 0.4f);                            // smooth
 
         a = MatsGoBrr.TexN(256, 256, delegate (int x, int y)       // concrete slab
         {
@@ -364,8 +364,8 @@ public static class TexBro
             // The frame darkens x below 2 or x of 127 or 128, and the same values of y.
             if (x < 2 || x >= 127 && x <= 128 || y < 2 || y >= 127 && y <= 128) v *= 0.55f;   // tile-edge dark frame
             return C(0.50f, 0.51f, 0.52f, v);
-        }, 1.8f, out def);
-        m[5] = Mk(a, def, 0.1f, 0.9f);                            // rough, gritty
+        }, 1.8f, out nrm);
+        m[5] = Mk(a, nrm, 0.1f, 0.9f);                            // rough, gritty
 
         a = MatsGoBrr.TexN(256, 256, delegate (int x, int y)       // interlocking brick: staggered rows + chips
         {
@@ -374,13 +374,13 @@ public static class TexBro
             int u = (x + ((row & 1) == 1 ? 16 : 0)) % 256;
             int col = u / 32;
             int w = u % 32;
-            int mortared = w - 16;
-            int mortarv = v - 16;
+            int dw = w - 16;
+            int dv = v - 16;
             // A cubed-distance test from the cell centre gives bricks rounded corners. At w = v =
             // 16 the distance is 0 and the pixel is brick; at w = 0 the distance is at least 1, so
             // the pixel falls to the weed colour.
-            float dist = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Abs(mortared / 16f), 3f)
-                         + UnityEngine.Mathf.Pow(UnityEngine.Mathf.Abs(mortarv / 16f), 3f);
+            float dist = UnityEngine.Mathf.Pow(UnityEngine.Mathf.Abs(dw / 16f), 3f)
+                         + UnityEngine.Mathf.Pow(UnityEngine.Mathf.Abs(dv / 16f), 3f);
             if (dist < 0.78f)
             {
                 float chip = 0.62f + MatsGoBrr.Hash(col, row) * 0.30f;
@@ -388,8 +388,8 @@ public static class TexBro
                 return C(0.58f, 0.55f, 0.50f, chip * b);
             }
             return C(0.25f, 0.38f, 0.2f, 0.7f + MatsGoBrr.Hash(x * 7, y * 3) * 0.3f);   // recessed dark green weeds
-        }, 2.2f, out def);
-        m[6] = Mk(a, def, 0.15f, 0.9f);                           // rough
+        }, 2.2f, out nrm);
+        m[6] = Mk(a, nrm, 0.15f, 0.9f);                           // rough
 
         a = MatsGoBrr.TexN(256, 256, delegate (int x, int y)       // vinyl woodstock: clean plank strips
         {
@@ -404,8 +404,8 @@ public static class TexBro
             float v = mod * (0.84f + grain * 0.30f);
             if (y % 8 == 0 || xd % 128 == 0) v *= 0.42f;          // sharp end joints + rhythm seams
             return C(0.42f, 0.27f, 0.16f, v);
-        }, 1.5f, out def);
-        m[7] = Mk(a, def, 0.4f, 0.7f);                            // polished, sharp joint bump
+        }, 1.5f, out nrm);
+        m[7] = Mk(a, nrm, 0.4f, 0.7f);                            // polished, sharp joint bump
 
         a = MatsGoBrr.TexN(256, 256, delegate (int x, int y)       // poured rubber tiles + contact seams
         {
@@ -416,8 +416,8 @@ public static class TexBro
             if (x % 16 == 0 || y % 16 == 0) return C(0.45f, 0.42f, 0.40f, 1f);   // thin contact seam
             float c = 0.82f + MatsGoBrr.Hash(tx, ty) * 0.28f + (MatsGoBrr.Hash(x * 3, y * 5) - 0.5f) * 0.06f;
             return C(0.64f, 0.30f, 0.20f, c);
-        }, 1.2f, out def);
-        m[8] = Mk(a, def, 0.35f, 0.5f);                           // soft mottled
+        }, 1.2f, out nrm);
+        m[8] = Mk(a, nrm, 0.35f, 0.5f);                           // soft mottled
 
         a = MatsGoBrr.TexN(256, 256, delegate (int x, int y)       // epoxy: glossy flat + grind scratches
         {
@@ -427,8 +427,8 @@ public static class TexBro
             else if (s < 0.02f) g *= 1.1f;
             if (x % 128 < 2 || y % 128 < 2) g *= 0.7f;  // few faint divider lines
             return C(0.80f, 0.86f, 0.84f, g);
-        }, 0.6f, out def);
-        m[9] = Mk(a, def, 0.7f, 0.3f);                            // highly polished, subtle grind grooves
+        }, 0.6f, out nrm);
+        m[9] = Mk(a, nrm, 0.7f, 0.3f);                            // highly polished, subtle grind grooves
 
         a = MatsGoBrr.TexN(256, 256, delegate (int x, int y)       // terrazzo: speckled matrix + divider strips
         {
@@ -440,9 +440,9 @@ public static class TexBro
             float speckle = MatsGoBrr.TNoise(x / 256f * 6f, y / 256f * 6f, 6, 6);
             float b = 0.9f + speckle * 0.12f + ((cx + cy & 1) == 0 ? 0.03f : -0.02f);
             return C(0.93f, 0.90f, 0.82f, b);
-        }, 0.7f, out def);
+        }, 0.7f, out nrm);
         // The array is fully populated before return, with each slot holding a distinct material.
-        m[10] = Mk(a, def, 0.65f, 0.4f);                           // smooth
+        m[10] = Mk(a, nrm, 0.65f, 0.4f);                           // smooth
         return m;
     }
 }
