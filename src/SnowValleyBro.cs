@@ -55,7 +55,7 @@ public class SnowValleyBro : MonoBehaviour
     private Mesh flakes;
     private Vector3[] flakePos, flakeVerts;
 
-    private Material mSnow, mIce, mRock, mStone, mNeedle, mTrunk, mFur, mFrost;
+    private Material mSnow, mIce, mRock, mStone, mNeedle, mTrunk, mGrass, mFrost;
 
     /// <summary>
     /// Uniform float in [a, b) drawn from the shared rng, so every call shifts all later draws.
@@ -140,7 +140,7 @@ public class SnowValleyBro : MonoBehaviour
         mStone = MatsGoBrr.Make(new Color(0.45f, 0.27f, 0.30f), 0f, 0.25f, nGrain);           // darker boulder rock
         mNeedle = MatsGoBrr.Make(new Color(0.16f, 0.20f, 0.30f), 0f, 0.05f);                  // dark pines
         mTrunk = MatsGoBrr.Make(new Color(0.22f, 0.15f, 0.16f), 0f, 0.05f);                   // bark
-        mFur = MatsGoBrr.Make(new Color(0.52f, 0.34f, 0.24f), 0f, 0.05f);                     // dead grass
+        mGrass = MatsGoBrr.Make(new Color(0.52f, 0.34f, 0.24f), 0f, 0.05f);                     // dead grass
         mFrost = MatsGoBrr.Make(new Color(0.80f, 0.76f, 0.95f), 0f, 0.30f);                   // frost on boughs and shoots
         // The emission colour is set only when the shader exposes the property, so the tint is
         // skipped on shaders without it.
@@ -291,7 +291,7 @@ public class SnowValleyBro : MonoBehaviour
     private void Mountain(SnowGeo rock, SnowGeo snow, float cx, float cz, float radius, float height,
                           float[] levels, float rough, int seed)
     {
-        // 30 rays per ring; the tall profile gives 8 rings and vAng gives 6.
+        // 30 rays per ring; the tall profile gives 8 rings and squat gives 6.
         int n = 30, L = levels.Length / 2;
         Vector3[,] ring = new Vector3[L, n];
         for (int lv = 0; lv < L; lv++)
@@ -346,13 +346,13 @@ public class SnowValleyBro : MonoBehaviour
         // profiles: base flares out, then narrows toward the top
         float[] tall = { 0, 1.5f, .10f, 1.12f, .22f, .90f, .45f, .82f, .68f, .78f, .86f, .72f, .95f, .60f, 1, .36f };
         // A shorter profile with six levels that narrows faster toward the top.
-        float[] vAng = { 0, 1.35f, .18f, .98f, .35f, .74f, .52f, .55f, .70f, .36f, .85f, .20f };
+        float[] squat = { 0, 1.35f, .18f, .98f, .35f, .74f, .52f, .55f, .70f, .36f, .85f, .20f };
 
         Mountain(rock, snow, -390, 640, 185, 360, tall, 0.3f, 100);     // the tallest peak
         Mountain(rock, snow, -560, 520, 130, 210, tall, 0.35f, 200);
-        Mountain(rock, snow, FLAT, 610, ICE_X, 300, vAng, 0.45f, 300);
+        Mountain(rock, snow, 430, 610, 170, 300, squat, 0.45f, 300);
         Mountain(rock, snow, 300, 700, 120, 250, tall, 0.5f, 400);
-        Mountain(rock, snow, 570, 520, 150, 240, vAng, 0.5f, 500);
+        Mountain(rock, snow, 570, 520, 150, 240, squat, 0.5f, 500);
 
         // A ring of 26 peaks 850 to 1100 units out, evenly spaced with small angle jitter, closing
         // in the valley.
@@ -364,7 +364,7 @@ public class SnowValleyBro : MonoBehaviour
             // Peaks that fall in the +Z strip within 280 of the X centre are kept lower.
             float h = (z > 0 && Mathf.Abs(x) < 280) ? R(95, 160) : R(160, 300);   // lower peaks in the middle of the +Z side
             // Each peak seeds its hash 37 apart, so no two share a profile.
-            Mountain(rock, snow, x, z, R(140, 210), h, vAng, 0.45f, 600 + i * 37);
+            Mountain(rock, snow, x, z, R(140, 210), h, squat, 0.45f, 600 + i * 37);
         }
 
         Part("Cliffs", rock, mRock, true);
@@ -409,9 +409,9 @@ public class SnowValleyBro : MonoBehaviour
             tries++;
             float ang = R(0f, Mathf.PI * 2f), rad = R(150f, 640f);
             float x = Mathf.Cos(ang) * rad, z = Mathf.Sin(ang) * rad;
-            // The same half-axes as ICE_X and ICE_Z: a value under 1.9 is inside the ellipse grown
+            // A value under 1.9 is inside the ice ellipse grown
             // by about 1.38, which keeps trees off the ice and the near shore.
-            if ((x * x) / (170f * 170f) + (z * z) / (125f * 125f) < 1.9f) continue;     // keep off the ice and its shore
+            if ((x * x) / (ICE_X * ICE_X) + (z * z) / (ICE_Z * ICE_Z) < 1.9f) continue;     // keep off the ice and its shore
             if (Mathf.Abs(z) < 140 && Mathf.Abs(x) < 290) continue;                     // keep the sides of the pond open
             if (Mathf.PerlinNoise(x * 0.012f + 3, z * 0.012f + 7) < 0.36f) continue;    // clearings
             // Turns the angle into a band from 0 to 7; Min keeps an angle of exactly 2π from
@@ -495,7 +495,7 @@ public class SnowValleyBro : MonoBehaviour
     private void Details()
     {
         SnowGeo drift = new SnowGeo(), grass = new SnowGeo();
-        SnowGeo drape = new SnowGeo(), logtop = new SnowGeo();
+        SnowGeo logs = new SnowGeo(), logtop = new SnowGeo();
 
         for (int i = 0; i < 260; i++)                          // drifts around the pond
         {
@@ -519,7 +519,7 @@ public class SnowValleyBro : MonoBehaviour
             Vector3 c = Edge(R(0f, Mathf.PI * 2f), R(1.15f, 1.6f));
             Quaternion rot = Quaternion.Euler(R(-5, 5), R(0f, 360f), 0);
             float len = R(6f, 13f);
-            drape.Box(c + Vector3.up * 0.4f, new Vector3(0.8f, 0.8f, len), rot);      // the log
+            logs.Box(c + Vector3.up * 0.4f, new Vector3(0.8f, 0.8f, len), rot);      // the log
             // The snow box uses the log's rotation, sits 0.5 higher and is 92% as long, so it
             // rides the log's top.
             logtop.Box(c + Vector3.up * 0.9f, new Vector3(0.7f, 0.25f, len * 0.92f), rot);  // snow lying along its top
@@ -527,7 +527,7 @@ public class SnowValleyBro : MonoBehaviour
 
         Part("Drifts", drift, mSnow, false);
         Part("Bushes", grass, mFrost, false);
-        Part("Logs", drape, mTrunk, true);
+        Part("Logs", logs, mTrunk, true);
         Part("LogSnow", logtop, mSnow, false);
     }
 
@@ -796,7 +796,7 @@ public class SnowValleyBro : MonoBehaviour
     {
         float ground = GroundY;
         Material spruce = Col(0.95f, 0.97f, 1f);   // near-white needles
-        Material stone = Col(0.45f, 0.28f, 0.17f); // brown trunks
+        Material bark = Col(0.45f, 0.28f, 0.17f); // brown trunks
 
         // The collider covers the same 30000-square as the tiles below.
         Solid(new Vector3(0, ground - 1f, 0), new Vector3(30000, 2, 30000), 0f);
@@ -810,7 +810,7 @@ public class SnowValleyBro : MonoBehaviour
         }
 
         // one forest from FOREST_MIN out to 14 km, pooled per material; only trees within 2 km get colliders
-        SnowGeo trunks = G(stone);
+        SnowGeo trunks = G(bark);
         // n rises on every pass, so this places exactly 2000 trees; the bound on i is never
         // reached first.
         for (int i = 0, n = 0; n < 2000 && i < 12000; i++)
