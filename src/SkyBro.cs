@@ -155,12 +155,12 @@ public static class LightBro
             // appear later are caught on a later pass.
             if(l==null || l.type!=LightType.Directional || !done.Add(l.GetInstanceID())) continue;
             // snapshot before anything, so the undo writes back what we found
-            var l0=l; var c0=l0.color; var i0=l0.intensity; var s0=l0.shadowStrength; var sh0=l0.shadows; var k0=l0.cookie;
-            PlsWorkBro.Log.LogInfo($"[Light] sun {l0.name} color={c0} intensity={i0} shadows={sh0} cookie={(k0!=null?k0.name:"none")}");
-            l0.color=SunColor; l0.intensity=1; l0.cookie=null;
-            l0.shadows=LightShadows.Soft; l0.shadowStrength=0.75f;
+            var c0=l.color; var i0=l.intensity; var s0=l.shadowStrength; var sh0=l.shadows; var k0=l.cookie;
+            PlsWorkBro.Log.LogInfo($"[Light] sun {l.name} color={c0} intensity={i0} shadows={sh0} cookie={(k0!=null?k0.name:"none")}");
+            l.color=SunColor; l.intensity=SUN_INTENSITY; l.cookie=null;
+            l.shadows=LightShadows.Soft; l.shadowStrength=0.75f;
             // The lambda captures this light's own snapshot; a destroyed light is skipped.
-            undo.Add(()=>{ if(l0!=null){ l0.color=c0; l0.intensity=i0; l0.cookie=k0; l0.shadows=sh0; l0.shadowStrength=s0; } });
+            undo.Add(()=>{ if(l!=null){ l.color=c0; l.intensity=i0; l.cookie=k0; l.shadows=sh0; l.shadowStrength=s0; } });
         }
     }
 
@@ -174,19 +174,19 @@ public static class LightBro
             // Types are matched by name and their members read by reflection, so no compile-time
             // reference to them is needed.
             var t=mb.GetType().Name;
-            if(t=="LightGradientVolume" && mb.enabled) { var v=mb; v.enabled=false; undo.Add(()=>{ if(v!=null) v.enabled=true; }); PlsWorkBro.Log.LogInfo($"[Light] disabled LightGradientVolume on {v.name}"); }
+            if(t=="LightGradientVolume" && mb.enabled) { mb.enabled=false; undo.Add(()=>{ if(mb!=null) mb.enabled=true; }); PlsWorkBro.Log.LogInfo($"[Light] disabled LightGradientVolume on {mb.name}"); }
             else if(t=="PostProcessVolume")
             {
                 vols.Add(mb);
                 var fi0=mb.GetType().GetField("isGlobal"); if(fi0!=null && (bool)fi0.GetValue(mb)) hasGlobal=true;
             }
         }
-        foreach(var v in vols)
+        foreach(var vol in vols)
         {
             // Each volume is handled once; at most one is made global per pass, and only when none
             // already was.
-            if(!done.Add(v.GetInstanceID())) continue;
-            var vol=v; var fi=vol.GetType().GetField("isGlobal");
+            if(!done.Add(vol.GetInstanceID())) continue;
+            var fi=vol.GetType().GetField("isGlobal");
             PlsWorkBro.Log.LogInfo($"[Light] post volume {vol.name} global={(fi!=null?fi.GetValue(vol):"?")}");
             // a local volume only reaches cameras inside it, so make one global if none is
             if(!hasGlobal && fi!=null) { fi.SetValue(vol,true); hasGlobal=true; undo.Add(()=>{ if(vol!=null) fi.SetValue(vol,false); }); }
@@ -231,7 +231,7 @@ public static class LightBro
                 var oldAa=aa.GetValue(lay); PlsWorkBro.Log.LogInfo($"[Light] camera {cam.name} antialiasing={oldAa}");
                 // The enum field is compared as an integer; Enum.ToObject makes 2 a value of the
                 // field's own enum type, so SetValue accepts it.
-                if(System.Convert.ToInt32(oldAa)==3) { var lay2=lay; aa.SetValue(lay2,System.Enum.ToObject(aa.FieldType,2)); undo.Add(()=>{ if(lay2!=null) aa.SetValue(lay2,oldAa); }); }
+                if(System.Convert.ToInt32(oldAa)==3) { aa.SetValue(lay,System.Enum.ToObject(aa.FieldType,2)); undo.Add(()=>{ if(lay!=null) aa.SetValue(lay,oldAa); }); }
             }
             var fi=lay.GetType().GetField("fog"); var fog=fi!=null?fi.GetValue(lay):null;
             if(fog==null) continue;
