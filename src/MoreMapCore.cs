@@ -169,7 +169,7 @@ public class IceSlideBro : MonoBehaviour
     const float GRIP = 2.5f;
     const float DECAY = 0.3f;
 
-    sealed class S
+    sealed class Slider
     {
         public GuyBro u;
         public Component hp;
@@ -180,7 +180,7 @@ public class IceSlideBro : MonoBehaviour
     /// Keyed by unit root. Entries are never removed one by one; the whole map clears outside
     /// battle.
     /// </summary>
-    readonly Dictionary<Transform, S> map = new Dictionary<Transform, S>();
+    readonly Dictionary<Transform, Slider> map = new Dictionary<Transform, Slider>();
     float t;
 
     void Update()
@@ -197,10 +197,10 @@ public class IceSlideBro : MonoBehaviour
             if (hp == null) continue;
             Transform root = DuctTapeBro.UnitRoot(hp);
             if (root == null) continue;
-            S slot;
+            Slider slot;
             if (!map.TryGetValue(root, out slot))
             {
-                slot = new S();
+                slot = new Slider();
                 slot.u = new GuyBro(root);
                 map[root] = slot;
             }
@@ -216,16 +216,16 @@ public class IceSlideBro : MonoBehaviour
         if (!DuctTapeBro.InBattle()) { map.Clear(); return; }
         float dt = Time.fixedDeltaTime;
 
-        foreach (KeyValuePair<Transform, S> kv in map)
+        foreach (KeyValuePair<Transform, Slider> kv in map)
         {
-            S s = kv.Value;
+            Slider s = kv.Value;
             // Skips roots Unity has destroyed.
             if (kv.Key == null || s.u.rbs == null) continue;
             s.u.Refresh();
 
             Vector3 p = s.u.pos;
-            float ex = p.x / 170f;
-            float ez = p.z / 125f;
+            float ex = p.x / SnowValleyBro.ICE_X;
+            float ez = p.z / SnowValleyBro.ICE_Z;
             // For example, p = (85, 0, 62.5) gives 0.25 + 0.25 = 0.5, so it is on ice. Being more
             // than 5 above GroundY counts as off ice, and momentum resets.
             if ((OnIce != null ? !OnIce(p) : ex * ex + ez * ez > 1f) || p.y > GroundY + 5f)
