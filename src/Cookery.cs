@@ -413,7 +413,7 @@ public static class MapDealerBro
 
             // Leaves out the menu and loader scene names and secret maps, with vanilla maps first;
             // OrderBy is stable, so the list order holds within each group.
-            var junk = maps.Where(m => m.MapName != "LevelScene" && m.MapName != "GameScene"
+            var candidates = maps.Where(m => m.MapName != "LevelScene" && m.MapName != "GameScene"
                 && m.MapName != "MainMenu" && !m.m_isSecret)
                 .OrderBy(m => m.m_MapType == Landfall.TABS.MapAsset.MapType.Vanilla ? 0 : 1).ToList();
 
@@ -425,7 +425,7 @@ public static class MapDealerBro
             else PlsWorkBro.Log.LogWarning("WHERE IS SIMULATION BRUH using other scenes");
             // used.Add returns false for a scene name already taken, so each scene is borrowed at
             // most once, up to COUNT.
-            foreach (var m in junk) if (pick.Count < COUNT && used.Add(m.MapName)) pick.Add(m);
+            foreach (var m in candidates) if (pick.Count < COUNT && used.Add(m.MapName)) pick.Add(m);
             if (pick.Count == 0) { PlsWorkBro.Log.LogError("NO MAPS TO COPY BRUH"); failed = true; return null; }
 
             FieldInfo fe = typeof(Landfall.TABS.MapAsset).GetField("m_entity",
