@@ -1,9 +1,9 @@
 /*
- * The battle state and unit positions (job 16), the camera reach (24), the backup free camera
- * (25) and the sky, fog, light and hidden scenery (26), run as the example joins them: a map
- * loaded by name, units placed, a battle started, frames stepped and keys pressed. Then the rules
- * those jobs rest on: MapDealerBro.KindOf, HideBro's ground pick and what Hide spares,
- * UnitsBro.AnyIn and LightBro's once-per-object undo.
+ * The battle state and unit positions, the camera reach, the backup free camera and the sky, fog,
+ * light and hidden scenery, run as the example joins them: a map loaded by name, units placed, a
+ * battle started, frames stepped and keys pressed. Then the rules they rest on:
+ * MapDealerBro.KindOf, HideBro's ground pick and what Hide spares, UnitsBro.AnyIn and LightBro's
+ * once-per-object undo.
  */
 using System.Collections.Generic;
 using System.Linq;

@@ -1,10 +1,9 @@
 /*
- * The two cities and what runs in them, as the example host joins them: City (job 3), Shibuya with
- * its subway, shops, bridges, signs and dark mode (4), cars that hit units (18), building
- * interiors with their door, lifts and furniture (19) and the subway trains (20). Then the rules
- * those rest on: the train's and the lift's state machines and the sliding door, each driven
- * through UnitsBro.Pos on a plain game map, where nothing else refreshes it, and the keep-out
- * tests KoHit and RoofHit.
+ * The two cities and what runs in them, as the example host joins them: City, Shibuya with its
+ * subway, shops, bridges, signs and dark mode, cars that hit units, building interiors with their
+ * door, lifts and furniture and the subway trains. Then the rules those rest on: the train's and
+ * the lift's state machines and the sliding door, each driven through UnitsBro.Pos on a plain game
+ * map, where nothing else refreshes it, and the keep-out tests KoHit and RoofHit.
  */
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,8 @@
 /*
- * The snow and lava maps, run as the example host joins them: Snow Valley (job 9), Snow
- * Simulation (10), Hell Lava (11), sliding on the pond (21) and lava that hurts (22), then the
- * rules those rest on: IceSlideBro's ice, speed and momentum branches, OuchZonesBro's hot, cold
- * and near-ground rules on the hot-and-cold world, and MountainFogBro's height blend.
+ * The snow and lava maps, run as the example host joins them: Snow Valley, Snow Simulation, Hell
+ * Lava, sliding on the pond and lava that hurts, then the rules those rest on: IceSlideBro's ice,
+ * speed and momentum branches, OuchZonesBro's hot, cold and near-ground rules on the hot-and-cold
+ * world, and MountainFogBro's height blend.
  */
 using System;
 using System.Linq;

@@ -1,7 +1,7 @@
 /*
- * The plug-in's start and its map plumbing, run as the example host joins them: the start (job 1),
- * the nine maps in the game's list (2), a restart of the same map (12), the way back to the main
- * menu (13), a game map after an added one (14) and the placement brush fix (15).
+ * The plug-in's start and its map plumbing, run as the example host joins them: the start, the
+ * nine maps in the game's list, a restart of the same map, the way back to the main menu, a game
+ * map after an added one and the placement brush fix.
  */
 using System;
 using System.Linq;

@@ -1,8 +1,8 @@
 /*
- * The three worlds with no map entry (job 27: SkibidiWorld.CookEndGame, CookPool with its streamed
+ * The three worlds with no map entry (SkibidiWorld.CookEndGame, CookPool with its streamed
  * Level37Bro rooms, CookHotCold with OuchZonesBro and FoggyBro), each built on a game scene loaded
- * through the game, and the animated fire HotFlameBro (28). Then the rules they rest on: the pool
- * rooms' streaming, TileGeo's faces and FoggyBro's side blend (the tests issue 5 asks for).
+ * through the game, and the animated fire HotFlameBro. Then the rules they rest on: the pool
+ * rooms' streaming, TileGeo's faces and FoggyBro's side blend.
  */
 using System.Collections.Generic;
 using System.Linq;

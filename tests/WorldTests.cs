@@ -1,9 +1,9 @@
 /*
- * The walled city (job 5), the beach and its sliding sea (6), the candy land with its
- * distance-culled chunks (7), space (8) and its gravity (23), and the armies drawn together on
- * every map (17), each run as the example host runs it: the map loaded by name, units placed
- * through the brush, the battle started, frames stepped. Then the rules they rest on: how a
- * unit's health reads as alive, dead or unknown, and which grid cell a chunked prop falls in.
+ * The walled city, the beach and its sliding sea, the candy land with its distance-culled chunks,
+ * space and its gravity, and the armies drawn together on every map, each run as the example host
+ * runs it: the map loaded by name, units placed through the brush, the battle started, frames
+ * stepped. Then the rules they rest on: how a unit's health reads as alive, dead or unknown, and
+ * which grid cell a chunked prop falls in.
  */
 using System;
 using System.Collections.Generic;
